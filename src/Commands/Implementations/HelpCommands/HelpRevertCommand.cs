@@ -1,0 +1,22 @@
+using ALDENO.Actions;
+using ALDENO.Commands.Abstractions;
+
+namespace ALDENO.Commands.Implementations.HelpCommands;
+
+public class HelpRevertCommand : AbstractCommand
+{
+    private readonly HelpAction _helpSR;
+
+    public HelpRevertCommand(HelpAction helpSR)
+    {
+        _helpSR = helpSR;
+    }
+
+    public override Task ExecuteAsync(CancellationToken cancellationToken)
+    {
+        // Not awaited; the command returns a completed task immediately.
+        InitializeAction(_helpSR)
+            .Revert(Message, cancellationToken);
+        return Task.CompletedTask;
+    }
+}

@@ -1,0 +1,21 @@
+using ALDENO.Actions;
+using ALDENO.Commands.Abstractions;
+
+namespace ALDENO.Commands.Implementations.HelpCommands;
+
+public class HelpTopCommand : AbstractCommand
+{
+    private readonly HelpAction _helpSR;
+    
+    public HelpTopCommand(HelpAction helpSR)
+    {
+        _helpSR = helpSR;
+    }
+    
+    public override Task ExecuteAsync(CancellationToken cancellationToken)
+    {
+        // Not awaited; the command returns a completed task immediately.
+        InitializeAction(_helpSR).Top(Message, cancellationToken);
+        return Task.CompletedTask;
+    }
+}

@@ -1,0 +1,10 @@
+namespace ALDENO.Services.Abstractions;
+
+/// <summary>
+/// What to do when a message cannot be shown to one user only.
+/// </summary>
+public enum EphemeralFallback
+{
+	SilentDrop,
+	VisibleWithNotice
+}

@@ -1,0 +1,11 @@
+namespace ALDENO.Types.ApiResponses.Statistics;
+
+/// <summary>
+/// ThreeMonths is the zero default.
+/// </summary>
+public enum StatsRange
+{
+	ThreeMonths,
+	TwelveMonths,
+	All,
+}

@@ -1,0 +1,12 @@
+namespace ALDENO.Types;
+
+/// <summary>
+/// Other catches any rating system not listed.
+/// </summary>
+public enum OtherRatingSystem
+{
+	Ittf,
+	Fntr,
+	Ttw,
+	Other,
+}

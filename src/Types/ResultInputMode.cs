@@ -1,0 +1,10 @@
+namespace ALDENO.Types;
+
+/// <summary>
+/// Byte-backed; the default value 0 is PlayersWithOrganizerConfirm.
+/// </summary>
+public enum ResultInputMode : byte
+{
+    PlayersWithOrganizerConfirm = 0,
+    OrganizerOnly = 1
+}
