@@ -1174,7 +1174,7 @@ namespace ALDENO.Actions
         {
             // Malformed callback data throws instead of returning null, so handlers never see a
             // default chat id.
-            if (!Helper.TryParseCallbackLink(callbackQuery.Data!, prefix, out var chatId))
+            if (!Helper.TryParseCallbackLink(callbackQuery.Data!, prefix, out int chatId))
                 throw new ArgumentException($"Unable to parse callback data: {callbackQuery.Data}", nameof(callbackQuery));
             return chatId;
         }

@@ -18,7 +18,6 @@ using ALDENO.Extensions;
 using ALDENO.Helpers;
 using ALDENO.PushNotifications;
 using ALDENO.RatingSystems;
-using ALDENO.Resources.Culture;
 using ALDENO.Services;
 using ALDENO.Translations;
 using ALDENO.Types;
@@ -62,7 +61,7 @@ public class ConfirmAction(ILogger<ConfirmAction> logger,
         if (game == null)
         {
             logger.LogWarning($"Game with confirmation id {ids} not found.");
-            AddDeferred(botClient.SafeAnswerCallbackQuery(logger, callbackQuery.Id, Translation().Confirmation_Match_not_found, true, nameof(ConfirmGameAsync), cancellationToken));
+            AddDeferred(botClient.SafeAnswerCallbackQuery(logger, callbackQuery.Id, Translation().Confirmation_Match_not_found, true, nameof(ConfirmGameAsync), cancellationToken: cancellationToken));
             return;
         }
 
@@ -81,7 +80,7 @@ public class ConfirmAction(ILogger<ConfirmAction> logger,
                  ))
         {
             logger.LogWarning($"Wrong user to confirm. Expected {(game.PlayerHand2.TelegramUserId.HasValue ? game.PlayerHand2.TelegramUserId : "null")} ({game.PlayerHand2.TelegramUsername}), actual {fromId} ({confirmer.GetDisplayName()}).");
-            AddDeferred(botClient.SafeAnswerCallbackQuery(logger, callbackQuery.Id, Translation().Confirmation_Wrong_user_to_confirm, true, nameof(ConfirmGameAsync), cancellationToken));
+            AddDeferred(botClient.SafeAnswerCallbackQuery(logger, callbackQuery.Id, Translation().Confirmation_Wrong_user_to_confirm, true, nameof(ConfirmGameAsync), cancellationToken: cancellationToken));
             return;
         }
 
@@ -93,14 +92,14 @@ public class ConfirmAction(ILogger<ConfirmAction> logger,
                 if ((game.IsConfirmed1 && fromId == game.PlayerHand1.TelegramUserId)
                     || (game.IsConfirmed2 && fromId == game.PlayerHand2.TelegramUserId))
                 {
-                    AddDeferred(botClient.SafeAnswerCallbackQuery(logger, callbackQuery.Id, Translation().Confirmation_already_confirmed, true, nameof(ConfirmGameAsync), cancellationToken));
+                    AddDeferred(botClient.SafeAnswerCallbackQuery(logger, callbackQuery.Id, Translation().Confirmation_already_confirmed, true, nameof(ConfirmGameAsync), cancellationToken: cancellationToken));
                     return;
                 }
 
                 try
                 {
                     await ConfirmGameAsync(game, confirmer, chatLanguage, cancellationToken);
-                    AddDeferred(botClient.SafeAnswerCallbackQuery(logger, callbackQuery.Id, Translation().Confirmation_accepted, false, nameof(ConfirmGameAsync), cancellationToken));
+                    AddDeferred(botClient.SafeAnswerCallbackQuery(logger, callbackQuery.Id, Translation().Confirmation_accepted, false, nameof(ConfirmGameAsync), cancellationToken: cancellationToken));
                 }
                 catch (Exception e)
                 {
@@ -109,7 +108,7 @@ public class ConfirmAction(ILogger<ConfirmAction> logger,
                     // throws if the ids carry no message id.
                     if (e is GameExpiredException)
                     {
-                        AddDeferred(botClient.SafeAnswerCallbackQuery(logger, callbackQuery.Id, Translation().Confirmation_expired, true, nameof(ConfirmGameAsync), cancellationToken));
+                        AddDeferred(botClient.SafeAnswerCallbackQuery(logger, callbackQuery.Id, Translation().Confirmation_expired, true, nameof(ConfirmGameAsync), cancellationToken: cancellationToken));
                         var expiredText = gameMessageGenerator.ConfirmationExpired(game, game.GetCultureInfo(chatLanguage: chatLanguage));
                         AddDeferred(botClient.SafeEditMessageText(logger, ids.ChatId, ids.MessageId!.Value, expiredText, parseMode: Telegram.Bot.Types.Enums.ParseMode.Html, linkPreviewOptions: LinkPreviewOptions.Disabled, cancellationToken: cancellationToken));
                         foreach (var h in new[] { game.PlayerHand1, game.PlayerHand2 })
@@ -137,12 +136,12 @@ public class ConfirmAction(ILogger<ConfirmAction> logger,
                 // Discarding is allowed only while the game is not fully confirmed.
                 if (!game.IsConfirmed())
                 {
-                    AddDeferred(botClient.SafeAnswerCallbackQuery(logger, callbackQuery.Id, Translation().Discard_accepted, false, nameof(ConfirmGameAsync), cancellationToken));
+                    AddDeferred(botClient.SafeAnswerCallbackQuery(logger, callbackQuery.Id, Translation().Discard_accepted, false, nameof(ConfirmGameAsync), cancellationToken: cancellationToken));
                     await discardAction.DiscardGameAsync(game, player, true, chatLanguage, cancellationToken);
                 }
                 else
                 {
-                    AddDeferred(botClient.SafeAnswerCallbackQuery(logger, callbackQuery.Id, Translation().Discard_unavailable_for_already_confirmed_games, true, nameof(ConfirmGameAsync), cancellationToken));
+                    AddDeferred(botClient.SafeAnswerCallbackQuery(logger, callbackQuery.Id, Translation().Discard_unavailable_for_already_confirmed_games, true, nameof(ConfirmGameAsync), cancellationToken: cancellationToken));
                     logger.LogWarning($"Attempt to discard already confirmed game {game}");
                 }
 
@@ -444,7 +443,7 @@ public class ConfirmAction(ILogger<ConfirmAction> logger,
         if (!games.Any())
         {
             logger.LogWarning($"Game with confirmation id {ids} not found for user {fromId} ({fromUsername}).");
-            AddDeferred(botClient.SafeAnswerCallbackQuery(logger, callbackQuery.Id, Translation().Confirmation_No_unconfirmed_games, true, nameof(ConfirmGamesAsync), cancellationToken));
+            AddDeferred(botClient.SafeAnswerCallbackQuery(logger, callbackQuery.Id, Translation().Confirmation_No_unconfirmed_games, true, nameof(ConfirmGamesAsync), cancellationToken: cancellationToken));
             return;
         }
 
@@ -455,7 +454,7 @@ public class ConfirmAction(ILogger<ConfirmAction> logger,
         if (resultingGame == null && !games.Any(game => fromId == game.PlayerHand1.TelegramUserId || fromId == game.PlayerHand2.TelegramUserId))
         {
             logger.LogWarning($"Wrong user to confirm {ids}. Attempt from {fromId} ({fromUsername}).");
-            AddDeferred(botClient.SafeAnswerCallbackQuery(logger, callbackQuery.Id, Translation().Confirmation_Wrong_user_to_confirm, true, nameof(ConfirmGamesAsync), cancellationToken));
+            AddDeferred(botClient.SafeAnswerCallbackQuery(logger, callbackQuery.Id, Translation().Confirmation_Wrong_user_to_confirm, true, nameof(ConfirmGamesAsync), cancellationToken: cancellationToken));
             return;
         }
 
@@ -467,7 +466,7 @@ public class ConfirmAction(ILogger<ConfirmAction> logger,
                 if (games.All(game => game.IsConfirmed1 && fromId == game.PlayerHand1.TelegramUserId || game.IsConfirmed2 && fromId == game.PlayerHand2.TelegramUserId))
                 {
                     logger.LogWarning($"All games from batch {ids} were already confirmed by {fromId} ({fromUsername}).");
-                    AddDeferred(botClient.SafeAnswerCallbackQuery(logger, callbackQuery.Id, Translation().Confirmation_already_confirmed, true, nameof(ConfirmGamesAsync), cancellationToken));
+                    AddDeferred(botClient.SafeAnswerCallbackQuery(logger, callbackQuery.Id, Translation().Confirmation_already_confirmed, true, nameof(ConfirmGamesAsync), cancellationToken: cancellationToken));
                     return;
                 }
 
@@ -548,7 +547,7 @@ public class ConfirmAction(ILogger<ConfirmAction> logger,
                     SendConfirmationNotification(rec, con, chatLanguage, cancellationToken);
                 }
 
-                AddDeferred(botClient.SafeAnswerCallbackQuery(logger, callbackQuery.Id, Translation().Confirmation_accepted, false, nameof(ConfirmGamesAsync), cancellationToken));
+                AddDeferred(botClient.SafeAnswerCallbackQuery(logger, callbackQuery.Id, Translation().Confirmation_accepted, false, nameof(ConfirmGamesAsync), cancellationToken: cancellationToken));
 
                 // send qualification notification if qualification was passed 
                 foreach (var unqualifiedPlayer in unqualified)
@@ -604,7 +603,7 @@ public class ConfirmAction(ILogger<ConfirmAction> logger,
 
     private void ProcessExpiredGames(CallbackQuery callbackQuery, GameModel game, CancellationToken cancellationToken)
     {
-        AddDeferred(botClient.SafeAnswerCallbackQuery(logger, callbackQuery.Id, Translation().Confirmation_expired, true, nameof(ProcessExpiredGames), cancellationToken));
+        AddDeferred(botClient.SafeAnswerCallbackQuery(logger, callbackQuery.Id, Translation().Confirmation_expired, true, nameof(ProcessExpiredGames), cancellationToken: cancellationToken));
         foreach (var player in new[] { game.PlayerHand1, game.PlayerHand2 })
         {
             var personalExpiredText = gameMessageGenerator.ConfirmationExpired(game, player.GetCultureInfo());

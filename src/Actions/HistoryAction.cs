@@ -122,7 +122,7 @@ namespace ALDENO.Actions
             if (player is null)
             {
                 var text = Translation(CultureInfoHelper.GetCultureInfo(asker, chatLanguage)).Whois_unknown;
-                AddDeferred(_ephemeralMessenger.SendAsync(message, text, EphemeralFallback.ReplyToUser, cancellationToken));
+                AddDeferred(_ephemeralMessenger.SendAsync(message, text, EphemeralFallback.VisibleWithNotice, cancellationToken));
                 return;
             }
 
@@ -297,7 +297,7 @@ namespace ALDENO.Actions
             // message.
             if (isChatContext)
             {
-                await _ephemeralMessenger.SendAsync(sourceMessage!, text, EphemeralFallback.ReplyToUser, cancellationToken, replyMarkup: inlineKeyboardMarkup);
+                await _ephemeralMessenger.SendAsync(sourceMessage!, text, EphemeralFallback.VisibleWithNotice, cancellationToken, replyMarkup: inlineKeyboardMarkup);
                 return;
             }
 

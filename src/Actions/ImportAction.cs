@@ -432,7 +432,7 @@ public partial class ImportAction : ActionsBase, IImportAction, IAldenoAction
             return;
         }
 
-        var idsWithoutMessageId = message.GetTelegramIds(forceMessageThread: false);
+        var idsWithoutMessageId = message.GetTelegramIds(noMessageId: true);
         // The dialog prompt's id is put in so the prompt itself can be removed below.
         idsWithoutMessageId.MessageId = model.DialogRespondId;
 

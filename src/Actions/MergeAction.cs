@@ -149,7 +149,7 @@ public class MergeAction : ActionsBase
             _logger,
             callbackQuery.Id,
             translation.Confirmation_accepted,
-            ct: cancellationToken));
+            cancellationToken: cancellationToken));
         AddDeferred(_bot.TryRemoveMessage(_logger, message, cancellationToken));
 
         PlayerModel result;
@@ -245,7 +245,7 @@ public class MergeAction : ActionsBase
             _logger,
             callbackQuery.Id,
             translation.Confirmation_accepted,
-            ct: cancellationToken));
+            cancellationToken: cancellationToken));
         // The message is removed here by ids, while MergeAsync removes it by the message itself.
         AddDeferred(_bot.TryRemoveMessage(_logger, ids, cancellationToken));
         await _mergeDialog.CompleteAsync(ids, message.Id, data, admin.Id);
@@ -314,7 +314,7 @@ public class MergeAction : ActionsBase
         AddDeferred(_bot.SafeAnswerCallbackQuery(
             _logger,
             callbackQuery.Id,
-            ct: cancellationToken));
+            cancellationToken: cancellationToken));
 
         string replyText = BuildConfirmationText(source, destination, translation);
         InlineKeyboardMarkup markup = BuildKeyboard(source, destination, data, translation);

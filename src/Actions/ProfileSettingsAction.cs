@@ -245,7 +245,7 @@ public class ProfileSettingsAction : ActionsBase
 
         // Linking goes ahead only when a profile was loaded and no error was reported. Every other
         // outcome falls through to the error reply and a new prompt.
-        if (profile is not null && error is LoadProfileError.NoError)
+        if (profile is not null && error is LoadProfileError.None)
         {
             model.RttfLink = link;
             // The dialog is closed before the repository call. A conflict exception therefore ends

@@ -206,7 +206,7 @@ public class RevertAction(
         if (discardingDialog == null || fromId != discardingDialog.InitiatorId)
         {
             logger.LogWarning($"Unexpected user for reverting dialog {ids}: {fromId}.");
-            AddDeferred(telegramBotClient.SafeAnswerCallbackQuery(logger, callbackQuery.Id, translation.Dialog_wrong_user, true, cancellationToken));
+            AddDeferred(telegramBotClient.SafeAnswerCallbackQuery(logger, callbackQuery.Id, translation.Dialog_wrong_user, true, cancellationToken: cancellationToken));
 
             return;
         }
@@ -222,7 +222,7 @@ public class RevertAction(
 
         if (selectedGames.Any())
         {
-            AddDeferred(telegramBotClient.SafeAnswerCallbackQuery(logger, callbackQuery.Id, translation.Discard_accepted, true, cancellationToken));
+            AddDeferred(telegramBotClient.SafeAnswerCallbackQuery(logger, callbackQuery.Id, translation.Discard_accepted, true, cancellationToken: cancellationToken));
         }
 
         // The dialog is completed and its ephemeral message deleted even when nothing is selected,
@@ -376,7 +376,7 @@ public class RevertAction(
         if (discardingDialog == null || fromId != discardingDialog.InitiatorId)
         {
             logger.LogWarning($"Unexpected user for reverting tournament dialog {ids}: {fromId}.");
-            AddDeferred(telegramBotClient.SafeAnswerCallbackQuery(logger, callbackQuery.Id, translation.Dialog_wrong_user, true, cancellationToken));
+            AddDeferred(telegramBotClient.SafeAnswerCallbackQuery(logger, callbackQuery.Id, translation.Dialog_wrong_user, true, cancellationToken: cancellationToken));
 
             return;
         }
@@ -402,11 +402,11 @@ public class RevertAction(
         // player's.
         if (DateTime.UtcNow - tournament.ImportDate > TimeSpan.FromDays(_botSettings.Configuration.RevertTimeoutDays) && !IsSuperAdmin(player))
         {
-            AddDeferred(telegramBotClient.SafeAnswerCallbackQuery(logger, callbackQuery.Id, string.Format(Translation(null).Revert_timeout, _botSettings.Configuration.RevertTimeoutDays), true, cancellationToken));
+            AddDeferred(telegramBotClient.SafeAnswerCallbackQuery(logger, callbackQuery.Id, string.Format(Translation(null).Revert_timeout, _botSettings.Configuration.RevertTimeoutDays), true, cancellationToken: cancellationToken));
             return;
         }
 
-        AddDeferred(telegramBotClient.SafeAnswerCallbackQuery(logger, callbackQuery.Id, translation.Discard_accepted, true, cancellationToken));
+        AddDeferred(telegramBotClient.SafeAnswerCallbackQuery(logger, callbackQuery.Id, translation.Discard_accepted, true, cancellationToken: cancellationToken));
         await dialog.CompleteAsync(ids, ids.MessageId, discardingDialog, player.Id);
         AddDeferred(_ephemeral.DeleteAsync(
             ids.ChatId,

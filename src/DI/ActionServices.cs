@@ -102,7 +102,7 @@ public static class ActionServices
         services.SetupBotSettings(configuration);
         services.AddParsers(configuration);
 
-        services.ConfigureFirebaseSdk();
+        services.ConfigureFirebaseSdk(configuration);
 
         return services;
     }

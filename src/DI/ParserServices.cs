@@ -54,6 +54,8 @@ namespace ALDENO.DI
             var rttfConfiguration = rttfSection.Get<RttfConfiguration>()
                 ?? throw new InvalidOperationException("Configuration section 'RTTF' is missing or invalid.");
             services.AddSingleton(rttfConfiguration);
+            // Like the proxy flag, the site's address is static: the parsers build links from it.
+            AbstractRttfProvider.BaseUri = new Uri(rttfConfiguration.BaseAddress);
 
             // Configure HttpClient with the proxy from RTTF configuration.
             ArgumentNullException.ThrowIfNull(rttfConfiguration.Proxy);

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Microsoft.EntityFrameworkCore;
-using ALDENO.Entities;
 using ALDENO.Types;
 
 namespace ALDENO.DataProviders;

@@ -47,7 +47,7 @@ public static class Helper
         return $"<a href=\"tg://user?id={id}\">&#x200e;{HttpUtility.HtmlEncode(name)}&#x200e;</a>";
     }
 
-    public static string FormatPlayerRating(HandModel hand, int ratingDelta, bool noDecoration = false)
+    public static string FormatPlayerRating(this HandModel hand, int ratingDelta, bool noDecoration = false)
     {
         return FormatPlayerRating(hand.Rating, ratingDelta, hand.IsExternal, noDecoration);
     }
@@ -59,10 +59,18 @@ public static class Helper
         return noDecoration ? $"{rating}{formattedRatingDelta}" : $"<b>{rating}</b>{formattedRatingDelta}";
     }
 
-    public static string FormatRatingDelta(int ratingDelta)
+    public static string FormatRatingDelta(this int ratingDelta)
     {
         // For example, 12 gives "[+12↑]", -5 gives "[-5↓]" and 0 gives "[0]".
         return $"[{(ratingDelta > 0 ? "+" : "")}{ratingDelta}{(ratingDelta > 0 ? "↑" : ratingDelta == 0 ? "" : "↓")}]";
+    }
+
+    /// <summary>
+    /// Length of the text as Telegram shows it: HTML tags removed and entities decoded.
+    /// </summary>
+    public static int VisibleLength(string text)
+    {
+        return HttpUtility.HtmlDecode(Regex.Replace(text, "<[^>]*>", string.Empty)).Length;
     }
 
     /// <summary>
@@ -144,7 +152,7 @@ public static class Helper
         return variants[index];
     }
 
-    public static bool TryParseCallbackLink(string data, string prefix, out string value)
+    public static bool TryParseCallbackLink(this string data, string prefix, out string value)
     {
         value = null;
 
@@ -160,11 +168,11 @@ public static class Helper
         return true;
     }
 
-    public static bool TryParseCallbackLink(string data, string prefix, out int value)
+    public static bool TryParseCallbackLink(this string data, string prefix, out int value)
     {
         value = -1;
 
-        if (!TryParseCallbackLink(data, prefix, out var stringValue))
+        if (!TryParseCallbackLink(data, prefix, out string stringValue))
         {
             return false;
         }
@@ -178,12 +186,12 @@ public static class Helper
         return true;
     }
 
-    public static bool TryParseCallbackLink<TResult1>(string data, string prefix, out TResult1 value1)
+    public static bool TryParseCallbackLink<TResult1>(this string data, string prefix, out TResult1 value1)
         where TResult1 : struct
     {
         value1 = default;
 
-        if (!TryParseCallbackLink(data, prefix, out var value1String))
+        if (!TryParseCallbackLink(data, prefix, out string value1String))
         {
             return false;
         }
@@ -196,7 +204,7 @@ public static class Helper
         return true;
     }
 
-    public static bool TryParseCallbackLink<TResult2>(string data, string prefix, out int value1, out TResult2 value2)
+    public static bool TryParseCallbackLink<TResult2>(this string data, string prefix, out int value1, out TResult2 value2)
         where TResult2 : struct
     {
         value1 = -1;
@@ -348,7 +356,7 @@ public static class Helper
         return true;
     }
 
-    public static string CreateChatLink(string url, string title)
+    public static string CreateChatLink(this string url, string title)
     {
         if (title is null)
         {

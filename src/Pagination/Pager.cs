@@ -20,7 +20,7 @@ public static class Pager
     /// Returns null when there is neither a navigation nor a page button, so single-page lists
     /// carry no keyboard.
     /// </summary>
-    public static InlineKeyboardMarkup? CreatePagination(PageInfo pageInfo, string link)
+    public static InlineKeyboardMarkup? CreatePagination(this PageInfo pageInfo, string link)
     {
         var navigationButtons = GetNavigationButtons(pageInfo, link);
         var pageButtons = GetPagesButtons(pageInfo, link);

@@ -202,7 +202,7 @@ public class Discarder
 
     private static int ParseGameId(CallbackQuery callbackQuery, string selectPrefix)
     {
-        if (!Helper.TryParseCallbackLink(callbackQuery.Data, selectPrefix, out var gameId))
+        if (!Helper.TryParseCallbackLink(callbackQuery.Data, selectPrefix, out int gameId))
         {
             // Malformed callback data is treated as a programming error rather than answered to
             // the user.

@@ -112,9 +112,9 @@ public class EphemeralMessenger : IEphemeralMessenger
             }
         }
 
-        // NotSent is honoured both for a non-admin bot and for a rejected ephemeral send, so the
+        // SilentDrop is honoured both for a non-admin bot and for a rejected ephemeral send, so the
         // caller must check IsEphemeral or the NotSent result.
-        if (fallback == EphemeralFallback.NotSent)
+        if (fallback == EphemeralFallback.SilentDrop)
         {
             return EphemeralResult.NotSent;
         }
@@ -177,7 +177,7 @@ public class EphemeralMessenger : IEphemeralMessenger
             }
         }
 
-        if (fallback == EphemeralFallback.NotSent)
+        if (fallback == EphemeralFallback.SilentDrop)
         {
             return EphemeralResult.NotSent;
         }

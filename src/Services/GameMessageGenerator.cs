@@ -84,8 +84,8 @@ public class GameMessageGenerator(ILogger<GameMessageGenerator> logger, IDbServi
             game.PlayerHand1.ToHistoryLink(BotName) + GenerateAdditionalUsername(game.PlayerHand1, users),
             game.PlayerHand2.ToHistoryLink(BotName) + GenerateAdditionalUsername(game.PlayerHand2, users),
             game.Score1, game.Score2,
-            Helper.FormatPlayerRating(game.PlayerHand1, game.RatingDelta1, showDelta: true),
-            Helper.FormatPlayerRating(game.PlayerHand2, game.RatingDelta2, showDelta: true));
+            Helper.FormatPlayerRating(game.PlayerHand1, game.RatingDelta1),
+            Helper.FormatPlayerRating(game.PlayerHand2, game.RatingDelta2));
         if (game.IsQualifying)
         {
             message += string.Format(translationBase.New_short_qualification_note, BotName);

@@ -41,8 +41,8 @@ public class TournamentRegistrationTimer : TimersBase
             // tournaments; the failed one is retried on the next hourly run.
             try
             {
-                // Cancelled in the organizer's name, with softDelete false.
-                await tournamentService.CancelTournamentAsync(tournament.Id, tournament.OrganizerId, softDelete: false, cancellationToken);
+                // Cancelled in the organizer's name, without rating the games already played.
+                await tournamentService.CancelTournamentAsync(tournament.Id, tournament.OrganizerId, registerCompleted: false, cancellationToken);
                 logger.LogInformation(
                     "Auto-cancelled expired registration tournament {TournamentId} (start date {StartDate})",
                     tournament.Id,

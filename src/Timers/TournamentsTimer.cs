@@ -72,9 +72,9 @@ public class TournamentsTimer : TimersBase
             // the stored record.
             tournament.DbId = dbTounament.Id;
 
-            // Games are registered only while the loaded tournament reports Pending status; other
-            // statuses are left untouched on this run.
-            if (tournament.Status == ExternalRatings.Models.TournamentStatus.Pending)
+            // Games are registered once the loaded tournament reports Completed status; an
+            // unfinished one is loaded again on the next run.
+            if (tournament.Status == ExternalRatings.Models.TournamentStatus.Completed)
             {
                 // Without Telegram ids the import cannot run, so this is logged as critical and
                 // the tournament is retried each run until they are set.

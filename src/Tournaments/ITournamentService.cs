@@ -77,7 +77,7 @@ public interface ITournamentService
     /// </summary>
     Task<(TournamentModel? tournament, TournamentServiceError? error, int matchesCount, int groupCount)>
         StartTournamentAsync(int tournamentId, int requesterId, byte tablesCount,
-        TournamentType tournamentType, TournamentSchema schema, CancellationToken ct = default);
+        TournamentType tournamentType, TournamentSchema? schema, CancellationToken ct = default);
 
     /// <summary>
     /// registerCompleted defaults to false.

@@ -7,5 +7,7 @@ public enum ScoreEditImpact
 {
     NoDownstreamEffect,
     WarnAlreadyFinalized,
-    RebuiltQueue
+    RebuiltQueue,
+    Downstream,
+    DownstreamScoreChanged
 }

@@ -28,14 +28,14 @@ public static class TournamentFormatCatalog
     private static readonly System.Collections.Generic.Dictionary<string, FormatFlags> Flags =
         new(System.StringComparer.OrdinalIgnoreCase)
         {
-            [RoundRobin]      = new FormatFlags(boardsPerMatch: 1, perGroup: false, hasFinals: false, hasTieBreakFinal: false, needsFinalRankingMatch: false, isLeague: false, hasMultipleFinals: false),
-            [RoundRobin2]     = new FormatFlags(boardsPerMatch: 2, perGroup: false, hasFinals: false, hasTieBreakFinal: false, needsFinalRankingMatch: false, isLeague: false, hasMultipleFinals: false),
-            [Bracket]         = new FormatFlags(boardsPerMatch: 0, perGroup: false, hasFinals: true,  hasTieBreakFinal: false, needsFinalRankingMatch: false, isLeague: false, hasMultipleFinals: false),
-            [GroupsBracket]   = new FormatFlags(boardsPerMatch: 0, perGroup: true,  hasFinals: true,  hasTieBreakFinal: false, needsFinalRankingMatch: false, isLeague: false, hasMultipleFinals: false),
-            [GroupsTwoFinals] = new FormatFlags(boardsPerMatch: 0, perGroup: true,  hasFinals: true,  hasTieBreakFinal: true,  needsFinalRankingMatch: false, isLeague: false, hasMultipleFinals: false),
-            [GroupsFinalRR]   = new FormatFlags(boardsPerMatch: 0, perGroup: true,  hasFinals: false, hasTieBreakFinal: false, needsFinalRankingMatch: true,  isLeague: false, hasMultipleFinals: false),
-            [GroupsMultiFinals] = new FormatFlags(boardsPerMatch: 0, perGroup: true, hasFinals: true, hasTieBreakFinal: false, needsFinalRankingMatch: false, isLeague: false, hasMultipleFinals: true),
-            [League]          = new FormatFlags(boardsPerMatch: 1, perGroup: false, hasFinals: false, hasTieBreakFinal: false, needsFinalRankingMatch: false, isLeague: true, hasMultipleFinals: false),
+            [RoundRobin]      = new FormatFlags(Rr: 1, Groups: false, Bracket: false, Two: false, FinalRr: false, Async: false, Multi: false),
+            [RoundRobin2]     = new FormatFlags(Rr: 2, Groups: false, Bracket: false, Two: false, FinalRr: false, Async: false, Multi: false),
+            [Bracket]         = new FormatFlags(Rr: 0, Groups: false, Bracket: true,  Two: false, FinalRr: false, Async: false, Multi: false),
+            [GroupsBracket]   = new FormatFlags(Rr: 0, Groups: true,  Bracket: true,  Two: false, FinalRr: false, Async: false, Multi: false),
+            [GroupsTwoFinals] = new FormatFlags(Rr: 0, Groups: true,  Bracket: true,  Two: true,  FinalRr: false, Async: false, Multi: false),
+            [GroupsFinalRR]   = new FormatFlags(Rr: 0, Groups: true,  Bracket: false, Two: false, FinalRr: true,  Async: false, Multi: false),
+            [GroupsMultiFinals] = new FormatFlags(Rr: 0, Groups: true, Bracket: true, Two: false, FinalRr: false, Async: false, Multi: true),
+            [League]          = new FormatFlags(Rr: 1, Groups: false, Bracket: false, Two: false, FinalRr: false, Async: true, Multi: false),
         };
 
     /// <summary>All format keys the catalog knows about.</summary>

@@ -53,7 +53,7 @@ internal class TournamentParticipationTokenService : ALDENO.DataProviders.Abstra
     /// Returns null for blank input, an unknown token, or one whose IsActive is false; a successful
     /// redeem marks it used so a second call returns null.
     /// </summary>
-    public async Task<(int TournamentId, int ParticipantId, int PlayerId)?> RedeemAsync(string token, System.Threading.CancellationToken cancellationToken = default)
+    public async Task<(int playerId, int tournamentId, int participantId)?> RedeemAsync(string token, System.Threading.CancellationToken cancellationToken = default)
     {
         if (string.IsNullOrWhiteSpace(token)) return null;
 
@@ -65,7 +65,7 @@ internal class TournamentParticipationTokenService : ALDENO.DataProviders.Abstra
 
         tok.Used = _now();
         await context.SaveChangesAsync(cancellationToken);
-        return (tok.TournamentId, tok.ParticipantId, tok.PlayerId);
+        return (tok.PlayerId, tok.TournamentId, tok.ParticipantId);
     }
 
     /// <summary>

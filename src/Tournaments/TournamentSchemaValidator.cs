@@ -18,7 +18,7 @@ namespace ALDENO.Tournaments;
 public static class TournamentSchemaValidator
 {
     public static SchemaValidationResult Validate(
-        TournamentSchema? schema, int n, bool requireType, bool isPlan)
+        TournamentSchema? schema, int n, bool requireType = false, bool isPlan = false)
     {
         // A missing schema is not an error; it yields no schema and no errors.
         if (schema is null)

@@ -22,7 +22,7 @@ public partial class TournamentService : ITournamentService
   /// </summary>
   private void NotifyDataChanged(int tournamentId, TournamentChange change)
   {
-    bhf?.Invalidate(tournamentId);
+    _readCache?.Invalidate(tournamentId);
 
     _ = Task.Run(async () =>
     {
@@ -30,23 +30,23 @@ public partial class TournamentService : ITournamentService
       {
         // Bump the tournament-level version counter before fanning out, so every downstream
         // snapshot GET sees a different version and re-fetches.
-        await bgq.BumpVersionAsync(tournamentId, CancellationToken.None);
+        await _tournamentProvider.BumpVersionAsync(tournamentId, CancellationToken.None);
 
         // Recipients are the active participants plus the organizer and co-organizers.
-        var participants = await bgq.GetActiveParticipantsAsync(tournamentId);
-        var tournament = await bgq.GetTournamentAsync(tournamentId);
+        var participants = await _tournamentProvider.GetActiveParticipantsAsync(tournamentId);
+        var tournament = await _tournamentProvider.GetTournamentAsync(tournamentId);
         var recipients = participants.Select(p => p.PlayerId).ToList();
         if (tournament != null)
         {
           recipients.Add(tournament.OrganizerId);
           recipients.AddRange(tournament.CoOrganizers.Select(c => c.PlayerId));
         }
-        bhe.Signal(tournamentId, recipients, change);
+        _refreshDebouncer.Signal(tournamentId, recipients, change);
       }
       catch (Exception ex)
       {
         // Notification is best-effort: a failure must never surface to the DB-write caller.
-        bgp.LogWarning(ex, "Failed to fan out data-changed refresh for tournament {TournamentId}", tournamentId);
+        _logger.LogWarning(ex, "Failed to fan out data-changed refresh for tournament {TournamentId}", tournamentId);
       }
     }, CancellationToken.None);
   }
@@ -56,7 +56,7 @@ public partial class TournamentService : ITournamentService
   /// </summary>
   public async Task NotifyPlayerRttfChangedAsync(int playerId, CancellationToken ct = default)
   {
-    var ids = await bgq.GetLiveTournamentIdsForPlayerAsync(playerId, ct);
+    var ids = await _tournamentProvider.GetLiveTournamentIdsForPlayerAsync(playerId, ct);
     foreach (var id in ids)
     {
       NotifyDataChanged(id, TournamentChange.Participants);
@@ -66,13 +66,13 @@ public partial class TournamentService : ITournamentService
   public async Task<(TournamentMatchModel? match, TournamentServiceError? error)> RecordWalkoverAsync(
     int tournamentId, int matchId, int winnerId, int requesterId, CancellationToken ct = default)
   {
-    var tournament = await bgq.GetTournamentAsync(tournamentId, ct: ct);
+    var tournament = await _tournamentProvider.GetTournamentAsync(tournamentId, cancellationToken: ct);
     if (tournament == null)
     {
       return (null, TournamentServiceError.TournamentNotFound);
     }
 
-    var match = await bgq.GetMatchAsync(matchId, ct);
+    var match = await _tournamentProvider.GetMatchAsync(matchId, ct);
     if (match == null || match.TournamentId != tournamentId)
     {
       return (null, TournamentServiceError.MatchNotFound);
@@ -100,12 +100,12 @@ public partial class TournamentService : ITournamentService
     match.WalkoverWinnerId = winnerId;
     match.Status = TournamentMatchStatus.Walkover;
     match.ConfirmedById = requesterId;
-    match.ConfirmDate = bgz.GetUtcNow().UtcDateTime;
+    match.ConfirmDate = _timeProvider.GetUtcNow().UtcDateTime;
 
-    match = await bgq.UpdateMatchAsync(match, ct);
+    match = await _tournamentProvider.UpdateMatchAsync(match, ct);
 
-    await bgs.AdvanceWinnerAsync(match, ct);
-    await bgs.AdvanceLoserAsync(match, ct);
+    await _matchAdvancer.AdvanceWinnerAsync(match, ct);
+    await _matchAdvancer.AdvanceLoserAsync(match, ct);
     await TryBuildSecondStageAsync(tournamentId, ct);
 
     await TryCallNextMatchAsync(tournament, match.TableNumber, ct);
@@ -123,8 +123,8 @@ public partial class TournamentService : ITournamentService
       return false;
     }
 
-    var deadline = tournament.ResultsPublishedAt.Value + TimeSpan.FromDays(bgy.Configuration.TournamentEditTimeoutDays);
-    return bgz.GetUtcNow().UtcDateTime > deadline;
+    var deadline = tournament.ResultsPublishedAt.Value + TimeSpan.FromDays(_settings.Configuration.TournamentEditTimeoutDays);
+    return _timeProvider.GetUtcNow().UtcDateTime > deadline;
   }
 
   /// <summary>
@@ -138,13 +138,13 @@ public partial class TournamentService : ITournamentService
     int tournamentId, int matchId, int requesterId, bool isOrganizer, bool isAdmin,
     decimal score1, decimal score2, CancellationToken ct = default)
   {
-    var match = await bgq.GetMatchAsync(matchId, ct);
+    var match = await _tournamentProvider.GetMatchAsync(matchId, ct);
     if (match == null || match.TournamentId != tournamentId)
     {
       return (null, ScoreEditImpact.NoDownstreamEffect, TournamentServiceError.MatchNotFound);
     }
 
-    var tournament = await bgq.GetTournamentAsync(tournamentId, ct: ct);
+    var tournament = await _tournamentProvider.GetTournamentAsync(tournamentId, cancellationToken: ct);
     if (tournament == null)
     {
       return (null, ScoreEditImpact.NoDownstreamEffect, TournamentServiceError.TournamentNotFound);
@@ -199,7 +199,7 @@ public partial class TournamentService : ITournamentService
     }
 
     var oldWinnerId = BracketProgression.ResolveWinnerParticipantId(match);
-    var now = bgz.GetUtcNow().UtcDateTime;
+    var now = _timeProvider.GetUtcNow().UtcDateTime;
 
     match.Score1 = score1;
     match.Score2 = score2;
@@ -210,7 +210,7 @@ public partial class TournamentService : ITournamentService
 
     var newWinnerId = BracketProgression.ResolveWinnerParticipantId(match);
 
-    match = await bgq.UpdateMatchAsync(match, ct);
+    match = await _tournamentProvider.UpdateMatchAsync(match, ct);
 
     if (oldWinnerId == newWinnerId)
     {
@@ -218,7 +218,7 @@ public partial class TournamentService : ITournamentService
       return (match, ScoreEditImpact.NoDownstreamEffect, null);
     }
 
-    var allMatches = await bgq.GetMatchesAsync(tournamentId, ct);
+    var allMatches = await _tournamentProvider.GetMatchesAsync(tournamentId, ct);
     var oldLoserId = BracketProgression.OtherSide(match, oldWinnerId);
     var newLoserId = BracketProgression.OtherSide(match, newWinnerId);
 
@@ -231,9 +231,9 @@ public partial class TournamentService : ITournamentService
       return (match, hasOwnerMatch ? ScoreEditImpact.Downstream : ScoreEditImpact.NoDownstreamEffect, null);
     }
 
-    var winnerChain = await bgs.ReadvanceChainAsync(
+    var winnerChain = await _matchAdvancer.ReadvanceChainAsync(
       match.NextMatchId, match.NextMatchSlot, oldWinnerId, newWinnerId, allMatches, ct);
-    var loserChain = await bgs.ReadvanceChainAsync(
+    var loserChain = await _matchAdvancer.ReadvanceChainAsync(
       match.LoserNextMatchId, match.LoserNextMatchSlot, oldLoserId, newLoserId, allMatches, ct);
 
     // Scores/ranking/pairs can change downstream even with the winner unchanged, so always refresh score.
@@ -252,13 +252,13 @@ public partial class TournamentService : ITournamentService
   public async Task<(TournamentMatchModel? match, TournamentServiceError? error)> CancelMatchAsync(
     int tournamentId, int matchId, int requesterId, bool isOrganizer, bool isAdmin, CancellationToken ct = default)
   {
-    var match = await bgq.GetMatchAsync(matchId, ct);
+    var match = await _tournamentProvider.GetMatchAsync(matchId, ct);
     if (match == null || match.TournamentId != tournamentId)
     {
       return (null, TournamentServiceError.MatchNotFound);
     }
 
-    var tournament = await bgq.GetTournamentAsync(tournamentId, ct: ct);
+    var tournament = await _tournamentProvider.GetTournamentAsync(tournamentId, cancellationToken: ct);
     if (tournament == null)
     {
       return (null, TournamentServiceError.TournamentNotFound);
@@ -280,13 +280,13 @@ public partial class TournamentService : ITournamentService
     }
 
     var gameId = match.GameId.Value;
-    var before = await bhd.GetGameAsync(gameId);
+    var before = await _gameRepository.GetGameAsync(gameId);
     if (before == null)
     {
       return (null, TournamentServiceError.MatchNotRated);
     }
 
-    var discarded = await bhd.DiscardTournamentGameAsync(gameId, requesterId);
+    var discarded = await _gameRepository.DiscardTournamentGameAsync(gameId, requesterId);
     if (discarded == null)
     {
       return (null, TournamentServiceError.MatchNotRated);
@@ -295,7 +295,7 @@ public partial class TournamentService : ITournamentService
     match.GameId = null;
     match.Game = null;
 
-    match = await bgq.UpdateMatchAsync(match, ct);
+    match = await _tournamentProvider.UpdateMatchAsync(match, ct);
     await ShiftParticipantsRatingDeltaAsync(match, before.PlayerHand1?.PlayerId, before.RatingDelta1, before.RatingDelta2, 0, 0, ct);
     NotifyDataChanged(tournamentId, TournamentChange.Score);
     await NotifyFinishedMatchRatingChangeAsync(tournament, match, before, cancelled: true, ct);
@@ -332,7 +332,7 @@ public partial class TournamentService : ITournamentService
       updates[p.Id] = (p.RatingDelta ?? 0) + (newDelta - oldDelta);
     }
 
-    await bgq.UpdateParticipantsRatingDeltaAsync(updates, ct);
+    await _tournamentProvider.UpdateParticipantsRatingDeltaAsync(updates, ct);
   }
 
   private async Task NotifyFinishedMatchRatingChangeAsync(TournamentModel tournament, TournamentMatchModel match, GameModel game, bool cancelled, CancellationToken ct)
@@ -356,7 +356,7 @@ public partial class TournamentService : ITournamentService
         var link = $"<a href=\"{TournamentPageUrl(tournament.Id)}\">{tournament.Name}</a>";
         var fmt = cancelled ? translation.Tournament_Game_Cancelled_Chat : translation.Tournament_Score_Corrected_Chat;
         var message = string.Format(fmt, link, name1, score1, score2, name2);
-        await bgw.SendMessage(
+        await _botClient.SendMessage(
           chatId: chat.TelegramChatId,
           text: message,
           parseMode: Telegram.Bot.Types.Enums.ParseMode.Html,
@@ -380,7 +380,7 @@ public partial class TournamentService : ITournamentService
     }
     catch (Exception ex)
     {
-      bgp.LogWarning(ex, "Failed to notify finished-match rating change for tournament {TournamentId} match {MatchId}", tournament.Id, match.Id);
+      _logger.LogWarning(ex, "Failed to notify finished-match rating change for tournament {TournamentId} match {MatchId}", tournament.Id, match.Id);
     }
   }
 
@@ -402,7 +402,7 @@ public partial class TournamentService : ITournamentService
       ? string.Format(tr.Tournament_Game_Cancelled_PM, opponentName, myScore, oppScore, tournament.Name, playerRating)
       : string.Format(tr.Tournament_Score_Corrected_PM, opponentName, tournament.Name, myScore, oppScore, playerRating);
 
-    bgw.SafeRespondPersonalMessage(bgp, bgt, player.TelegramUserId.Value, text, ct);
+    _botClient.SafeRespondPersonalMessage(_logger, _dbService, player.TelegramUserId.Value, text, ct);
   }
 
   private async Task ConfirmMatchWithRatingAsync(TournamentMatchModel match, long? telegramChatId, CancellationToken ct)
@@ -415,15 +415,15 @@ public partial class TournamentService : ITournamentService
 
     try
     {
-      var hand1 = await bgt.GetOrCreatePlayerHandAsync(match.Participant1.PlayerId, match.Participant1.HandType, ct);
-      var hand2 = await bgt.GetOrCreatePlayerHandAsync(match.Participant2.PlayerId, match.Participant2.HandType, ct);
+      var hand1 = await _dbService.GetOrCreatePlayerHandAsync(match.Participant1.PlayerId, match.Participant1.HandType, ct);
+      var hand2 = await _dbService.GetOrCreatePlayerHandAsync(match.Participant2.PlayerId, match.Participant2.HandType, ct);
 
-      var game = await bgu.ConfirmTournamentMatchAsync(match, hand1, hand2, telegramChatId);
+      var game = await _ratingSystem.ConfirmTournamentMatchAsync(match, hand1, hand2, telegramChatId);
       match.GameId = game.Id;
     }
     catch (Exception ex)
     {
-      bgp.LogError(ex, "Failed to calculate rating for match {MatchId}", match.Id);
+      _logger.LogError(ex, "Failed to calculate rating for match {MatchId}", match.Id);
     }
   }
 }

@@ -31,7 +31,7 @@ public partial class TournamentService : ITournamentService
     {
         try
         {
-            var matches = await _tournaments.BuildSecondStageAsync(tournamentId, ct);
+            var matches = await _tournamentProvider.BuildSecondStageAsync(tournamentId, ct);
             // Listeners are notified only when the build actually created matches.
             if (matches.Count > 0)
             {
@@ -62,17 +62,17 @@ public partial class TournamentService : ITournamentService
             // Call only the next pair in order. Choosing "the first pending match on
             // any provided table" could otherwise preempt the queue with a later,
             // out-of-order encounter.
-            var match = await _tournaments.GetNextMatchToCallAsync(tournament.Id, ct);
+            var match = await _tournamentProvider.GetNextMatchToCallAsync(tournament.Id, ct);
             if (match == null)
             {
                 // Nothing to call: the queue is exhausted, or the next pair is still
                 // waiting on games before it. If something is still live, the organizer
                 // is told the table is free; only go silent when the whole round is finished.
-                var matches = await _tournaments.GetMatchesAsync(tournament.Id, ct);
+                var matches = await _tournamentProvider.GetMatchesAsync(tournament.Id, ct);
                 // These four statuses count as work still in play. The alert is sent only while
                 // any of them remains.
                 var hasLiveWork = matches.Any(m =>
-                    m.Status == TournamentMatchStatus.Pending
+                    m.Status == TournamentMatchStatus.Scheduled
                     || m.Status == TournamentMatchStatus.Called
                     || m.Status == TournamentMatchStatus.Active
                     || m.Status == TournamentMatchStatus.InProgress);
@@ -88,7 +88,7 @@ public partial class TournamentService : ITournamentService
             match.CalledAt = _timeProvider.GetUtcNow().UtcDateTime;
             match.Status = TournamentMatchStatus.Called;
             match.CallAttempts++;
-            await _tournaments.UpdateMatchAsync(match, ct);
+            await _tournamentProvider.UpdateMatchAsync(match, ct);
 
             // Players are messaged only after the call has been stored.
             NotifyMatchCalled(tournament, match);
@@ -114,10 +114,10 @@ public partial class TournamentService : ITournamentService
 
         // The stored reference is cleared only when removal succeeded, so a failed removal keeps
         // the ids for another attempt.
-        if (await _bot.TryRemoveMessage(_logger, tournament.AnnouncementChatId.Value,
+        if (await _botClient.TryRemoveMessage(_logger, tournament.AnnouncementChatId.Value,
                 tournament.AnnouncementMessageId.Value, ct))
         {
-            await _tournaments.SetAnnouncementAsync(tournament.Id, null, null, ct);
+            await _tournamentProvider.SetAnnouncementAsync(tournament.Id, null, null, ct);
         }
     }
 
@@ -139,7 +139,7 @@ public partial class TournamentService : ITournamentService
             var text = BuildAnnouncementText(tournament, culture, registrationOpen: false,
                 header: translation.Tournament_Announcement_Started);
 
-            await _bot.SafeEditMessageText(
+            await _botClient.SafeEditMessageText(
                 _logger,
                 tournament.AnnouncementChatId.Value,
                 tournament.AnnouncementMessageId.Value,
@@ -168,7 +168,7 @@ public partial class TournamentService : ITournamentService
             var text = string.Format(translation.Tournament_Announcement_Cancelled, tournament.Name) + "\n"
                 + BuildAnnouncementText(tournament, culture, registrationOpen: false);
 
-            await _bot.SafeEditMessageText(
+            await _botClient.SafeEditMessageText(
                 _logger,
                 tournament.AnnouncementChatId.Value,
                 tournament.AnnouncementMessageId.Value,
@@ -256,7 +256,7 @@ public partial class TournamentService : ITournamentService
         var translation = Helper.GetTranslation(culture);
         return new InlineKeyboardMarkup(new InlineKeyboardButton(translation.Tournament_Announcement_Button_Register)
         {
-            CallbackData = $"{nameof(TelegramCommands.TournamentRegister)}_{tournamentId}",
+            CallbackData = $"{ALDENO.Actions.Tournaments.TournamentRegisterAction.REGISTER}_{tournamentId}",
         });
     }
 
@@ -360,15 +360,15 @@ public partial class TournamentService : ITournamentService
     {
         try
         {
-            var deltas = new Dictionary<int, (int? RatingDelta, int FinalRank)>();
+            var deltas = new Dictionary<int, (int? FinishPlace, int RatingDelta)>();
             foreach (var participant in tournament.Participants.Where(p => p.RemovedAt == null))
             {
                 var place = standingsByPlayer.TryGetValue(participant.PlayerId, out var standing) ? standing.Place : 0;
                 // The map is keyed by the participant record Id, not the PlayerId used for the
                 // pushes above. The rating delta is still looked up by PlayerId.
-                deltas[participant.Id] = (NetRatingDelta(games, participant.PlayerId), place);
+                deltas[participant.Id] = (place == 0 ? null : place, NetRatingDelta(games, participant.PlayerId));
             }
-            await _tournaments.PersistFinalResultsAsync(tournament.Id, deltas, ct);
+            await _tournamentProvider.PersistFinalResultsAsync(tournament.Id, deltas, ct);
             // Listeners hear about the finish only after the snapshot has been stored.
             NotifyDataChanged(tournament.Id, TournamentChange.Finished);
         }
@@ -383,8 +383,8 @@ public partial class TournamentService : ITournamentService
     /// per-player push payload and as the persisted final rating delta.
     /// </summary>
     private static int NetRatingDelta(IEnumerable<GameModel> games, int playerId) =>
-        games.Sum(g => g.Player1.Id == playerId ? g.RatingDelta ?? 0
-            : g.Player2.Id == playerId ? g.RatingDelta2 ?? 0 : 0);
+        games.Sum(g => g.PlayerHand1?.PlayerId == playerId ? g.RatingDelta1
+            : g.PlayerHand2?.PlayerId == playerId ? g.RatingDelta2 : 0);
 
     /// <summary>
     /// Records a rated game for every completed bracket match that has both participants
@@ -398,7 +398,7 @@ public partial class TournamentService : ITournamentService
         {
             // Re-load the matches: the caller's copy may predate matches recorded
             // moments ago.
-            var freshMatches = await _tournaments.GetMatchesAsync(tournament.Id, ct);
+            var freshMatches = await _tournamentProvider.GetMatchesAsync(tournament.Id, ct);
             // The status filter admits both Completed and Walkover, but the IsWalkover flag then
             // drops matches won by withdrawal, so only matches actually played get a rated game.
             var pending = freshMatches
@@ -433,7 +433,7 @@ public partial class TournamentService : ITournamentService
                     // same match a second time. The link is stored before the game is added to the
                     // returned list.
                     match.GameId = game.Id;
-                    await _tournaments.UpdateMatchAsync(match, ct);
+                    await _tournamentProvider.UpdateMatchAsync(match, ct);
                     registered.Add(game);
                 }
                 catch (Exception ex)
@@ -514,7 +514,7 @@ public partial class TournamentService : ITournamentService
                     lines.Add($"{medal} {ranked.Place}. {ranked.PlayerName} ({ranked.Wins}-{ranked.Losses})");
                 }
             }
-            await _bot.SendMessage(
+            await _botClient.SendMessage(
                 tournament.Chat.TelegramChatId,
                 string.Join("\n", lines),
                 ParseMode.Html,
@@ -558,9 +558,9 @@ public partial class TournamentService : ITournamentService
             // 10 give messages of 10, 10 and 5 games.
             var slice = games.GetRange(offset, Math.Min(chunkSize, games.Count - offset));
             var message = _gameMessageGenerator.Confirmation(slice, chatLanguage, out var keyboard,
-                isPartial: chunk > 0);
+                noHeader: chunk > 0);
 
-            await _bot.SendMessage(
+            await _botClient.SendMessage(
                 tournament.Chat.TelegramChatId,
                 message,
                 ParseMode.Html,

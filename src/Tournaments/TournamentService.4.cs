@@ -9,7 +9,6 @@ using Telegram.Bot.Types.ReplyMarkups;
 using ALDENO.Configuration;
 using ALDENO.DataProviders.Abstractions;
 using ALDENO.DataProviders.Models;
-using ALDENO.DataProviders.Models.Comparers;
 using ALDENO.Extensions;
 using ALDENO.Helpers;
 using ALDENO.Notifications;
@@ -30,7 +29,7 @@ public partial class TournamentService : ITournamentService
     {
         try
         {
-            var tournament = await dbService.GetTournamentAsync(tournamentId, ct: ct);
+            var tournament = await _tournamentProvider.GetTournamentAsync(tournamentId, cancellationToken: ct);
             // A stored announcement message ID makes repeat calls a no-op, so the announcement is
             // posted once.
             if (tournament?.ChatId == null || tournament.AnnouncementMessageId != null)
@@ -47,7 +46,7 @@ public partial class TournamentService : ITournamentService
 
             try
             {
-                var message = await bot.SendMessage(
+                var message = await _botClient.SendMessage(
                     (ChatId)chat.TelegramChatId,
                     text,
                     parseMode: ParseMode.Html,
@@ -56,18 +55,18 @@ public partial class TournamentService : ITournamentService
                     messageThreadId: chat.DefaultTopicId,
                     cancellationToken: ct);
 
-                await dbService.SetAnnouncementAsync(tournament.Id, message.MessageId, chat.TelegramChatId, ct);
+                await _tournamentProvider.SetAnnouncementAsync(tournament.Id, message.MessageId, chat.TelegramChatId, ct);
             }
             catch (ApiRequestException ex) when (ex.IsChatNotFound())
             {
                 // Marks the chat inaccessible, so later calls stop at the IsInaccessible check.
-                await dbService.SetChatInaccessibleAsync(chat.TelegramChatId);
+                await _chatService.SetChatInaccessibleAsync(chat.TelegramChatId, true);
             }
         }
         catch (Exception e)
         {
             // Every failure is swallowed and logged; the caller never sees an exception.
-            logger.LogWarning(
+            _logger.LogWarning(
                 e,
                 "Failed to post registration announcement for tournament {TournamentId}",
                 tournamentId);
@@ -79,7 +78,7 @@ public partial class TournamentService : ITournamentService
     #region Creation/registration notifications
 
     /// <inheritdoc/>
-    public void FireTournamentRegistrationNotificationsAsync(
+    private void FireTournamentRegistrationNotificationsAsync(
         int tournamentId,
         int participantId,
         int playerId,
@@ -93,15 +92,15 @@ public partial class TournamentService : ITournamentService
             {
                 // Select is lazy. Task.WhenAll enumerates it, starting every downstream service's
                 // send together, and faults if any one of them fails.
-                var tasks = downstreamNotificationServices.Select(service =>
-                    kind == TournamentNotificationKind.Invitation
+                var tasks = _downstreamNotificationServices.Select(service =>
+                    kind == TournamentNotificationKind.Invited
                         ? service.NotifyTournamentInvitedAsync(tournamentId, participantId, playerId, CancellationToken.None)
                         : service.NotifyTournamentRegisteredAsync(tournamentId, participantId, playerId, CancellationToken.None));
                 await Task.WhenAll(tasks);
             }
             catch (Exception e)
             {
-                logger.LogError(
+                _logger.LogError(
                     e,
                     "Error sending tournament registration notifications (fire-and-forget)");
             }
@@ -113,24 +112,27 @@ public partial class TournamentService : ITournamentService
     #region Match management
 
     /// <inheritdoc/>
-    public async Task<(TournamentMatchModel? match, TournamentServiceError? error, byte? tableNumber)> CallMatchAsync(
+    public async Task<(TournamentMatchModel? match, TournamentServiceError? error, byte? replacedOnTable)> CallMatchAsync(
         int tournamentId,
         int matchId,
+        int requesterId,
         byte? tableNumber,
-        CancellationToken ct)
+        CancellationToken ct = default)
     {
-        var tournament = await dbService.GetTournamentAsync(tournamentId, ct: ct);
+        var tournament = await _tournamentProvider.GetTournamentAsync(tournamentId, cancellationToken: ct);
         if (tournament == null)
             return (null, TournamentServiceError.TournamentNotFound, null);
+        if (!CanManage(tournament, requesterId, isAdmin: false))
+            return (null, TournamentServiceError.Forbidden, null);
         if (tournament.Status != TournamentStatus.Active)
             return (null, TournamentServiceError.TournamentNotActive, null);
 
-        var match = await dbService.GetMatchAsync(matchId, ct);
+        var match = await _tournamentProvider.GetMatchAsync(matchId, ct);
         if (match == null || match.TournamentId != tournamentId)
             return (null, TournamentServiceError.MatchNotFound, null);
         // Called is accepted so that a called match can be called again. Each call increments
         // CallAttempts.
-        if (match.Status != TournamentMatchStatus.Pending && match.Status != TournamentMatchStatus.Called)
+        if (match.Status != TournamentMatchStatus.Scheduled && match.Status != TournamentMatchStatus.Called)
             return (null, TournamentServiceError.InvalidMatchStatus, null);
         if (match.Participant1Id == null || match.Participant2Id == null)
             return (null, TournamentServiceError.MatchNotReady, null);
@@ -144,7 +146,7 @@ public partial class TournamentService : ITournamentService
         if (!IsTableWithinCapacity(tournament, resolvedTable.Value))
             return (null, TournamentServiceError.TableNumberOutOfRange, null);
 
-        var matches = await dbService.GetMatchesAsync(tournamentId, ct);
+        var matches = await _tournamentProvider.GetMatchesAsync(tournamentId, ct);
         var otherMatches = matches
             .Where(m => m.Id != matchId)
             .ToList();
@@ -162,11 +164,11 @@ public partial class TournamentService : ITournamentService
         // The match is only changed after every check passes, so a rejected call leaves it
         // untouched.
         match.TableNumber = resolvedTable.Value;
-        match.CalledAt = clock.GetUtcNow().UtcDateTime;
+        match.CalledAt = _timeProvider.GetUtcNow().UtcDateTime;
         match.Status = TournamentMatchStatus.Called;
         match.CallAttempts++;
 
-        match = await dbService.UpdateMatchAsync(match, ct);
+        match = await _tournamentProvider.UpdateMatchAsync(match, ct);
         NotifyMatchCalled(tournament, match);
         return (match, null, null);
     }
@@ -190,7 +192,7 @@ public partial class TournamentService : ITournamentService
         var allHands = confirmedGames
             .Select(g => g.PlayerHand1)
             .Union(confirmedGames.Select(g => g.PlayerHand2))
-            .Distinct(new HandModelIdComparer())
+            .DistinctBy(h => h.Id)
             .ToList();
 
         foreach (var participant in tournament.Participants.Where(p => !p.RemovedAt.HasValue))
@@ -213,7 +215,7 @@ public partial class TournamentService : ITournamentService
             var translation = Helper.GetTranslation(culture);
 
             var resultLines = string.Concat(playerGames.Select(g =>
-                gameMessageGenerator.NewConfirmedGameShort(g, culture, allHands)));
+                _gameMessageGenerator.NewConfirmedGameShort(g, culture, allHands)));
 
             // Place is 0 when the player has no standings entry.
             var place = standingsByPlayer.TryGetValue(participant.PlayerId, out var standing) ? standing.Place : 0;
@@ -226,9 +228,9 @@ public partial class TournamentService : ITournamentService
                 resultLines);
 
             ALDENO.Extensions.BotClientExtensions.SafeRespondPersonalMessage(
-                bot,
-                logger,
-                dbService,
+                _botClient,
+                _logger,
+                _dbService,
                 hand.TelegramUserId.Value,
                 message,
                 ct);

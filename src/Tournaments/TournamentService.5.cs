@@ -7,7 +7,6 @@ using Telegram.Bot;
 using Telegram.Bot.Types.Enums;
 using Telegram.Bot.Types.ReplyMarkups;
 using ALDENO.DataProviders.Models;
-using ALDENO.DataProviders.Databases;
 using Microsoft.EntityFrameworkCore;
 using ALDENO.Types;
 using ALDENO.Services;
@@ -20,7 +19,7 @@ namespace ALDENO.Tournaments;
 
 public partial class TournamentService : ITournamentService
 {
-public async Task<(TournamentMatchModel? item, TournamentServiceError? error)> ConfirmMatchAsync(int tournamentId, int matchId, int playerId, bool isOrganizer, CancellationToken ct)
+public async Task<(TournamentMatchModel? match, TournamentServiceError? error)> ConfirmScoreAsync(int matchId, int tournamentId, int playerId, bool isOrganizer, CancellationToken ct = default)
 {
     var match = await _tournamentProvider.GetMatchAsync(matchId, ct);
     if (match == null || match.TournamentId != tournamentId)
@@ -37,6 +36,12 @@ public async Task<(TournamentMatchModel? item, TournamentServiceError? error)> C
     if (match.Participant1?.PlayerId != playerId && match.Participant2?.PlayerId != playerId && !isOrganizer)
     {
         return (null, TournamentServiceError.Forbidden);
+    }
+
+    // The player who submitted the score cannot confirm it; the opponent or an organizer does.
+    if (match.SubmittedById == playerId && !isOrganizer)
+    {
+        return (null, TournamentServiceError.CannotConfirmOwnScore);
     }
 
     var tournament = await _tournamentProvider.GetTournamentAsync(tournamentId, false, false, false, null, ct);
@@ -71,7 +76,7 @@ public async Task<(TournamentMatchModel? item, TournamentServiceError? error)> C
     return (match, default);
 }
 
-    private async Task<(TournamentMatchModel? item, ScoreEditImpact impact, TournamentServiceError? error)> ApplyMatchScoreAsync(TournamentModel tournament, TournamentMatchModel match, decimal score1, decimal score2, int requesterId, CancellationToken ct)
+    private async Task<(TournamentMatchModel? match, ScoreEditImpact impact, TournamentServiceError? error)> ReRateFinishedMatchAsync(TournamentModel tournament, TournamentMatchModel match, int requesterId, decimal score1, decimal score2, CancellationToken ct)
     {
         // Walkovers and matches missing a participant are never rated.
         if (match.IsWalkover || match.Participant1 == null || match.Participant2 == null)
@@ -82,8 +87,8 @@ public async Task<(TournamentMatchModel? item, TournamentServiceError? error)> C
         var now = _timeProvider.GetUtcNow().UtcDateTime;
         if (match.GameId == null)
         {
-            var hand1 = await _playerHandHelper.GetOrCreatePlayerHandAsync(match.Participant1.PlayerId, match.Participant1.HandType, ct);
-            var hand2 = await _playerHandHelper.GetOrCreatePlayerHandAsync(match.Participant2.PlayerId, match.Participant2.HandType, ct);
+            var hand1 = await _dbService.GetOrCreatePlayerHandAsync(match.Participant1.PlayerId, match.Participant1.HandType, ct);
+            var hand2 = await _dbService.GetOrCreatePlayerHandAsync(match.Participant2.PlayerId, match.Participant2.HandType, ct);
 
             match.Score1 = score1;
             match.Score2 = score2;
@@ -92,7 +97,7 @@ public async Task<(TournamentMatchModel? item, TournamentServiceError? error)> C
             match.ConfirmedById = requesterId;
             match.ConfirmDate = now;
 
-            var game = await _gameProvider.ConfirmTournamentMatchAsync(match, hand1, hand2, tournament.Chat?.TelegramChatId);
+            var game = await _ratingSystem.ConfirmTournamentMatchAsync(match, hand1, hand2, tournament.Chat?.TelegramChatId);
             match.GameId = game.Id;
             match = await _tournamentProvider.UpdateMatchAsync(match, ct);
             // Zeros stand for the old deltas because the match had no rated game before. For
@@ -105,7 +110,7 @@ public async Task<(TournamentMatchModel? item, TournamentServiceError? error)> C
             return (match, ScoreEditImpact.NoDownstreamEffect, default);
         }
 
-        var existingGame = await _gameQueryProvider.GetGameAsync(match.GameId.Value);
+        var existingGame = await _gameRepository.GetGameAsync(match.GameId.Value);
         if (existingGame == null)
         {
             return (null, ScoreEditImpact.NoDownstreamEffect, TournamentServiceError.MatchNotRated);
@@ -119,7 +124,7 @@ public async Task<(TournamentMatchModel? item, TournamentServiceError? error)> C
         GameModel rerateResult;
         try
         {
-            rerateResult = await _gameProvider.ReRateTournamentMatchAsync(match.GameId.Value, score1, score2);
+            rerateResult = await _ratingSystem.ReRateTournamentMatchAsync(match.GameId.Value, score1, score2);
         }
         catch (Exception ex) when (ex is GameDiscardedException or GameConfirmationException or GameNotFoundException)
         {
@@ -170,7 +175,7 @@ public async Task<(TournamentMatchModel? item, TournamentServiceError? error)> C
                 null,
                 Telegram.Bot.Types.LinkPreviewOptions.Disabled,
                 keyboard,
-                ct: ct);
+                cancellationToken: ct);
         }
         catch (Exception ex)
         {

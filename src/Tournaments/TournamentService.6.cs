@@ -1,16 +1,9 @@
 using System.Collections.Frozen;
 using System.Collections.Immutable;
-using ALDENO.ApiModels.Tournament;
-using ALDENO.Chats;
-using ALDENO.DataProviders.Interfaces;
 using ALDENO.DataProviders.Models;
-using ALDENO.Files;
-using ALDENO.Files.Images;
 using ALDENO.Extensions;
 using ALDENO.PushNotifications;
-using ALDENO.Tournaments.Types;
 using ALDENO.Types;
-using ALDENO.Tracking;
 
 namespace ALDENO.Tournaments;
 
@@ -22,20 +15,20 @@ public partial class TournamentService : ITournamentService
     private enum CoOrganizerNotificationKind { Assigned, Removed, RightChanged }
     private enum TournamentNotificationKind { Invited, Registered }
 
-    public async Task<(TournamentMatchModel? Match, TournamentServiceError? Error)> CallMatchAsync(
+    public async Task<(TournamentMatchModel? match, TournamentServiceError? error)> StartMatchAsync(
         int tournamentId,
         int matchId,
         int requesterId,
         bool isAdmin,
-        CancellationToken ct)
+        CancellationToken ct = default)
     {
-        var tournament = await dataProvider.GetTournamentAsync(tournamentId, cancellationToken: ct);
+        var tournament = await _tournamentProvider.GetTournamentAsync(tournamentId, cancellationToken: ct);
         if (tournament == null)
         {
             return (null, TournamentServiceError.TournamentNotFound);
         }
 
-        var match = await dataProvider.GetMatchAsync(matchId, ct);
+        var match = await _tournamentProvider.GetMatchAsync(matchId, ct);
         if (match == null || match.TournamentId != tournamentId)
         {
             return (null, TournamentServiceError.MatchNotFound);
@@ -56,29 +49,29 @@ public partial class TournamentService : ITournamentService
             return (null, TournamentServiceError.Forbidden);
         }
 
-        match.StartedAt = timeProvider.GetUtcNow().UtcDateTime;
+        match.StartedAt = _timeProvider.GetUtcNow().UtcDateTime;
         match.Status = TournamentMatchStatus.Active;
-        match = await dataProvider.UpdateMatchAsync(match, ct);
+        match = await _tournamentProvider.UpdateMatchAsync(match, ct);
         NotifyDataChanged(tournamentId, TournamentChange.MatchCall);
         return (match, null);
     }
 
-    public async Task<(TournamentMatchModel? Match, TournamentServiceError? Error)> SubmitMatchScoreAsync(
-        int tournamentId,
+    public async Task<(TournamentMatchModel? match, TournamentServiceError? error)> SubmitScoreAsync(
         int matchId,
+        int tournamentId,
         int playerId,
-        bool isOrganizer,
         decimal score1,
         decimal score2,
-        CancellationToken ct)
+        bool isOrganizer,
+        CancellationToken ct = default)
     {
-        var match = await dataProvider.GetMatchAsync(matchId, ct);
+        var match = await _tournamentProvider.GetMatchAsync(matchId, ct);
         if (match == null || match.TournamentId != tournamentId)
         {
             return (null, TournamentServiceError.MatchNotFound);
         }
 
-        var tournament = await dataProvider.GetTournamentAsync(tournamentId, cancellationToken: ct);
+        var tournament = await _tournamentProvider.GetTournamentAsync(tournamentId, cancellationToken: ct);
         if (tournament == null || tournament.Status != TournamentStatus.Active)
         {
             return (null, TournamentServiceError.TournamentNotActive);
@@ -123,7 +116,7 @@ public partial class TournamentService : ITournamentService
             return (null, TournamentServiceError.MatchScoreOutOfRange);
         }
 
-        var now = timeProvider.GetUtcNow().UtcDateTime;
+        var now = _timeProvider.GetUtcNow().UtcDateTime;
         match.Score1 = score1;
         match.Score2 = score2;
         match.SubmittedById = playerId;
@@ -142,9 +135,9 @@ public partial class TournamentService : ITournamentService
             {
                 await ConfirmMatchWithRatingAsync(match, tournament.Chat?.TelegramChatId, ct);
             }
-            await bracketService.AdvanceWinnerAsync(match, ct);
-            await bracketService.AdvanceLoserAsync(match, ct);
-            match = await dataProvider.UpdateMatchAsync(match, ct);
+            await _matchAdvancer.AdvanceWinnerAsync(match, ct);
+            await _matchAdvancer.AdvanceLoserAsync(match, ct);
+            match = await _tournamentProvider.UpdateMatchAsync(match, ct);
             // The second stage and the next match call run only after the completed match is
             // saved.
             await TryBuildSecondStageAsync(tournamentId, ct);
@@ -155,7 +148,7 @@ public partial class TournamentService : ITournamentService
             // Player scores stay InProgress with no confirmer. InProgress is accepted above, so a
             // later submission overwrites them until an organizer completes the match.
             match.Status = TournamentMatchStatus.InProgress;
-            match = await dataProvider.UpdateMatchAsync(match, ct);
+            match = await _tournamentProvider.UpdateMatchAsync(match, ct);
         }
 
         NotifyDataChanged(tournamentId, TournamentChange.Score);

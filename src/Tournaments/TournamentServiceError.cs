@@ -57,5 +57,7 @@ public enum TournamentServiceError
     CoOrganizerNotEligible,
     CoOrganizerNotFound,
     MatchNotRated,
-    EditWindowExpired
+    EditWindowExpired,
+    LadderGameNotPending,
+    CannotConfirmOwnScore
 }

@@ -3083,5 +3083,167 @@ namespace ALDENO.Translations {
                 return ResourceManager.GetString("Email TournamentRegistered Body", CultureInfo);
             }
         }
+
+        public string Chat_bot_linked {
+            get {
+                return ResourceManager.GetString("Chat bot linked", CultureInfo);
+            }
+        }
+
+        public string GuestLink_Deadline {
+            get {
+                return ResourceManager.GetString("GuestLink Deadline", CultureInfo);
+            }
+        }
+
+        public string GuestLink_Outcome_Transfer {
+            get {
+                return ResourceManager.GetString("GuestLink Outcome Transfer", CultureInfo);
+            }
+        }
+
+        public string GuestLink_Outcome_Append {
+            get {
+                return ResourceManager.GetString("GuestLink Outcome Append", CultureInfo);
+            }
+        }
+
+        public string GuestLink_Outcome_Replace {
+            get {
+                return ResourceManager.GetString("GuestLink Outcome Replace", CultureInfo);
+            }
+        }
+
+        public string Reminder_last_warning_AutoConfirm {
+            get {
+                return ResourceManager.GetString("Reminder last warning AutoConfirm", CultureInfo);
+            }
+        }
+
+        public string Tournament_Calendar_Basis_Calculated {
+            get {
+                return ResourceManager.GetString("Tournament Calendar Basis Calculated", CultureInfo);
+            }
+        }
+
+        public string Tournament_Calendar_Basis_MultiDay {
+            get {
+                return ResourceManager.GetString("Tournament Calendar Basis MultiDay", CultureInfo);
+            }
+        }
+
+        public string Tournament_Calendar_Basis_NoFormat {
+            get {
+                return ResourceManager.GetString("Tournament Calendar Basis NoFormat", CultureInfo);
+            }
+        }
+
+        public string Tournament_Calendar_Basis_NoLimit {
+            get {
+                return ResourceManager.GetString("Tournament Calendar Basis NoLimit", CultureInfo);
+            }
+        }
+
+        public string Tournament_Calendar_Description_End {
+            get {
+                return ResourceManager.GetString("Tournament Calendar Description End", CultureInfo);
+            }
+        }
+
+        public string Tournament_Calendar_Description_Fee {
+            get {
+                return ResourceManager.GetString("Tournament Calendar Description Fee", CultureInfo);
+            }
+        }
+
+        public string Tournament_Calendar_Description_Page {
+            get {
+                return ResourceManager.GetString("Tournament Calendar Description Page", CultureInfo);
+            }
+        }
+
+        public string Tournament_Ladder_AutoConfirm_1 {
+            get {
+                return ResourceManager.GetString("Tournament Ladder AutoConfirm 1", CultureInfo);
+            }
+        }
+
+        public string Tournament_Ladder_AutoConfirm_3 {
+            get {
+                return ResourceManager.GetString("Tournament Ladder AutoConfirm 3", CultureInfo);
+            }
+        }
+
+        public string Tournament_Ladder_AutoConfirm_Off {
+            get {
+                return ResourceManager.GetString("Tournament Ladder AutoConfirm Off", CultureInfo);
+            }
+        }
+
+        public string Tournament_Ladder_Card_Decided {
+            get {
+                return ResourceManager.GetString("Tournament Ladder Card Decided", CultureInfo);
+            }
+        }
+
+        public string Tournament_Ladder_Card_Failed {
+            get {
+                return ResourceManager.GetString("Tournament Ladder Card Failed", CultureInfo);
+            }
+        }
+
+        public string Tournament_Ladder_Card_Rejected {
+            get {
+                return ResourceManager.GetString("Tournament Ladder Card Rejected", CultureInfo);
+            }
+        }
+
+        public string Tournament_Ladder_RejectReason_Duplicate {
+            get {
+                return ResourceManager.GetString("Tournament Ladder RejectReason Duplicate", CultureInfo);
+            }
+        }
+
+        public string Tournament_Ladder_RejectReason_NotPlayed {
+            get {
+                return ResourceManager.GetString("Tournament Ladder RejectReason NotPlayed", CultureInfo);
+            }
+        }
+
+        public string Tournament_Ladder_RejectReason_WrongScore {
+            get {
+                return ResourceManager.GetString("Tournament Ladder RejectReason WrongScore", CultureInfo);
+            }
+        }
+
+        public string Tournament_Match_Confirm_Already {
+            get {
+                return ResourceManager.GetString("Tournament Match Confirm Already", CultureInfo);
+            }
+        }
+
+        public string Tournament_Match_Confirm_Failed {
+            get {
+                return ResourceManager.GetString("Tournament Match Confirm Failed", CultureInfo);
+            }
+        }
+
+        public string Tournament_Match_Confirm_Forbidden {
+            get {
+                return ResourceManager.GetString("Tournament Match Confirm Forbidden", CultureInfo);
+            }
+        }
+
+        public string Tournament_Match_Confirm_NotFound {
+            get {
+                return ResourceManager.GetString("Tournament Match Confirm NotFound", CultureInfo);
+            }
+        }
+
+        public string Tournament_Match_Confirm_Processing {
+            get {
+                return ResourceManager.GetString("Tournament Match Confirm Processing", CultureInfo);
+            }
+        }
     }
 }

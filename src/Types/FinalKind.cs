@@ -6,5 +6,6 @@ namespace ALDENO.Types;
 public enum FinalKind : byte
 {
     Bracket = 0,
-    RoundRobin = 1
+    RoundRobin = 1,
+    Chained = 2
 }

@@ -1,9 +1,10 @@
 namespace ALDENO.Types;
 
 /// <summary>
-/// Only one member, so any ImageType value other than Avatar is undefined.
+/// Kind of a stored player image: the Telegram avatar or an uploaded photo.
 /// </summary>
 public enum ImageType
 {
-    Avatar
+    Avatar,
+    Photo
 }

@@ -18,6 +18,7 @@ public enum GameRegistrationStatus
 public enum Role
 {
     Admin,
+    ChatModerator,
 }
 
 /// <summary>

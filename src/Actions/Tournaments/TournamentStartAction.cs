@@ -74,7 +74,7 @@ public class TournamentStartAction : ActionsBase, ITournamentStartAction
 		// A tournament with no type set is started with the enum's default value.
 		TournamentType bracketType = tournament.TournamentType.GetValueOrDefault();
 
-		var (startedTournament, error, matchesCreated, tablesCount) = await _tournamentService.StartTournamentAsync(
+		var (startedTournament, error, matchesCreated, groupCount) = await _tournamentService.StartTournamentAsync(
 			command.TournamentId!.Value,
 			player.Id,
 			command.TablesCount!.Value,
@@ -94,8 +94,7 @@ public class TournamentStartAction : ActionsBase, ITournamentStartAction
 		}
 		else
 		{
-			// The success text shows the requested table count, not the tablesCount value returned
-			// by the service.
+			// The success text shows the requested table count.
 			text = string.Format(Translation().Tournament_Start_Success, startedTournament.Name, command.TablesCount);
 		}
 

@@ -30,6 +30,15 @@ public abstract class AbstractCommand
     public abstract Task ExecuteAsync(CancellationToken cancellationToken);
 
     /// <summary>
+    /// Text for the answer to a callback whose command failed; null means there is no specific
+    /// message.
+    /// </summary>
+    internal virtual Task<string?> GetFailureAnswerAsync(CancellationToken cancellationToken)
+    {
+        return Task.FromResult<string?>(null);
+    }
+
+    /// <summary>
     /// Each context accessor throws when its With method was not called, so a command must only
     /// read what it was given.
     /// </summary>

@@ -201,7 +201,7 @@ public interface ITournamentRepository
     /// Persists the final results projection for the tournament's participants in one transaction.
     /// Unknown participants in the map are skipped.
     /// </summary>
-    Task PersistFinalResultsAsync(int tournamentId, IReadOnlyDictionary<int, (int? FinishPlace, int Ignored)>? resultsByParticipantId, CancellationToken cancellationToken = default);
+    Task PersistFinalResultsAsync(int tournamentId, IReadOnlyDictionary<int, (int? FinishPlace, int RatingDelta)>? resultsByParticipantId, CancellationToken cancellationToken = default);
 
     /// <summary>
     /// Stamps RatingDelta on participants of upcoming individual tournaments. Participants of any

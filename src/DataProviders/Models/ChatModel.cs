@@ -16,10 +16,10 @@ public class ChatModel
     public string LanguageCode { get; set; } = "en";
     public int TopLimit { get; set; } = 20;
     /// <summary>
-    /// The column accepts only these four names, so a new TopInterval member needs this type list
+    /// The column accepts only these names, so a new TopInterval member needs this type list
     /// extended too.
     /// </summary>
-    [Column(TypeName="enum('Full','Daily','Weekly','Monthly')")]
+    [Column(TypeName="enum('Full','Daily','Weekly','Monthly','Yearly')")]
     public TopInterval TopInterval { get; set; } = TopInterval.Monthly;
     public int? DefaultTopicId { get; set; }
     public string? Name { get; set; }

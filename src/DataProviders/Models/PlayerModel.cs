@@ -64,6 +64,16 @@ public class PlayerModel
     public HandSide? MainHand { get; set; }
     public int? RttfBornYear { get; set; }
 
+    public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
+    /// <summary>
+    /// Country code worked out from the player's locations, and when it was worked out.
+    /// </summary>
+    [MaxLength(2)]
+    public string? ComputedCountryCode { get; set; }
+    public DateTime? ComputedCountryAt { get; set; }
+    [JsonIgnore]
+    public Point? LastChatLocation { get; set; }
+
     /// <summary>
     /// Computed in memory, so LINQ queries sent to the database cannot filter on it.
     /// </summary>

@@ -167,6 +167,10 @@ namespace ALDENO.DataProviders.Models
         // ── Co-organizers ─────────────────────────────────────────────────────
         public List<TournamentCoOrganizerModel> CoOrganizers { get; set; } = new();
 
+        /// <summary>True for the organizer and for every co-organizer (loaded with the tournament).</summary>
+        public bool IsManagedBy(int playerId) =>
+            OrganizerId == playerId || CoOrganizers.Any(c => c.PlayerId == playerId);
+
         /// <summary>Distance in metres; not stored in DB.</summary>
         [NotMapped]
         public double? DistanceMeters { get; set; }

@@ -20,11 +20,11 @@ public interface IExternalProfileProvider
     /// <summary>
     /// Loads a profile by numeric id; on failure the error half of the tuple is set.
     /// </summary>
-    Task<(ExternalProfile?, LoadProfileError?)> TryLoadProfileAsync(int profileId, CancellationToken cancellationToken);
+    Task<(ExternalProfile?, LoadProfileError)> TryLoadProfileAsync(int profileId, CancellationToken cancellationToken);
     /// <summary>
     /// Loads a profile by a string link id.
     /// </summary>
-    Task<(ExternalProfile?, LoadProfileError?)> TryLoadProfileAsync(string linkId, CancellationToken cancellationToken);
+    Task<(ExternalProfile?, LoadProfileError)> TryLoadProfileAsync(string linkId, CancellationToken cancellationToken);
     /// <summary>
     /// Checks the player's link confirmation on the external site; returns null when not confirmed.
     /// </summary>

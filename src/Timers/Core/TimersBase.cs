@@ -16,16 +16,25 @@ public abstract class TimersBase : ITimers, IDisposable
     private readonly IServiceScopeFactory _serviceScopeFactory;
     private readonly ILogger _logger;
 
+    protected readonly TimeProvider _timeProvider;
+
     // interval in minutes
     public virtual int? IntervalInMinutes => 1;
+    public virtual TimeSpan? Interval => IntervalInMinutes.HasValue ? TimeSpan.FromMinutes(IntervalInMinutes.Value) : null;
     public virtual bool RunOnStart => false;
     public virtual bool RunOnSessionStart => false;
 
     protected TimersBase(IServiceScopeFactory serviceScopeFactory, ILogger logger)
+        : this(serviceScopeFactory, logger, TimeProvider.System)
     {
-        int? interval = IntervalInMinutes;
+    }
+
+    protected TimersBase(IServiceScopeFactory serviceScopeFactory, ILogger logger, TimeProvider timeProvider)
+    {
+        TimeSpan? interval = Interval;
         // A null interval creates no timer, so the instance runs only on start or reconnect.
-        _timer = interval.HasValue ? new PeriodicTimer(TimeSpan.FromMinutes(interval.Value)) : null;
+        _timer = interval.HasValue ? new PeriodicTimer(interval.Value, timeProvider) : null;
+        _timeProvider = timeProvider;
         _serviceScopeFactory = serviceScopeFactory;
         _logger = logger;
     }

@@ -1,0 +1,50 @@
+using System.Net;
+using System.Net.Sockets;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using ALDENO.DI;
+using Rttf;
+using Xunit;
+
+namespace ALDENO.Tests.Rttf;
+
+/// <summary>
+/// The RTTF stand-in hosted in-process, and the bot's parser services registered against it.
+/// </summary>
+public sealed class RttfSiteFixture : IAsyncLifetime
+{
+    private WebApplication _site = null!;
+
+    public string BaseAddress { get; private set; } = "";
+
+    public ServiceProvider Services { get; private set; } = null!;
+
+    public async Task InitializeAsync()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        BaseAddress = $"http://localhost:{((IPEndPoint)listener.LocalEndpoint).Port}/";
+        listener.Stop();
+        _site = await RttfSite.StartAsync(BaseAddress);
+
+        var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
+        {
+            ["RTTF:BaseAddress"] = BaseAddress,
+            ["RTTF:Login"] = "aldeno",
+            ["RTTF:Password"] = "stand-in",
+            ["RTTF:Timeout"] = "00:00:30",
+            ["RTTF:Proxy:Address"] = BaseAddress,
+        }).Build();
+        Services = new ServiceCollection().AddLogging().AddParsers(configuration).BuildServiceProvider();
+    }
+
+    public async Task DisposeAsync()
+    {
+        await Services.DisposeAsync();
+        await _site.DisposeAsync();
+    }
+}
+
+[CollectionDefinition("RTTF")]
+public class RttfCollection : ICollectionFixture<RttfSiteFixture>;
