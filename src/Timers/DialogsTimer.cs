@@ -36,7 +36,7 @@ public sealed class DialogsTimer(
             logger.LogInformation($"Removing old dialog {telegramIds} for player id {expiredDialog.PlayerId}.");
             // The chat message is deleted before the dialog is completed. If deletion throws, the
             // dialog stays expired and is tried again on the next run.
-            await dialogRepository.CompleteDialogAsync(telegramIds);
+            await dialogRepository.CompleteDialogAsync(telegramIds, expiredDialog.PlayerId);
         }
     }
 }

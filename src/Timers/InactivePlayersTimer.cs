@@ -45,7 +45,7 @@ public class InactivePlayersTimer(
             // Every notification service is told at once, and a failure in any of them ends the
             // loop for the remaining players.
             await Task.WhenAll(notificationServices.Select(
-               service => service.NotifyInactivePlayerAsync(hand, deactivationIntent: true, cancellationToken)
+               service => service.NotifyInactivePlayerAsync(hand, isWarning: false, cancellationToken)
             ));
         }
     }
@@ -62,7 +62,7 @@ public class InactivePlayersTimer(
         foreach (var hand in soonHandicapChangingPlayers)
         {
             await Task.WhenAll(notificationServices.Select(
-                service => service.NotifyInactivePlayerAsync(hand, deactivationIntent: false, cancellationToken)
+                service => service.NotifyInactivePlayerAsync(hand, isWarning: true, cancellationToken)
             ));
         }
     }

@@ -41,9 +41,9 @@ public static class TournamentScheduleOrder
     }
 
     private static bool IsFinishedStatus(TournamentMatchStatus status) =>
-        status == TournamentMatchStatus.Played
-        || status == TournamentMatchStatus.Forfeited
-        || status == TournamentMatchStatus.DroppedOut;
+        status == TournamentMatchStatus.Completed
+        || status == TournamentMatchStatus.Walkover
+        || status == TournamentMatchStatus.Cancelled;
 
     private static int ScheduleStatusRank(TournamentMatchStatus status) =>
         status switch

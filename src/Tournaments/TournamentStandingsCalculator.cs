@@ -48,9 +48,9 @@ public class TournamentStandingsCalculator
             core = CalculateSingleElimination(tournament);
             overallStage = TournamentStage.Bracket;
         }
-        else if (tournament.TournamentType == TournamentType.DoubleElimination
-            || tournament.TournamentType == TournamentType.TargettedDoubleElimination
-            || tournament.TournamentType == TournamentType.GroupsDoubleElimination)
+        else if (tournament.TournamentType == TournamentType.ConsolationShort
+            || tournament.TournamentType == TournamentType.ConsolationLong
+            || tournament.TournamentType == TournamentType.ConsolationMixed)
         {
             core = CalculateConsolation(tournament);
             overallStage = TournamentStage.Bracket;

@@ -16,8 +16,10 @@
 //   GET  /test/chats/{chatId}/messages[?all=true]  what the bot sent in the chat, in order ("deleted": true
 //                        on deleted ones; all=true adds the users' messages)
 //   GET  /test/queries/{id}  the answer to a callback or inline query
-// Each POST that makes an update answers with that update. Group chats and users come into being when
-// first named; the bot is a member of every group unless it left or was made something else.
+// Each POST answers with the update it queued (or {"ok":true} when it queued none). Users and chats come
+// into being when first named; the bot is a member of every group unless it left or was made something
+// else, and may write to a user only after the user wrote to it in private. The bot's id is taken from the
+// token of its requests: before the bot's first request, paths that name the bot need one (e.g. getMe).
 using System.Text;
 using System.Text.Encodings.Web;
 using System.Text.Json;
@@ -44,6 +46,9 @@ public static class TelegramBotApiServer
         {
             builder.WebHost.UseUrls("http://127.0.0.1:8081");
         }
+
+        // The bot polls getUpdates in a loop; a line per request would drown the log.
+        builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
 
         WebApplication app = builder.Build();
         BotApiState state = new(app.Configuration["bot-username"] ?? "tt_rating_dev_bot");
@@ -233,7 +238,7 @@ public sealed class BotApiState(string botUsername)
             BotId = botId;
             return method switch
             {
-                "getme" => BotUser(),
+                "getme" => BotUser(getMe: true),
                 "sendmessage" => SendMessage(p),
                 "sendphoto" => SendPhoto(p, files),
                 "sendlocation" => SendBotMessage(TargetChat(p), p, new JsonObject
@@ -1001,16 +1006,24 @@ public sealed class BotApiState(string botUsername)
         ? BotUser()
         : (JsonObject?)_users.GetValueOrDefault(id)?.DeepClone() ?? throw new ApiException(400, "Bad Request: user not found");
 
-    private JsonObject BotUser() => new()
+    private JsonObject BotUser(bool getMe = false)
     {
-        ["id"] = BotId,
-        ["is_bot"] = true,
-        ["first_name"] = Setting("name", new JsonObject()) ?? botUsername,
-        ["username"] = botUsername,
-        ["can_join_groups"] = true,
-        ["can_read_all_group_messages"] = false,
-        ["supports_inline_queries"] = true,
-    };
+        JsonObject bot = new()
+        {
+            ["id"] = BotId,
+            ["is_bot"] = true,
+            ["first_name"] = Setting("name", new JsonObject()) ?? botUsername,
+            ["username"] = botUsername,
+        };
+        if (getMe)
+        {
+            bot["can_join_groups"] = true;
+            bot["can_read_all_group_messages"] = false;
+            bot["supports_inline_queries"] = true;
+        }
+
+        return bot;
+    }
 
     private JsonNode MemberJson(long userId, JsonObject member)
     {

@@ -41,11 +41,11 @@ public class SchemaBracketScheduler : ITournamentScheduler
 
         // All — утешительный каскад без сцепки ступеней
         if (_schema.Placement == PlacementMode.All)
-            return new ConsolationScheduler(placementCap: 0, _groupOf).GenerateMatches(participants);
+            return new ConsolationScheduler(longRounds: 0, _groupOf).GenerateMatches(participants);
 
         // AllConnected — каскад полностью, без ограничения на место
         if (_schema.Placement == PlacementMode.AllConnected)
-            return new ConsolationScheduler(placementCap: int.MaxValue, _groupOf).GenerateMatches(participants);
+            return new ConsolationScheduler(longRounds: int.MaxValue, _groupOf).GenerateMatches(participants);
 
         // Кубок поверх групп — с разведением групп, иначе обычный сид схемы
         var bracket = _groupOf is not null
