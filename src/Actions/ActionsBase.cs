@@ -188,7 +188,7 @@ public abstract class ActionsBase : IAldenoAction, IAsyncDisposable
                 : FirstGameModel.PlayerHand2;
 
             var text = messageGenerator.Confirmation(cardGames, chatLanguage, out var keyboard,
-                person: playerHand);
+                recipient: playerHand);
 
             // A finished card is sent again instead of edited, so the player sees it as a new
             // message.

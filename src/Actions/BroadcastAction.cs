@@ -14,6 +14,7 @@ using Telegram.Bot.Types.ReplyMarkups;
 
 using ALDENO.Commands.Abstractions;
 using ALDENO.Commands.Models;
+using ALDENO.Core;
 using ALDENO.DataProviders.Abstractions;
 using ALDENO.DataProviders.Models;
 using ALDENO.Dialogs;
@@ -28,9 +29,11 @@ namespace ALDENO.Actions
 {
     public class BroadcastAction(
         ILogger<BroadcastAction> _logger,
+        IDbService database,
+        BotSettings botSettings,
         ITelegramBotClient _botClient,
         IChatService _chatService,
-        Dialog _dialog) : ActionsBase
+        Dialog _dialog) : ActionsBase(_logger, database, botSettings)
     {
         public const string BROADCAST_CONFIRMED = "BroadcastConfirmed";
         public const string CHANGE_LANGUAGE = "ChangeLanguage";
@@ -63,11 +66,11 @@ namespace ALDENO.Actions
                 cancellationToken);
 
             await _dialog.UpdateAsync(
-                telegramIds: new TelegramIds(
+                confirmationIds: new TelegramIds(
                     player.TelegramUserId!.Value,
                     message.Id,
                     null),
-                dialogRespondId: askForMessageMessage.Id,
+                messageId: askForMessageMessage.Id,
                 command: command,
                 playerId: player.Id);
         }
@@ -88,7 +91,7 @@ namespace ALDENO.Actions
             // keyboard stays in the chat.
             if (command.DialogRespondId is not null)
             {
-                TelegramIds telegramIds = message.GetTelegramIds(showDebugInfo: false);
+                TelegramIds telegramIds = message.GetTelegramIds();
                 telegramIds.MessageId = command.DialogRespondId;
 
                 AddDeferred(_botClient.TryRemoveMessage(_logger, telegramIds, cancellationToken));
@@ -107,11 +110,11 @@ namespace ALDENO.Actions
                     cancellationToken);
 
                 await _dialog.UpdateAsync(
-                    telegramIds: new TelegramIds(
+                    confirmationIds: new TelegramIds(
                         from!.Id,
-                        userMessageId: command.DialogRespondId,
+                        messageId: command.DialogRespondId,
                         null),
-                    dialogRespondId: askForConfirmationMessage.Id,
+                    messageId: askForConfirmationMessage.Id,
                     command: command,
                     playerId: player.Id);
             }
@@ -123,7 +126,6 @@ namespace ALDENO.Actions
         {
             InlineKeyboardMarkup inlineKeyboardMarkup = await GenerateLanguagesKeyboardAsync(command.LanguageCode, translation);
             InlineKeyboardMarkup actionsKeyboard = new(
-            [
                 new InlineKeyboardButton(translation.ButtonYes)
                 {
                     CallbackData = BROADCAST_CONFIRMED,
@@ -131,8 +133,7 @@ namespace ALDENO.Actions
                 new InlineKeyboardButton(translation.ButtonNo)
                 {
                     CallbackData = BROADCAST_DISCARDED,
-                },
-            ]);
+                });
 
             // Language rows come first and the Yes and No row is appended last, so the actions
             // stay at the bottom of the keyboard.
@@ -218,7 +219,7 @@ namespace ALDENO.Actions
             long fromId = callbackQuery.From.Id;
             Message? message = callbackQuery.Message;
 
-            TelegramIds telegramIds = message.GetTelegramIds(showDebugInfo: false);
+            TelegramIds telegramIds = message.GetTelegramIds();
 
             AbstractCommandModel? commandStd = await _dialog.LoadCommandAsync(telegramIds, player.Id);
             BroadcastCommandData? command = (BroadcastCommandData?)commandStd;
@@ -264,7 +265,7 @@ namespace ALDENO.Actions
             // find no dialog and stop early.
             await _dialog.CompleteAsync(
                 telegramIds,
-                dialogRespondId: message.Id,
+                messageId: message.Id,
                 command: command,
                 playerId: player.Id);
 
@@ -313,14 +314,19 @@ namespace ALDENO.Actions
             PlayerModel player,
             CancellationToken cancellationToken)
         {
-            // Callback data that does not parse as a language throws, so the "All" link with its
-            // empty suffix fails to parse here.
-            if (!Helper.TryParseCallbackLink<LanguageCode>(callbackQuery.Data!, CHANGE_LANGUAGE, out LanguageCode languageCode))
+            // Callback data that does not parse as a language throws; the "All" link with its
+            // empty suffix stands for no language.
+            LanguageCode? languageCode = null;
+            if (callbackQuery.Data != GetChangeLanguageLink())
             {
-                throw new ArgumentException($"Unable to parse callback data: {callbackQuery.Data}", nameof(callbackQuery));
+                if (!Helper.TryParseCallbackLink<LanguageCode>(callbackQuery.Data!, CHANGE_LANGUAGE, out LanguageCode code))
+                {
+                    throw new ArgumentException($"Unable to parse callback data: {callbackQuery.Data}", nameof(callbackQuery));
+                }
+                languageCode = code;
             }
 
-            TelegramIds telegramIds = callbackQuery.Message.GetTelegramIds(showDebugInfo: false);
+            TelegramIds telegramIds = callbackQuery.Message.GetTelegramIds();
             AbstractCommandModel? abstractCommand = await _dialog.LoadCommandAsync(telegramIds, player.Id);
             BroadcastCommandData? command = (BroadcastCommandData?)abstractCommand;
             if (command is null)
@@ -346,11 +352,11 @@ namespace ALDENO.Actions
             if (message is not null)
             {
                 await _dialog.UpdateAsync(
-                    telegramIds: new TelegramIds(
+                    confirmationIds: new TelegramIds(
                         callbackQuery.From.Id,
                         command.DialogRespondId,
                         null),
-                    dialogRespondId: message.Id,
+                    messageId: message.Id,
                     command: command,
                     playerId: player.Id);
             }
@@ -362,7 +368,7 @@ namespace ALDENO.Actions
         {
             long fromId = callbackQuery.From.Id;
             Message? message = callbackQuery.Message;
-            TelegramIds telegramIds = message.GetTelegramIds(showDebugInfo: false);
+            TelegramIds telegramIds = message.GetTelegramIds();
 
             AbstractCommandModel? commandStd = await _dialog.LoadCommandAsync(telegramIds, player.Id);
             BroadcastCommandData? command = (BroadcastCommandData?)commandStd;

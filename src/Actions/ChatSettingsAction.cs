@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Microsoft.Extensions.Logging;
 using NetTopologySuite.Geometries;
 using Telegram.Bot;
@@ -6,6 +7,7 @@ using Telegram.Bot.Types;
 using Telegram.Bot.Types.Enums;
 using Telegram.Bot.Types.ReplyMarkups;
 using ALDENO.Commands.Models;
+using ALDENO.Core;
 using ALDENO.DataProviders.Abstractions;
 using ALDENO.DataProviders.Models;
 using ALDENO.Dialogs;
@@ -274,7 +276,7 @@ namespace ALDENO.Actions
         public async Task ShowChatListAsync(PlayerModel admin, CancellationToken cancellationToken)
         {
             var translation = Translation();
-            var chats = await _chatService.GetAllowedChatsAsync(false, playerId: admin.Id);
+            var chats = await _chatService.GetAllowedChatsAsync(false, adminId: admin.Id);
             if (chats.Count <= 0)
             {
                 var text = string.Format(translation.Settings_chats, translation.Settings_not_allowed);
@@ -310,7 +312,7 @@ namespace ALDENO.Actions
 
         public async Task ShowInaccessibleChatsAsync(CallbackQuery callbackQuery, PlayerModel admin, CancellationToken cancellationToken)
         {
-            var chats = await _chatService.GetAllowedChatsAsync(false, playerId: admin.Id);
+            var chats = await _chatService.GetAllowedChatsAsync(false, adminId: admin.Id);
             var inaccessible = chats.Where(c => c.IsInaccessible).ToList();
             // When the section is empty, the handler returns to the main list. This also protects
             // GenerateInaccessibleChatsKeyboard, which reads inaccessible[0].
@@ -410,7 +412,7 @@ namespace ALDENO.Actions
             }
             catch (ApiRequestException ex) when (ex.IsChatNotFound())
             {
-                await _chatService.SetChatInaccessibleAsync(telegramChatId, inaccessible: true);
+                await _chatService.SetChatInaccessibleAsync(telegramChatId, isInaccessible: true);
                 return false;
             }
         }
@@ -782,7 +784,7 @@ namespace ALDENO.Actions
             // internal chat id among the chats allowed for this admin.
             if (!chatId.HasValue || admin is null)
                 return null;
-            var chat = (await _chatService.GetAllowedChatsAsync(false, playerId: admin.Id)).FirstOrDefault(s => s.Id == chatId);
+            var chat = (await _chatService.GetAllowedChatsAsync(false, adminId: admin.Id)).FirstOrDefault(s => s.Id == chatId);
             return chat;
         }
 
@@ -821,7 +823,7 @@ namespace ALDENO.Actions
             }
             catch (ApiRequestException ex) when (ex.IsChatNotFound())
             {
-                await _chatService.SetChatInaccessibleAsync(chat.TelegramChatId, inaccessible: true);
+                await _chatService.SetChatInaccessibleAsync(chat.TelegramChatId, isInaccessible: true);
                 throw new ChatNotFoundException(chat.TelegramChatId);
             }
 
@@ -1064,6 +1066,84 @@ namespace ALDENO.Actions
             return 2 * earthRadiusMeters * Math.Atan2(Math.Sqrt(h), Math.Sqrt(1 - h));
         }
 
+        /// <summary>
+        /// Asks the admin in private for a link to a message in the topic the bot should post to;
+        /// the reply is handled by UpdateChatTopicAsync.
+        /// </summary>
+        public async Task AskChatTopicLinkAsync(CallbackQuery callbackQuery, PlayerModel admin, CancellationToken cancellationToken)
+        {
+            var chatId = ParseChatId(callbackQuery, ASK_TOPIC_LINK);
+            AddDeferred(_botClient.SafeAnswerCallbackQuery(_logger, callbackQuery.Id, cancellationToken: cancellationToken));
+            await AskChatTopicLinkAsync(admin, chatId, cancellationToken);
+        }
+
+        private async Task AskChatTopicLinkAsync(PlayerModel admin, int chatId, CancellationToken cancellationToken)
+        {
+            var translation = Translation();
+            var chat = await GetSettingsAsync(admin, chatId);
+            if (chat is null)
+            {
+                await _botClient.SafeRespondPersonalMessage(_logger, _database, admin.TelegramUserId!.Value, translation.Settings_not_allowed_for_chat, cancellationToken);
+                return;
+            }
+
+            // The private-chat prompt id becomes the dialog key for the reply.
+            var text = string.Format(translation.Settings_Topic_ask_message, chat.Name) + translation.Dialog_cancel_advice;
+            var prompt = await _botClient.SendMessage(admin.TelegramUserId!, text, ParseMode.Html,
+                replyMarkup: new ForceReplyMarkup(), cancellationToken: cancellationToken);
+            var model = new TopicCommandData { ChatId = chat.Id, Command = ASK_TOPIC_LINK, DialogRespondId = prompt.Id, InitiatorId = admin.TelegramUserId!.Value };
+            await _dialog.UpdateAsync(prompt.GetTelegramIds(), prompt.Id, model, admin.Id);
+        }
+
+        /// <summary>
+        /// Takes the topic from a message link such as https://t.me/c/1234567890/55/321 (topic 55)
+        /// and makes it the chat's default topic. A reply with no usable link, or with a link into
+        /// another chat, gets the prompt again.
+        /// </summary>
+        public async Task UpdateChatTopicAsync(Message message, PlayerModel admin, TopicCommandData model, CancellationToken cancellationToken)
+        {
+            if (!model.IsFull())
+                throw new ArgumentException("Unexpected TopicCommandData.", nameof(model));
+
+            var translation = Translation();
+            var chat = await GetSettingsAsync(admin, model.ChatId);
+            if (chat is null)
+            {
+                await _botClient.SafeRespondPersonalMessage(_logger, _database, admin.TelegramUserId!.Value, translation.Settings_not_allowed_for_chat, cancellationToken);
+                return;
+            }
+
+            var link = TopicLink.Match(message.Text ?? string.Empty);
+            if (!link.Success || link.Groups["chat"].Success && $"-100{link.Groups["chat"].Value}" != chat.TelegramChatId.ToString())
+            {
+                await AskChatTopicLinkAsync(admin, chat.Id, cancellationToken);
+                return;
+            }
+
+            chat = await _chatService.UpdateChatDefaultTopicAsync(chat.Id, int.Parse(link.Groups["topic"].Value), cancellationToken);
+            var reply = await _botClient.SendMessage(message.Chat.Id, translation.Settings_Topic_was_set, cancellationToken: cancellationToken);
+            await _dialog.CompleteAsync(message.ReplyToMessage is null ? message.GetTelegramIds() : message.ReplyToMessage.GetTelegramIds(), reply.Id, model, admin.Id);
+            await ShowChatSettingsInternalAsync(admin, chat, translation, cancellationToken);
+        }
+
+        /// <summary>
+        /// Clears the chat's default topic, so the bot posts to the general topic until one is
+        /// chosen again.
+        /// </summary>
+        public async Task ResetChatTopicAsync(CallbackQuery callbackQuery, PlayerModel admin, CancellationToken cancellationToken)
+        {
+            var translation = Translation();
+            var chat = await GetSettingsAsync(admin, ParseChatId(callbackQuery, RESET_TOPIC));
+            if (chat is null)
+            {
+                await _botClient.SafeRespondPersonalMessage(_logger, _database, admin.TelegramUserId!.Value, translation.Settings_not_allowed_for_chat, cancellationToken);
+                return;
+            }
+
+            chat = await _chatService.UpdateChatDefaultTopicAsync(chat.Id, null, cancellationToken);
+            await ShowChatSettingsInternalAsync(callbackQuery, chat, translation, cancellationToken);
+        }
+
         public async Task ShowChatLocationAsync(Message message, PlayerModel player, StartCommandData model, CancellationToken cancellationToken)
         {
             ArgumentNullException.ThrowIfNull(player.TelegramUserId, nameof(player.TelegramUserId));
@@ -1124,6 +1204,8 @@ namespace ALDENO.Actions
         public const string ASK_LOCATION = "AskLocation";
         public const string CONFIRM_LOCATION = "ConfirmLocation";
         public const string CANCEL_LOCATION = "CancelLocation";
+        public const string ASK_TOPIC_LINK = "AskTopicLink";
+        public const string RESET_TOPIC = "ResetTopic";
 
         public const string EDIT_CHAT_ADMINS = "EditChatAdmins";
         public const string ADD_CHAT_ADMIN = "AddChatAdmin";
@@ -1143,11 +1225,32 @@ namespace ALDENO.Actions
         Dialog _dialog;
         readonly int[] _preselectedTopLimits;
 
+        public ChatSettingsAction(ILogger<ChatSettingsAction> logger, IDbService database, BotSettings botSettings,
+            ITelegramBotClient botClient, IPlayerService playerService, IChatService chatService,
+            IGeocoding geocoding, Dialog dialog)
+            : base(logger, database, botSettings)
+        {
+            _logger = logger;
+            _botClient = botClient;
+            _playerService = playerService;
+            _chatService = chatService;
+            _geocoding = geocoding;
+            _dialog = dialog;
+            // Two buttons to a row; 20 is the default size of a chat's top.
+            _preselectedTopLimits = [10, 20, 30, 50];
+        }
+
         /// <summary>
         /// Threshold past which a chat-location edit triggers an explicit shift-confirmation prompt
         /// instead of being applied silently.
         /// </summary>
         private const int LocationShiftWarningThresholdMeters = 20000;
+
+        /// <summary>
+        /// A message link in a forum topic: t.me/c/{chat}/{topic}[/{message}] for private chats,
+        /// t.me/{username}/{topic}/{message} for public ones.
+        /// </summary>
+        private static readonly Regex TopicLink = new(@"t\.me/(?:c/(?<chat>\d+)/(?<topic>\d+)|\w+/(?<topic>\d+)/\d+)");
 
         /// <summary>
         /// Callback data is "{prefix}_{chatId}", optionally followed by "_{param}". ParseChatId and

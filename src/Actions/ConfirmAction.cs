@@ -10,6 +10,7 @@ using Telegram.Bot.Types;
 using Telegram.Bot.Types.ReplyMarkups;
 using ALDENO.Actions.Abstractions;
 using ALDENO.Configuration;
+using ALDENO.Core;
 using ALDENO.DataProviders.Abstractions;
 using ALDENO.DataProviders.Models;
 using ALDENO.DataProviders.Models.Comparers;
@@ -36,8 +37,10 @@ public class ConfirmAction(ILogger<ConfirmAction> logger,
         GameMessageGenerator gameMessageGenerator,
         IRatingCalculator ratingCalculator,
         IDiscardAction discardAction,
-        IFcmNotificationService fcmNotificationService)
-    : ActionsBase(botClient, logger), IConfirmAction
+        IFcmNotificationService fcmNotificationService,
+        IDbService database,
+        BotSettings botSettings)
+    : ActionsBase(logger, database, botSettings), IConfirmAction
 {
     /// <summary>
     /// These values are compared verbatim with CallbackQuery.Data. Changing one changes which
@@ -109,7 +112,7 @@ public class ConfirmAction(ILogger<ConfirmAction> logger,
                     if (e is GameExpiredException)
                     {
                         AddDeferred(botClient.SafeAnswerCallbackQuery(logger, callbackQuery.Id, Translation().Confirmation_expired, true, nameof(ConfirmGameAsync), cancellationToken: cancellationToken));
-                        var expiredText = gameMessageGenerator.ConfirmationExpired(game, game.GetCultureInfo(chatLanguage: chatLanguage));
+                        var expiredText = gameMessageGenerator.ConfirmationExpired(game, game.GetCultureInfo(chatLanguage));
                         AddDeferred(botClient.SafeEditMessageText(logger, ids.ChatId, ids.MessageId!.Value, expiredText, parseMode: Telegram.Bot.Types.Enums.ParseMode.Html, linkPreviewOptions: LinkPreviewOptions.Disabled, cancellationToken: cancellationToken));
                         foreach (var h in new[] { game.PlayerHand1, game.PlayerHand2 })
                         {
@@ -123,8 +126,8 @@ public class ConfirmAction(ILogger<ConfirmAction> logger,
                     // For other failures, the opponent of the presser is told, in the opponent's
                     // own culture, that the match was not confirmed.
                     var cultureInfo = fromId == game.PlayerHand1.TelegramUserId
-                        ? game.PlayerHand2.GetCultureInfo(chatLanguage: chatLanguage)
-                        : game.PlayerHand1.GetCultureInfo(chatLanguage: chatLanguage);
+                        ? game.PlayerHand2.GetCultureInfo(chatLanguage)
+                        : game.PlayerHand1.GetCultureInfo(chatLanguage);
                     AddDeferred(SafeRespondPersonalMessage(botClient, fromId == game.PlayerHand1.TelegramUserId ? game.PlayerHand2 : game.PlayerHand1,
                         Translation(cultureInfo).Confirmation_Match_not_confirmed, cancellationToken));
                 }
@@ -168,8 +171,8 @@ public class ConfirmAction(ILogger<ConfirmAction> logger,
         // Takes the player id of the confirmer, not the Telegram id. GameExpiredException from
         // this call reaches the caller.
         var confirmedGame = await ratingCalculator.ConfirmGameAndUpdateRatingAsync(game.Id, confirmer.Id);
-        var translation1 = Translation(confirmedGame.PlayerHand1.GetCultureInfo(chatLanguage: chatLanguage));
-        var translation2 = Translation(confirmedGame.PlayerHand2.GetCultureInfo(chatLanguage: chatLanguage));
+        var translation1 = Translation(confirmedGame.PlayerHand1.GetCultureInfo(chatLanguage));
+        var translation2 = Translation(confirmedGame.PlayerHand2.GetCultureInfo(chatLanguage));
         // When this is false, only one side has confirmed so far. In that case the opponent is
         // notified and the cards keep their buttons.
         if (confirmedGame.IsConfirmed())
@@ -237,8 +240,8 @@ public class ConfirmAction(ILogger<ConfirmAction> logger,
             // other player still gets confirmation buttons. A Telegram user id is required because
             // it is the private chat id.
             var text = game.IsConfirmed1
-                ? gameMessageGenerator.ConfirmationDiscard(game, game.PlayerHand1.GetCultureInfo(chatLanguage: chatLanguage), chatLanguage, out var keyboard)
-                : gameMessageGenerator.Confirmation(game, game.PlayerHand1.GetCultureInfo(chatLanguage: chatLanguage), chatLanguage, out keyboard, game.PlayerHand1);
+                ? gameMessageGenerator.ConfirmationDiscard(game, game.PlayerHand1.GetCultureInfo(chatLanguage), chatLanguage, out var keyboard)
+                : gameMessageGenerator.Confirmation(game, game.PlayerHand1.GetCultureInfo(chatLanguage), chatLanguage, out keyboard, game.PlayerHand1);
             AddDeferred(botClient.SafeEditMessageText(logger, game.PlayerHand1.TelegramUserId.Value, game.Player1MessageId.Value,
                 text, parseMode: Telegram.Bot.Types.Enums.ParseMode.Html, linkPreviewOptions: LinkPreviewOptions.Disabled, replyMarkup: keyboard, cancellationToken: cancellationToken));
         }
@@ -246,8 +249,8 @@ public class ConfirmAction(ILogger<ConfirmAction> logger,
         if (game.Player2MessageId.HasValue && game.PlayerHand2.TelegramUserId.HasValue)
         {
             var text = game.IsConfirmed2
-                ? gameMessageGenerator.ConfirmationDiscard(game, game.PlayerHand2.GetCultureInfo(chatLanguage: chatLanguage), chatLanguage, out var keyboard)
-                : gameMessageGenerator.Confirmation(game, game.PlayerHand2.GetCultureInfo(chatLanguage: chatLanguage), chatLanguage, out keyboard, game.PlayerHand2);
+                ? gameMessageGenerator.ConfirmationDiscard(game, game.PlayerHand2.GetCultureInfo(chatLanguage), chatLanguage, out var keyboard)
+                : gameMessageGenerator.Confirmation(game, game.PlayerHand2.GetCultureInfo(chatLanguage), chatLanguage, out keyboard, game.PlayerHand2);
             AddDeferred(botClient.SafeEditMessageText(logger, game.PlayerHand2.TelegramUserId.Value, game.Player2MessageId.Value,
                 text, parseMode: Telegram.Bot.Types.Enums.ParseMode.Html, linkPreviewOptions: LinkPreviewOptions.Disabled, replyMarkup: keyboard, cancellationToken: cancellationToken));
         }
@@ -262,7 +265,7 @@ public class ConfirmAction(ILogger<ConfirmAction> logger,
             if (!game.TelegramMessageId.HasValue)
             {
                 // batch message has not been published
-                var newConfirmedText = gameMessageGenerator.NewConfirmedGame(game, game.GetCultureInfo(chatLanguage: chatLanguage));
+                var newConfirmedText = gameMessageGenerator.NewConfirmedGame(game, game.GetCultureInfo(chatLanguage));
                 try
                 {
                     var botMessage = await botClient.RespondInChat(game.Chat.TelegramChatId, game.TelegramTopicId, newConfirmedText, cancellationToken: cancellationToken);
@@ -292,7 +295,7 @@ public class ConfirmAction(ILogger<ConfirmAction> logger,
                 }
                 else
                 {
-                    groupConfirmedText = gameMessageGenerator.NewConfirmedGame(game, game.GetCultureInfo(chatLanguage: chatLanguage));
+                    groupConfirmedText = gameMessageGenerator.NewConfirmedGame(game, game.GetCultureInfo(chatLanguage));
                     AddDeferred(botClient.SafeEditMessageText(logger, game.Chat.TelegramChatId, game.TelegramMessageId.Value,
                         groupConfirmedText, parseMode: Telegram.Bot.Types.Enums.ParseMode.Html, linkPreviewOptions: LinkPreviewOptions.Disabled, cancellationToken: cancellationToken));
                 }
@@ -514,7 +517,7 @@ public class ConfirmAction(ILogger<ConfirmAction> logger,
                     if (confirmedGame.IsConfirmed())
                     {
                         logger.LogInformation($"Game {confirmedGame.Id} from batch {ids} has been confirmed.");
-                        var newConfirmedText = gameMessageGenerator.NewConfirmedGame(confirmedGame, confirmedGame.GetCultureInfo(chatLanguage: chatLanguage));
+                        var newConfirmedText = gameMessageGenerator.NewConfirmedGame(confirmedGame, confirmedGame.GetCultureInfo(chatLanguage));
                         foreach (var player in new[] { confirmedGame.PlayerHand1, confirmedGame.PlayerHand2 })
                         {
                             if (!playerGamesWithCard.Contains((player.PlayerId, confirmedGame.Id)))

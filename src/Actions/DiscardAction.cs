@@ -8,7 +8,6 @@ using ALDENO.Actions.Abstractions;
 using ALDENO.DataProviders;
 using ALDENO.DataProviders.Abstractions;
 using ALDENO.DataProviders.Models;
-using ALDENO.DataProviders.Models.Abstractions;
 using ALDENO.Dialogs;
 using ALDENO.Extensions;
 using ALDENO.Helpers;
@@ -37,6 +36,23 @@ public class DiscardAction : ActionsBase, IDiscardAction
   private GameMessageGenerator _gameMessageGenerator;
   private IFcmNotificationService _fcmNotificationService;
   private IEphemeralMessenger _ephemeralMessenger;
+
+  public DiscardAction(ILogger<DiscardAction> logger, IDbService database, ALDENO.Core.BotSettings botSettings,
+    ITelegramBotClient botClient, IGameRepository gameRepository, IChatService chatService, Dialog dialog,
+    Discarder discarder, GameMessageGenerator gameMessageGenerator, IFcmNotificationService fcmNotificationService,
+    IEphemeralMessenger ephemeralMessenger)
+    : base(logger, database, botSettings)
+  {
+    _logger = logger;
+    _botClient = botClient;
+    _gameRepository = gameRepository;
+    _chatService = chatService;
+    _dialog = dialog;
+    _discarder = discarder;
+    _gameMessageGenerator = gameMessageGenerator;
+    _fcmNotificationService = fcmNotificationService;
+    _ephemeralMessenger = ephemeralMessenger;
+  }
 
   public async Task AskDiscardAsync(
     IEnumerable<GameModel> discardingGames,

@@ -11,6 +11,7 @@ using Telegram.Bot.Types.ReplyMarkups;
 using ALDENO.Commands.Abstractions;
 using ALDENO.Commands.Models;
 using ALDENO.Configuration;
+using ALDENO.Core;
 using ALDENO.DataProviders.Abstractions;
 using ALDENO.DataProviders.Models;
 using ALDENO.DataProviders.Models.Comparers;
@@ -32,8 +33,10 @@ public class ForceConfirmAction(
     CustomTitle customTitle,
     GameMessageGenerator gameMessageGen,
     Dialog dialog,
-    IRatingCalculator ratingCalculator)
-    : ActionsBase
+    IRatingCalculator ratingCalculator,
+    IDbService database,
+    BotSettings botSettings)
+    : ActionsBase(logger, database, botSettings)
 {
     public const string FORCE_CONFIRMED = "ForceConfirmed";
     public const string FORCE_DISCARDED = "ForceDiscarded";
@@ -194,17 +197,16 @@ public class ForceConfirmAction(
         // generator returns.
         AddDeferred(botClient.SafeEditMessageText(
             logger,
-            command.OriginalIds.ChatId,
-            command.OriginalIds.MessageId!.Value,
+            data.OriginalIds.ChatId,
+            data.OriginalIds.MessageId!.Value,
             confirmationText,
             ParseMode.Html,
-            messageThreadId: null,
             linkPreviewOptions: LinkPreviewOptions.Disabled,
             replyMarkup: markup,
             cancellationToken: cancellationToken));
 
         await botClient.RespondInChat(
-            command.OriginalIds,
+            data.OriginalIds,
             string.Format(translation.ForceConfirm_games_were_forcibly_confirmed, admin.ToUserLink()),
             null,
             cancellationToken);

@@ -9,6 +9,8 @@ using Telegram.Bot.Types.Enums;
 using Telegram.Bot.Types.ReplyMarkups;
 using Microsoft.Extensions.Logging;
 using ALDENO.Commands.Models;
+using ALDENO.Core;
+using ALDENO.DataProviders.Abstractions;
 using ALDENO.DataProviders.Models;
 using ALDENO.Extensions;
 using ALDENO.Helpers;
@@ -26,6 +28,15 @@ namespace ALDENO.Actions
         private readonly ILogger<HelpAction> _logger;
         private readonly ITelegramBotClient _botClient;
         private readonly IEphemeralMessenger _ephemeral;
+
+        public HelpAction(ILogger<HelpAction> logger, IDbService database, BotSettings botSettings,
+            ITelegramBotClient botClient, IEphemeralMessenger ephemeral)
+            : base(logger, database, botSettings)
+        {
+            _logger = logger;
+            _botClient = botClient;
+            _ephemeral = ephemeral;
+        }
 
         /// <summary>
         /// Generate text for start command answer.
@@ -262,7 +273,7 @@ namespace ALDENO.Actions
 
             // The link recommendation follows only a normal start. Other start types get just the
             // welcome text.
-            if (command.Type == StartCommandTypes.Normal)
+            if (command.Type == StartCommandData.StartType.Default)
                 await _botClient.SendMessage(message.Chat.Id, translation.Settings_RTTF_link_recommendation,
                     messageThreadId: message.GetTopicId(), parseMode: ParseMode.Html, cancellationToken: cancellationToken);
         }

@@ -8,12 +8,12 @@ using Telegram.Bot.Types.Enums;
 using Telegram.Bot.Types.ReplyMarkups;
 using ALDENO.Commands.Parsers;
 using ALDENO.Configuration;
+using ALDENO.Core;
 using ALDENO.DataProviders.Abstractions;
 using ALDENO.DataProviders.Models;
 using ALDENO.Exceptions;
 using ALDENO.Extensions;
 using ALDENO.Helpers;
-using ALDENO.Models;
 using ALDENO.Pagination;
 using ALDENO.Services;
 using ALDENO.Services.Abstractions;
@@ -32,6 +32,20 @@ namespace ALDENO.Actions
         private readonly IPlayerService _playerService;
         private readonly IChatService _chatService;
         private readonly IEphemeralMessenger _ephemeralMessenger;
+
+        public HistoryAction(ILogger<HistoryAction> logger, IDbService database, BotSettings botSettings,
+            ITelegramBotClient botClient, IGameRepository gameRepository, IPlayerEntityParser playerEntityParser,
+            IPlayerService playerService, IChatService chatService, IEphemeralMessenger ephemeralMessenger)
+            : base(logger, database, botSettings)
+        {
+            _logger = logger;
+            _botClient = botClient;
+            _gameRepository = gameRepository;
+            _playerEntityParser = playerEntityParser;
+            _playerService = playerService;
+            _chatService = chatService;
+            _ephemeralMessenger = ephemeralMessenger;
+        }
         public const string GET_HISTORY = "getHistory";
         public const string GET_FILTERED_HISTORY = "getFilteredHistory";
 
@@ -47,7 +61,7 @@ namespace ALDENO.Actions
 
             var hand = player.Hand(DefaultRatingType);
             var pageInfo = new PageInfo();
-            var (games, import) = await _gameRepository.GetLatestGamesAsync(hand.Id, pageInfo, noCache: false, cancellationToken);
+            var (games, import) = await _gameRepository.GetLatestGamesAsync(hand.Id, pageInfo, cancellationToken: cancellationToken);
             var text = await GenerateHeaderAsync(player, hand, null, pageInfo);
             text += GenerateGamesListMessage(games, hand, CultureInfoHelper.GetCultureInfo(player, chatLanguage), import);
             // The reply is addressed to the player's own user id, so a player without a Telegram
@@ -68,7 +82,7 @@ namespace ALDENO.Actions
                 throw new InvalidConstraintException(GenerateErrorDetails($"Unable to locate hand id {targetHandId}.", message));
             }
             var pageInfo = new PageInfo();
-            var (games, import) = await _gameRepository.GetLatestGamesAsync(hand.Id, pageInfo, noCache: false, cancellationToken);
+            var (games, import) = await _gameRepository.GetLatestGamesAsync(hand.Id, pageInfo, cancellationToken: cancellationToken);
             var text = await GenerateHeaderAsync(player, hand, null, pageInfo);
             text += GenerateGamesListMessage(games, hand, null, import);
             await PushPagedMessage(text, hand, null, pageInfo, ids, null, cancellationToken);
@@ -130,7 +144,7 @@ namespace ALDENO.Actions
             // The player is reloaded by id so that its hands are loaded before Hand() is called.
             player = await _playerService.GetPlayerAsync(player.Id);
             var hand = player!.Hand(DefaultRatingType);
-            var (games, import) = await _gameRepository.GetLatestGamesAsync(hand.Id, pageInfo, noCache: false, cancellationToken);
+            var (games, import) = await _gameRepository.GetLatestGamesAsync(hand.Id, pageInfo, cancellationToken: cancellationToken);
             var text2 = await GenerateHeaderAsync(asker, hand, null, pageInfo);
             text2 += GenerateGamesListMessage(games, hand, CultureInfoHelper.GetCultureInfo(asker, chatLanguage), import);
             await PushPagedMessage(text2, hand, null, pageInfo, new TelegramIds(asker.TelegramUserId!.Value), message, cancellationToken);
@@ -144,7 +158,7 @@ namespace ALDENO.Actions
                 throw new ArgumentException("Unable to parse callback data: "+callbackQuery.Data, nameof(callbackQuery));
             }
             var ids = callbackQuery.Message!.GetTelegramIds();
-            var (games, import) = await _gameRepository.GetLatestGamesAsync(hand.Id, pageInfo, noCache: false, cancellationToken);
+            var (games, import) = await _gameRepository.GetLatestGamesAsync(hand.Id, pageInfo, cancellationToken: cancellationToken);
             var chatLanguage = await _chatService.GetChatLanguage(ids.ChatId);
             var text = await GenerateHeaderAsync(player, hand, null, pageInfo);
             // Culture here comes from the hand rather than from the player who pressed the button.
@@ -227,13 +241,12 @@ namespace ALDENO.Actions
         }
 
         /// <summary>
-        /// Callback data has the form getFilteredHistory_{handId}_{playerId}[_{page}]. A two-part
-        /// string passes the length check but then fails when parts[2] is read for the player id.
+        /// Callback data has the form getFilteredHistory_{handId}_{playerId}[_{page}].
         /// </summary>
         internal async Task<(bool success, HandModel hand, PlayerModel filteredPlayer, PageInfo pageInfo)> TryParseFilteredHistoryCallbackAsync(string data, CancellationToken cancellationToken = default)
         {
             string[] parts = data.Split('_');
-            if (parts.Length < 2 || parts.Length > 4 || !GET_FILTERED_HISTORY.Equals(parts[0], StringComparison.Ordinal))
+            if (parts.Length < 3 || parts.Length > 4 || !GET_FILTERED_HISTORY.Equals(parts[0], StringComparison.Ordinal))
             {
                 return (false, null!, null!, null!);
             }
@@ -504,7 +517,7 @@ namespace ALDENO.Actions
             {
                 return string.Empty;
             }
-            var ratingPoint = await _playerService.GetRatingRecordAsync(hand.PlayerId, hand.HandType);
+            var ratingPoint = await _playerService.GetRatingRecordAsync(hand.PlayerId, hand.HandType, default);
             if (ratingPoint == null)
             {
                 return string.Empty;
@@ -533,16 +546,16 @@ namespace ALDENO.Actions
 
         internal string GenerateOtherRatingsLinks(PlayerModel player, HandType currentRatingType)
         {
-            var alternateType = currentRatingType == HandType.Regular ? HandType.Weak : HandType.Regular;
-            // Only an alternate hand with at least one game gets a link. Regular and Weak map to
-            // each other, and any other type maps to Regular.
+            var alternateType = currentRatingType == HandType.Main ? HandType.Weak : HandType.Main;
+            // Only an alternate hand with at least one game gets a link. Main and Weak map to
+            // each other, and any other type maps to Main.
             var alternateHand = player.Hands.FirstOrDefault(h => h.HandType == alternateType && h.Games > 0);
             var result = "";
 
             if (alternateHand is not null)
             {
                 var t = Translation();
-                var alternativeHandText = alternateType == HandType.Regular ? t.Label_main_hand : t.Label_weak_hand;
+                var alternativeHandText = alternateType == HandType.Main ? t.Label_main_hand : t.Label_weak_hand;
                 var alternativeHand = alternateHand.ToHistoryLink(BotName, alternativeHandText, false);
                 result = string.Format(t.MyInfo_another_rating_link, alternativeHand, alternateHand.Rating, RatingName);
             }

@@ -2,6 +2,8 @@ using Microsoft.Extensions.Logging;
 using Telegram.Bot;
 using Telegram.Bot.Types;
 using Telegram.Bot.Types.ReplyMarkups;
+using ALDENO.Core;
+using ALDENO.DataProviders.Abstractions;
 using ALDENO.DataProviders.Models;
 using ALDENO.Extensions;
 using ALDENO.Helpers;
@@ -18,6 +20,15 @@ public class LoginAction : ActionsBase
     private readonly ILogger<LoginAction> _logger;
     private readonly ITelegramBotClient _bot;
     private readonly IPlayerService _playerService;
+
+    public LoginAction(ILogger<LoginAction> logger, IDbService database, BotSettings botSettings,
+        ITelegramBotClient bot, IPlayerService playerService)
+        : base(logger, database, botSettings)
+    {
+        _logger = logger;
+        _bot = bot;
+        _playerService = playerService;
+    }
 
     public const string CONFIRM_AUTHENTICATION = "ConfirmAuthentication";
     public const string CANCEL_AUTHENTICATION = "CancelAuthentication";
@@ -90,7 +101,7 @@ public class LoginAction : ActionsBase
         if (!Helper.TryParseCallbackLink(
             callbackQuery.Data,
             CONFIRM_AUTHENTICATION,
-            out var tokenText)
+            out string tokenText)
             || !Guid.TryParse(tokenText, out var token))
         {
             throw new ArgumentException(

@@ -5,6 +5,8 @@ using Telegram.Bot.Types;
 using Telegram.Bot.Types.Enums;
 using Telegram.Bot.Types.ReplyMarkups;
 using ALDENO.Commands.Models;
+using ALDENO.Core;
+using ALDENO.DataProviders.Abstractions;
 using ALDENO.DataProviders.Models;
 using ALDENO.Dialogs;
 using ALDENO.Exceptions;
@@ -26,6 +28,16 @@ public class MergeAction : ActionsBase
     private readonly ITelegramBotClient _bot;
     private readonly IPlayerService _playerService;
     private readonly Dialog _mergeDialog;
+
+    public MergeAction(ILogger<MergeAction> logger, IDbService database, BotSettings botSettings,
+        ITelegramBotClient bot, IPlayerService playerService, Dialog mergeDialog)
+        : base(logger, database, botSettings)
+    {
+        _logger = logger;
+        _bot = bot;
+        _playerService = playerService;
+        _mergeDialog = mergeDialog;
+    }
 
     public const string MERGE_CONFIRMED = "MergeConfirmed";
     public const string MERGE_DISCARDED = "MergeDiscarded";

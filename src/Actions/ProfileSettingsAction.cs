@@ -4,6 +4,7 @@ using Telegram.Bot.Types;
 using Telegram.Bot.Types.ReplyMarkups;
 using Telegram.Bot.Types.Enums;
 using ALDENO.Commands.Models;
+using ALDENO.Core;
 using ALDENO.Dialogs;
 using ALDENO.Exceptions;
 using ALDENO.DataProviders.Abstractions;
@@ -29,6 +30,20 @@ public class ProfileSettingsAction : ActionsBase
     private readonly IExternalProfileProvider _externalProfileProvider;
     private readonly IPlayerService _playerService;
     private readonly ITournamentService _tournamentService;
+
+    public ProfileSettingsAction(ILogger<ProfileSettingsAction> logger, IDbService database, BotSettings botSettings,
+        IRttfRepository rttfRepository, ITelegramBotClient botClient, Dialog dialog,
+        IExternalProfileProvider externalProfileProvider, IPlayerService playerService, ITournamentService tournamentService)
+        : base(logger, database, botSettings)
+    {
+        _logger = logger;
+        _rttfRepository = rttfRepository;
+        _botClient = botClient;
+        _dialog = dialog;
+        _externalProfileProvider = externalProfileProvider;
+        _playerService = playerService;
+        _tournamentService = tournamentService;
+    }
 
     public const string LINK_RTTF = "LinkRTTF";
     public const string UNLINK_RTTF = "UnlinkRTTF";
@@ -215,7 +230,7 @@ public class ProfileSettingsAction : ActionsBase
         await _dialog.UpdateAsync(
             message.GetTelegramIds(false),
             message.Id,
-            model: model,
+            command: model,
             playerId: player.Id);
     }
 

@@ -3,7 +3,6 @@ using Telegram.Bot;
 using Telegram.Bot.Types;
 using ALDENO.Actions.Abstractions;
 using ALDENO.Commands.Models;
-using ALDENO.Commands.ModelsTyped;
 using ALDENO.DataProviders.Abstractions;
 using ALDENO.DataProviders.Models;
 using ALDENO.Extensions;
@@ -27,8 +26,10 @@ public class RevertAction(
     CustomTitle customTitle,
     Discarder discarder,
     IFcmNotificationService _fcmNotificationService,
-    IEphemeralMessenger _ephemeral)
-    : ActionsBase, IRevertAction
+    IEphemeralMessenger _ephemeral,
+    IDbService database,
+    ALDENO.Core.BotSettings botSettings)
+    : ActionsBase(logger, database, botSettings), IRevertAction
 {
     public const string SELECT_GAME = "SelectGameRevert";
     public const string REVERT_CONFIRMED = "RevertConfirmed";
@@ -81,7 +82,7 @@ public class RevertAction(
                 }
                 var tournamentDiscardingDialog = new DiscardCommandData
                 {
-                    Games = new Dictionary<int, (string Name, bool Discarded)>(),
+                    Games = new Dictionary<int, (string Message, bool IsChecked)>(),
                     InitiatorId = player.TelegramUserId!.Value,
                     OriginalIds = gamesMessage.GetTelegramIds(),
                     ExternalTournamentId = tournament.Id
@@ -94,7 +95,7 @@ public class RevertAction(
                     EphemeralFallback.VisibleWithNotice,
                     cancellationToken,
                     player.TelegramUserId,
-                    keyboard: tournamentKeyboard);
+                    replyMarkup: tournamentKeyboard);
                 // The dialog is stored only when the ephemeral message was actually delivered,
                 // since its ids key the dialog state.
                 if (tournamentResult.Message != null)
@@ -136,7 +137,7 @@ public class RevertAction(
             EphemeralFallback.VisibleWithNotice,
             cancellationToken,
             player.TelegramUserId,
-            keyboard: keyboard);
+            replyMarkup: keyboard);
         // If nothing was sent, there is no message to attach the dialog to.
         if (result.Message == null)
             return;
@@ -218,7 +219,7 @@ public class RevertAction(
             ? (await gameRepository.GetAllGamesAsync(discardingDialog.OriginalIds))
                 .Where(g => !g.IsDiscarded())
                 .Select(g => g.Id)
-            : discardingDialog.Games.Where(g => g.Value.Discarded).Select(g => g.Key);
+            : discardingDialog.Games.Where(g => g.Value.IsChecked).Select(g => g.Key);
 
         if (selectedGames.Any())
         {

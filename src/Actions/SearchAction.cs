@@ -9,9 +9,9 @@ using Telegram.Bot.Types;
 using Telegram.Bot.Types.Enums;
 using Telegram.Bot.Types.InlineQueryResults;
 using ALDENO.Configuration;
-using ALDENO.Constants;
+using ALDENO.Core;
+using ALDENO.DataProviders.Abstractions;
 using ALDENO.DataProviders.Models;
-using ALDENO.Db;
 using ALDENO.Extensions;
 using ALDENO.Pagination;
 using ALDENO.Translations;
@@ -23,13 +23,21 @@ namespace ALDENO.Actions
         private ILogger<SearchAction> logger;
         private ITelegramBotClient botClient;
 
+        public SearchAction(ILogger<SearchAction> logger, IDbService database, BotSettings botSettings,
+            ITelegramBotClient botClient)
+            : base(logger, database, botSettings)
+        {
+            this.logger = logger;
+            this.botClient = botClient;
+        }
+
         /// <summary>
         /// Shows the inline search results based on the provided query.
         /// </summary>
         public async Task ShowInlineSearchResultsAsync(InlineQuery inlineQuery, CancellationToken cancellationToken)
         {
             logger.LogDebug($"Obtaining search data for \"{inlineQuery.Query}\" with offset {inlineQuery.Offset}...");
-            var player = await inlineQuery.From.GetOrCreatePlayerAsync(_database, cancellationToken: cancellationToken);
+            var player = await inlineQuery.From.GetOrCreatePlayerAsync(_database, null, cancellationToken);
             var translation = Translation(player.GetCultureInfo());
 
             // The offset echoed back is the page number we sent as nextOffset, so an empty offset

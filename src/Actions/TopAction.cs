@@ -5,6 +5,7 @@ using Telegram.Bot.Types;
 using Telegram.Bot.Types.ReplyMarkups;
 using ALDENO.Commands.Models;
 using ALDENO.Configuration;
+using ALDENO.Core;
 using ALDENO.DataProviders.Abstractions;
 using ALDENO.DataProviders.Models;
 using ALDENO.Dialogs;
@@ -37,6 +38,21 @@ public class TopAction : ActionsBase
     private readonly IGeocoding _geocoding;
     private readonly Dialog _dialog;
     private readonly GameMessageGenerator _gameMessageGenerator;
+
+    public TopAction(ILogger<TopAction> logger, IDbService database, BotSettings botSettings,
+        ITopRepository topRepository, ITelegramBotClient telegramClient, IChatService chatService,
+        IPlayerService playerService, IGeocoding geocoding, Dialog dialog, GameMessageGenerator gameMessageGenerator)
+        : base(logger, database, botSettings)
+    {
+        _logger = logger;
+        _topRepository = topRepository;
+        _telegramClient = telegramClient;
+        _chatService = chatService;
+        _playerService = playerService;
+        _geocoding = geocoding;
+        _dialog = dialog;
+        _gameMessageGenerator = gameMessageGenerator;
+    }
 
     /// <summary>
     /// These prefixes begin callback data; the parsers below match on them, so changing one breaks
@@ -93,7 +109,7 @@ public class TopAction : ActionsBase
             message.Chat.Id,
             message.GetTopicId(),
             text,
-            ct: cancellationToken);
+            cancellationToken: cancellationToken);
     }
 
     /// <summary>
@@ -608,11 +624,11 @@ public class TopAction : ActionsBase
         if (isPrivateMode)
         {
             chat = await _chatService.GetChatInfoAsync(null, command.TargetChatId);
-            topFull = await _topRepository.GetTopAsync(chat?.TelegramChatId, pageInfo, player, includeFull: false, false, cancellationToken: cancellationToken);
+            topFull = await _topRepository.GetTopAsync(chat?.TelegramChatId, pageInfo, player, cancellationToken: cancellationToken);
         }
         else
         {
-            topFull = await _topRepository.GetTopAsync(message.Chat.Id, pageInfo, isCheckChat: false, includeFull: false, cancellationToken: cancellationToken);
+            topFull = await _topRepository.GetTopAsync(message.Chat.Id, pageInfo, null, cancellationToken: cancellationToken);
         }
 
         // A null chat makes GenerateFullTop use the personal title rather than a chat title.
@@ -637,10 +653,10 @@ public class TopAction : ActionsBase
         {
             var hand = line.Value;
             var position = line.Key;
-            var link = hand.ToHistoryLink(BotName, isPrivate: isPrivateMode);
+            var link = hand.ToHistoryLink(BotName);
             link += _gameMessageGenerator.GenerateAdditionalUsername(hand, topFull.Top.Values);
 
-            var template = hand.IsNotQualified
+            var template = hand.IsNotQualified()
                 ? translation.Top_full_qualifying_game_line
                 : translation.Top_full_game_line;
             var rating = string.Format(
@@ -726,9 +742,7 @@ public class TopAction : ActionsBase
                 days,
                 pageInfo,
                 player,
-                includeGeoOnlyGames: true,
-                false,
-                cancellationToken);
+                cancellationToken: cancellationToken);
             if (chat is not null)
             {
                 text = string.Format(translation.Top_active_personal_title, chat.ChatLink.CreateChatLink(chat.Name), intervalText);
@@ -745,9 +759,7 @@ public class TopAction : ActionsBase
                 days,
                 pageInfo,
                 null,
-                includeGeoOnlyGames: true,
-                includeTopRating: false,
-                cancellationToken);
+                cancellationToken: cancellationToken);
             // The title uses the page size that the repository returned.
             text = string.Format(translation.Top_active_chat_title, pageInfo.PageSize, intervalText);
         }
@@ -764,12 +776,12 @@ public class TopAction : ActionsBase
             var hand = line.Value.hand;
             var position = line.Key;
             var change = line.Value.rating;
-            var link = hand.ToHistoryLink(BotName, isPrivate: isPrivateMode);
+            var link = hand.ToHistoryLink(BotName);
             link += _gameMessageGenerator.GenerateAdditionalUsername(hand, top.Values.Select(t => t.hand));
 
             // Hands that are not yet qualified also show their qualification progress against
             // EloQualificationPoints.
-            string rating = hand.IsNotQualified
+            string rating = hand.IsNotQualified()
                 ? string.Format(
                     translation.Top_qualifying_game_line,
                     position,

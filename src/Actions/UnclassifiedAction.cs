@@ -8,6 +8,7 @@ using ALDENO.Actions.Abstractions;
 using ALDENO.Commands.Abstractions;
 using ALDENO.Commands.Models;
 using ALDENO.Configuration;
+using ALDENO.Core;
 using ALDENO.DataProviders.Abstractions;
 using ALDENO.DataProviders.Models;
 using ALDENO.Dialogs;
@@ -20,8 +21,6 @@ using ALDENO.Services;
 using ALDENO.Services.Abstractions;
 using ALDENO.Translations;
 using ALDENO.Types;
-using ALDENO.VO;
-using PlayerType = ALDENO.Types.PlayerType;
 using File = System.IO.File;
 
 namespace ALDENO.Actions;
@@ -46,6 +45,36 @@ public class UnclassifiedAction : ActionsBase, IUnclassifiedAction
     private IEphemeralMessenger _ephemeralMessenger;
     private IRttfRepository _rttfRepository;
     private IExternalProfileProvider _externalProfileProvider;
+
+    public UnclassifiedAction(ILogger<UnclassifiedAction> logger, IDbService database, BotSettings botSettings,
+        ITelegramBotClient botClient, AldenoConfiguration configuration, IGameRepository gameRepository,
+        IChatService chatService, Dialog dialog, IDialogRepository dialogRepository,
+        GameMessageGenerator gameMessageGenerator, IRatingCalculator ratingCalculator,
+        ProfileSettingsAction profileSettingsAction, ISystemService systemService, IImageStore imageStore,
+        AvatarUpdateCoordinator avatarUpdateCoordinator, IPlayerService playerService, CustomTitle customTitle,
+        IEphemeralMessenger ephemeralMessenger, IRttfRepository rttfRepository,
+        IExternalProfileProvider externalProfileProvider)
+        : base(logger, database, botSettings)
+    {
+        _logger = logger;
+        _botClient = botClient;
+        _configuration = configuration;
+        _gameRepository = gameRepository;
+        _chatService = chatService;
+        _dialog = dialog;
+        _dialogRepository = dialogRepository;
+        _gameMessageGenerator = gameMessageGenerator;
+        _ratingCalculator = ratingCalculator;
+        _profileSettingsAction = profileSettingsAction;
+        _systemService = systemService;
+        _imageStore = imageStore;
+        _avatarUpdateCoordinator = avatarUpdateCoordinator;
+        _playerService = playerService;
+        _customTitle = customTitle;
+        _ephemeralMessenger = ephemeralMessenger;
+        _rttfRepository = rttfRepository;
+        _externalProfileProvider = externalProfileProvider;
+    }
 
     [System.Obsolete("All users have possibility to link their profiles with RTTF")]
     public async Task ImportRatingAsync(Message message, RatingImportCommandData command, CancellationToken cancellationToken)

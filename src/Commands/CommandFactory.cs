@@ -431,20 +431,20 @@ public class CommandFactory : ICommandBuilder
                 // the bot is the member who left, or when a group or supergroup was just created.
                 if (message.NewChatMembers?.Any(m => m.Id == _retryBotClient.BotId) == true
                     || message.LeftChatMember?.Id == _retryBotClient.BotId
-                    || message.Type is MessageType.GroupCreated or MessageType.SupergroupCreated)
+                    || message.Type is MessageType.GroupChatCreated or MessageType.SupergroupChatCreated)
                 {
                     command = _serviceProvider.GetRequiredService<ChatMembershipCommand>();
                     break;
                 }
 
                 // Both sides of a group-to-supergroup migration are routed to the same handler.
-                if (message.Type is MessageType.MigratedToSupergroup or MessageType.MigratedFromGroup)
+                if (message.Type is MessageType.MigrateToChatId or MessageType.MigrateFromChatId)
                 {
                     command = _serviceProvider.GetRequiredService<ChatMigrationCommand>();
                     break;
                 }
 
-                if (message.Type is MessageType.ChatTitleChanged)
+                if (message.Type is MessageType.NewChatTitle)
                 {
                     command = _serviceProvider.GetRequiredService<ChatTitleChangedCommand>();
                     break;
@@ -452,7 +452,7 @@ public class CommandFactory : ICommandBuilder
 
                 // Reached only when the bot is not among the new members, because that case is
                 // caught earlier. This handles ordinary users joining.
-                if (message.Type is MessageType.ChatMembersAdded)
+                if (message.Type is MessageType.NewChatMembers)
                 {
                     command = _serviceProvider.GetRequiredService<RemoveJoinMessageCommand>();
                     break;

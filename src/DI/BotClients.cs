@@ -66,6 +66,7 @@ public static class BotClients
             // If so, no need to configure
             return services;
 
+        services.AddTransient<TelegramRateLimitLogger>();
         services.AddHttpClient("telegram_bot_client")
             .RemoveAllLoggers()
             // 'Non-logging handler' forces Http client to not log anything. This handler should be at the end.
@@ -78,10 +79,16 @@ public static class BotClients
             })
             // No httpClient timeout so resilience applies per attempt; getUpdates gets a longer per-attempt budget below.
             .ConfigureHttpClient(client => client.Timeout = Timeout.InfiniteTimeSpan)
+            // Outside the resilience handler, so a 429 is logged once per call.
+            .AddHttpMessageHandler<TelegramRateLimitLogger>()
             .AddTypedClient<ITelegramBotClient>((httpClient, sp) =>
             {
+                // "TelegramBotApiUrl" points the client at another Bot API server; empty means
+                // Telegram's own.
+                var baseUrl = configuration.GetValue<string>("TelegramBotApiUrl");
                 TelegramBotClientOptions options = new(
-                    configuration.GetValue<string>("TokenTT") ?? throw new InvalidOperationException("Configuration section 'AldenoConfiguration' is missing."))
+                    configuration.GetValue<string>("TokenTT") ?? throw new InvalidOperationException("Configuration section 'AldenoConfiguration' is missing."),
+                    string.IsNullOrEmpty(baseUrl) ? null : baseUrl)
                 {
                     RetryThreshold = 60,
                     RetryCount = 5,

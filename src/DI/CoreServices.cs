@@ -102,10 +102,6 @@ namespace ALDENO.DI
             {
                 return ActivatorUtilities.CreateInstance<DialogRepository>(serviceProvider, configuration.GetConnectionString("Default") as string);
             });
-            services.AddScoped<IVenueRepository, VenueRepository>((serviceProvider) =>
-            {
-                return ActivatorUtilities.CreateInstance<VenueRepository>(serviceProvider, configuration.GetConnectionString("Default") as string);
-            });
 
             // The calculator, export service and debouncer are singletons. They must not take any
             // of the scoped repositories above through their constructors, or resolving them would
@@ -148,8 +144,6 @@ namespace ALDENO.DI
 
             services.AddScoped<IFcmNotificationService, FcmNotificationService>();
             services.AddScoped<IPlayerService, PlayerService>();
-            services.AddScoped<IDashboardService, DashboardService>();
-            services.AddScoped<IVenueService, VenueService>();
 
             // The three notification channels are all registered under INotificationService.
             // Injecting IEnumerable<INotificationService> yields Telegram, push and e-mail in this

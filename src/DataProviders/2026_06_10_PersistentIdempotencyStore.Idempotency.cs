@@ -181,4 +181,10 @@ internal class IdempotencyRepository : SqlServicesBase, IIdempotencyRepository
 
         return await context.IdempotencyKeys.Where(k => k.CreatedAt < cutoff).ExecuteDeleteAsync(cancellationToken);
     }
+
+    /// <summary>
+    /// Drops the fraction of a second, keeping the kind.
+    /// </summary>
+    private static DateTime ToSecond(DateTime value)
+        => new(value.Ticks - value.Ticks % TimeSpan.TicksPerSecond, value.Kind);
 }

@@ -226,7 +226,7 @@ internal class ChatService : SqlServicesBase, IChatService
         {
             var sourceChat = await context.Chats
                 .AsSplitQuery()
-                .Include(ch => ch.PlayersChats)
+                .Include(ch => ch.PlayersChats).ThenInclude(pc => pc.Player)
                 .Include(ch => ch.Admins)
                 .FirstOrDefaultAsync(ch => ch.TelegramChatId == fromTelegramChatId, cancellationToken);
 
@@ -246,7 +246,7 @@ internal class ChatService : SqlServicesBase, IChatService
 
             var targetChat = await context.Chats
                 .AsSplitQuery()
-                .Include(ch => ch.PlayersChats)
+                .Include(ch => ch.PlayersChats).ThenInclude(pc => pc.Player)
                 .Include(ch => ch.Admins)
                 .FirstOrDefaultAsync(ch => ch.TelegramChatId == toTelegramChatId, cancellationToken);
 
@@ -510,6 +510,18 @@ internal class ChatService : SqlServicesBase, IChatService
         // A null location clears the stored location.
         chat.Location = location;
 
+        await context.SaveChangesAsync(cancellationToken);
+
+        InvalidateAllowedChatsCache();
+        return chat;
+    }
+
+    public async Task<ChatModel> UpdateChatDefaultTopicAsync(int chatId, int? topicId, CancellationToken cancellationToken = default)
+    {
+        using var context = GetContext();
+        var chat = await context.Chats
+            .FindAsync([chatId], cancellationToken) ?? throw new ChatNotFoundException(chatId);
+        chat.DefaultTopicId = topicId;
         await context.SaveChangesAsync(cancellationToken);
 
         InvalidateAllowedChatsCache();

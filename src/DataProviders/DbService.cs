@@ -244,7 +244,7 @@ public class DbService : SqlServicesBase, IDbService
         // Look up the player by Telegram id, or an orphan player by Telegram username.
         var player = await context.Players
             .Include(p => p.Hands)
-            .Include(p => p.PlayersChats)
+            .Include(p => p.PlayersChats).ThenInclude(pc => pc.Chat)
             .Include(p => p.Images)
             .Where(p => !p.IsExternal && !p.IsTournamentGuest)
             .FirstOrDefaultAsync(p => p.TelegramUserId == telegramId

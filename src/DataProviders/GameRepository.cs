@@ -115,10 +115,8 @@ internal class GameRepository(ILoggerFactory loggerFactory, string connectionStr
             game.TelegramMessageId = ids.MessageId;
         }
 
+        // Only the hand ids are written: the hands passed in stay detached.
         game.SubmitDate = _now();
-        // Only the ids are written: the hands passed in stay detached.
-        game.PlayerHand1 = null!;
-        game.PlayerHand2 = null!;
         context.Games.Add(game);
         await context.SaveChangesAsync();
         return (await GetGameAsync(game.Id))!;
@@ -246,13 +244,13 @@ internal class GameRepository(ILoggerFactory loggerFactory, string connectionStr
                 .Include(g => g.PlayerHand1)
                 .Include(g => g.PlayerHand2)
                 .FirstOrDefaultAsync() ?? throw new Exceptions.GameNotFoundException();
-            // The earlier rating of a valuable game is taken off the hands before the new one is
-            // written.
-            if (game.IsValuable)
+            if (!game.IsValuable)
             {
-                UndoRating(game);
+                throw new Exceptions.GameConfirmationException($"Game {game} is not rated.");
             }
 
+            // The earlier rating is taken off the hands before the new one is written.
+            UndoRating(game);
             ApplyRating(game, rating1, rating2, ratingDelta1, ratingDelta2, game.IsQualifyingMultiplierApplied);
             await context.SaveChangesAsync();
             return game.Id;

@@ -229,7 +229,7 @@ namespace ALDENO.DataProviders
             return new TopActive(ids, positions, pageInfo with { TotalItems = hands.Count });
         }
         
-        public async Task<(List<TopChats> Chats, PageInfo FullPageInfo)> GetTopChatsAsync(PlayerModel player, PageInfo pageInfo)
+        public async Task<(List<TopChats> topChats, PageInfo pageInfo)> GetTopChatsAsync(PlayerModel player, PageInfo pageInfo)
         {
             using var context = GetContext();
 

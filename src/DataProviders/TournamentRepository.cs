@@ -153,7 +153,7 @@ internal class TournamentRepository : SqlServicesBase, ITournamentRepository
         }
         if (filter.IncludeMatchesForActive)
         {
-            query = query.Include(t => t.Matches.Where(m => m.Tournament.Status == TournamentStatus.Active));
+            query = query.Include(t => t.Matches);
         }
 
         var total = await query.CountAsync(cancellationToken);
@@ -643,7 +643,7 @@ internal class TournamentRepository : SqlServicesBase, ITournamentRepository
             var schema = tournament?.Schema;
             if (schema == null || TournamentFormatCatalog.GetFlags(schema.Type) is not { Groups: true })
             {
-                return new List<TournamentMatchModel>();
+                return new List<int>();
             }
 
             var matches = await context.TournamentMatches
@@ -652,7 +652,7 @@ internal class TournamentRepository : SqlServicesBase, ITournamentRepository
             var groupMatches = matches.Where(m => GroupRoundCoding.IsGroupRound(m.Round)).ToList();
             if (groupMatches.Count == 0 || matches.Count > groupMatches.Count || groupMatches.Any(m => IsOpen(m.Status)))
             {
-                return new List<TournamentMatchModel>();
+                return new List<int>();
             }
 
             var participants = await context.TournamentParticipants

@@ -49,7 +49,7 @@ public class Dialog {
         // load.
         var type = command.GetType().AssemblyQualifiedName!;
         var document = JsonConvert.SerializeObject(command, _dialogSettings);
-        await _dialogRepository.UpdateDialogAsync(confirmationIds, messageId, type, document, playerId, completed: false);
+        await _dialogRepository.UpdateDialogAsync(confirmationIds, messageId, type, document, playerId, completeDialog: false);
     } 
     
     /// <summary>
@@ -58,6 +58,6 @@ public class Dialog {
     public virtual async Task CompleteAsync(TelegramIds confirmationIds, int? messageId, AbstractCommandModel command, int playerId) {
         var type = command.GetType().AssemblyQualifiedName!;
         var document = JsonConvert.SerializeObject(command, _dialogSettings);
-        await _dialogRepository.UpdateDialogAsync(confirmationIds, messageId, type, document, playerId, completed: true);
+        await _dialogRepository.UpdateDialogAsync(confirmationIds, messageId, type, document, playerId, completeDialog: true);
     }
 }

@@ -4,6 +4,7 @@ using AngleSharp.Dom;
 using ALDENO.ExternalRatings.Abstractions;
 using ALDENO.ExternalRatings.Models;
 using ALDENO.Types;
+using TournamentStatus = ALDENO.ExternalRatings.Models.TournamentStatus;
 
 namespace ALDENO.ExternalRatings;
 

@@ -72,7 +72,7 @@ namespace ALDENO.Helpers
             return cultures.Count() > 1 ? GetCultureInfo(defaultLanguageCode) : GetCultureInfo(cultures.FirstOrDefault());
         }
 
-        public static CultureInfo GetCultureInfo(GameModel game, string defaultLanguageCode)
+        public static CultureInfo GetCultureInfo(this GameModel game, string defaultLanguageCode)
         {
             return GetCultureInfo(new List<GameModel> { game }, defaultLanguageCode);
         }

@@ -2,6 +2,7 @@ using ALDENO.DataProviders.Abstractions;
 using ALDENO.DataProviders.Models;
 using ALDENO.Extensions;
 using ALDENO.PushNotifications;
+using ALDENO.Types;
 
 namespace ALDENO.Notifications;
 
@@ -29,14 +30,14 @@ public class PushNotificationService : INotificationService
             await this.fcmNotificationService.SendInactiveNotificationAsync(
                 hand.Player,
                 translation.Push_InactiveWarning_Title,
-                hand.HandType == HandTypes.StrongHand ? translation.Push_InactiveWarning_Body : translation.Push_InactiveWarning_Body_WeakHand,
+                hand.HandType == HandType.Main ? translation.Push_InactiveWarning_Body : translation.Push_InactiveWarning_Body_WeakHand,
                 cancellationToken);
         }
         else
         {
             await this.fcmNotificationService.SendInactiveNotificationAsync(
                 hand.Player,
-                hand.HandType == HandTypes.StrongHand ? translation.Push_InactiveNotification_Title : translation.Push_InactiveNotification_Title_WeakHand,
+                hand.HandType == HandType.Main ? translation.Push_InactiveNotification_Title : translation.Push_InactiveNotification_Title_WeakHand,
                 translation.Push_InactiveNotification_Body,
                 cancellationToken);
         }

@@ -9,6 +9,7 @@ using ALDENO.DataProviders.Abstractions;
 using ALDENO.DataProviders.Models;
 using ALDENO.Extensions;
 using ALDENO.Translations;
+using Message = FirebaseAdmin.Messaging.Message;
 
 namespace ALDENO.PushNotifications;
 

@@ -181,7 +181,7 @@ public class RatingCalculator : IRatingCalculator
         // Outside a re-rate no game id is passed. The check then covers every earlier game between
         // the pair, so the boosted formula runs at most once per pair.
         var isQualifyingMultiplierAlreadyApplied =
-            await _gameRepository.IsQualifyingMultiplierAppliedAsync(player1.PlayerId, player2.PlayerId, ambientContext == null ? (int?)null : game.Id, ambientContext);
+            await _gameRepository.IsQualifyingMultiplierAppliedAsync(player1.Id, player2.Id, ambientContext == null ? (int?)null : game.Id, ambientContext);
         
         if (!isQualifyingMultiplierAlreadyApplied)
         {
@@ -243,13 +243,14 @@ public class RatingCalculator : IRatingCalculator
     public virtual async Task<GameModel> ReRateTournamentMatchAsync(int gameId, decimal newScore1, decimal newScore2)
     {
         // The recalculation runs inside the repository's context and receives it as
-        // ambientContext, so its reads see the game being re-rated.
+        // ambientContext, so its reads see the game being re-rated. A game that is missing or not
+        // rated is reported as not found.
         return await _gameRepository.ReRateGameAsync(gameId, newScore1, newScore2, async (context, game) =>
         {
             var (_, _, ratingDelta1, ratingDelta2, isQualificationMultiplierApplied) =
                 await CalculateNewRatingAsync(game, context);
             return (ratingDelta1, ratingDelta2, isQualificationMultiplierApplied);
-        });
+        }) ?? throw new GameNotFoundException(gameId);
     }
 
     internal static bool TryParseScoreValue(string score, out int score1, out int score2)

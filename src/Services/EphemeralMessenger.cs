@@ -89,8 +89,7 @@ public class EphemeralMessenger : IEphemeralMessenger
                     ParseMode.Html,
                     messageThreadId: topicId,
                     replyMarkup: replyMarkup,
-                    ephemeralMessageTarget: receiver,
-                    ephemeralCallbackQueryId: callbackQueryId,
+                    ephemeralMessageParameters: new EphemeralMessageParameters { ReceiverUserId = receiver, CallbackQueryId = callbackQueryId },
                     cancellationToken: cancellationToken);
 
                 return new EphemeralResult
@@ -157,7 +156,7 @@ public class EphemeralMessenger : IEphemeralMessenger
                     caption,
                     ParseMode.Html,
                     messageThreadId: topicId,
-                    ephemeralMessageTarget: receiver,
+                    ephemeralMessageParameters: new EphemeralMessageParameters { ReceiverUserId = receiver },
                     cancellationToken: cancellationToken);
 
                 return new EphemeralResult

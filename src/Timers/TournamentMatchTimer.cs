@@ -146,7 +146,7 @@ public class TournamentMatchTimer : TimersBase
             {
                 // No match can be called right now — alert the organizer if matches still remain
                 var matchesRemaining = tournament.Matches.Any(m =>
-                    m.Status == TournamentMatchStatus.Pending ||
+                    m.Status == TournamentMatchStatus.Scheduled ||
                     m.Status == TournamentMatchStatus.Called  ||
                     m.Status == TournamentMatchStatus.Active  ||
                     m.Status == TournamentMatchStatus.InProgress);
@@ -205,8 +205,8 @@ public class TournamentMatchTimer : TimersBase
                     tournamentName: tournament.Name,
                     tableNumber: table,
                     opponentName: p2Name,
-                    hasWeakHand: weakP2,
-                    ct: ct);
+                    opponentPlaysWeakHand: weakP2,
+                    cancellationToken: ct);
             }
 
             if (next.Participant2 is not null)
@@ -218,8 +218,8 @@ public class TournamentMatchTimer : TimersBase
                     tournamentName: tournament.Name,
                     tableNumber: table,
                     opponentName: p1Name,
-                    hasWeakHand: weakP1,
-                    ct: ct);
+                    opponentPlaysWeakHand: weakP1,
+                    cancellationToken: ct);
             }
 
             anyMatchCalled = true;
@@ -266,11 +266,11 @@ public class TournamentMatchTimer : TimersBase
 
         // Reuses the no-show alert channel to reach the organizer with a fixed completion message.
         push.SendNoShowAlertAsync(
-            toUserId:       tournament.OrganizerId,
+            organizerId:    tournament.OrganizerId,
             tournamentId:   tournament.Id,
             tournamentName: tournament.Name,
-            message:        "Все матчи завершены. Проверьте результаты и нажмите «Завершить турнир».",
-            ct:             ct);
+            matchDescription: "Все матчи завершены. Проверьте результаты и нажмите «Завершить турнир».",
+            cancellationToken: ct);
 
         tournament.AllCompletedNotifiedAt = DateTime.UtcNow;
         await repo.UpdateTournamentAsync(tournament, ct);

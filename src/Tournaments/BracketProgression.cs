@@ -261,14 +261,13 @@ public class BracketProgression
         match.Participant1Id.HasValue != match.Participant2Id.HasValue;
 
     /// <summary>
-    /// A downstream match that has left the unplayed state (in progress, sent, forwarded,
-    /// completed or walkover); re-advancing into it would silently re-point a real result.
+    /// A downstream match that has left the unplayed state (active, in progress, completed or
+    /// walkover); re-advancing into it would silently re-point a real result.
     /// </summary>
     private static bool IsDownstreamInMotion(TournamentMatchModel next) =>
         next.Status is
+            TournamentMatchStatus.Active or
             TournamentMatchStatus.InProgress or
-            TournamentMatchStatus.Sent or
-            TournamentMatchStatus.Forwarded or
             TournamentMatchStatus.Completed or
             TournamentMatchStatus.Walkover;
 

@@ -1,7 +1,6 @@
 using ALDENO.Tournaments.Schedulers;
 using ALDENO.DataProviders.Models;
 using ALDENO.Types;
-using ALDENO.Utils;
 
 namespace ALDENO.Tournaments;
 
@@ -23,10 +22,10 @@ public static class TableQueuePlanner
     /// the busy set and the group load.
     /// </summary>
     public static bool IsLive(TournamentMatchStatus status)
-        => status is TournamentMatchStatus.Ready or TournamentMatchStatus.InProgress or TournamentMatchStatus.Paused;
+        => status is TournamentMatchStatus.Called or TournamentMatchStatus.Active or TournamentMatchStatus.InProgress;
 
     private static bool IsFinished(TournamentMatchStatus status)
-        => status is TournamentMatchStatus.Finished or TournamentMatchStatus.Cancelled;
+        => status is TournamentMatchStatus.Completed or TournamentMatchStatus.Walkover or TournamentMatchStatus.Cancelled;
 
     private static bool HasEmptySlot(TournamentMatchModel m)
         => m.Participant1Id is null || m.Participant2Id is null;
@@ -230,7 +229,7 @@ public static class TableQueuePlanner
 
         // План очереди включает пары с busy-участниками (Waiting) — HUD показывает «ждём» (DoD).
         var queue = matches
-            .Where(m => m.Status == TournamentMatchStatus.Waiting && !HasEmptySlot(m))
+            .Where(m => m.Status == TournamentMatchStatus.Scheduled && !HasEmptySlot(m))
             .OrderBy(m => m, Comparer<TournamentMatchModel>.Create((x, y) => Compare(x, y, ctx)))
             .Select(m =>
             {

@@ -19,9 +19,9 @@ public static class TournamentFormatChange
 
     public static FormatEditScope ScopeOf(TournamentModel tournament)
     {
-        // Ladders, tournaments that are not active, and active ones without matches allow no
-        // format edit here.
-        if (tournament.Status != TournamentStatus.Active || tournament.TournamentType == TournamentType.Ladder || tournament.Matches.Count == 0)
+        // Tournaments that are not active, and active ones without matches, allow no format edit
+        // here.
+        if (tournament.Status != TournamentStatus.Active || tournament.Matches.Count == 0)
         {
             return FormatEditScope.None;
         }

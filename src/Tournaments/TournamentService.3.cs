@@ -263,7 +263,7 @@ public partial class TournamentService : ITournamentService
     private string TournamentPageUrl(int tournamentId) =>
         $"{_settings.Configuration.WebAppUrl.TrimEnd('/')}/tournaments/{tournamentId}";
 
-    private static string TournamentTypeName(TournamentType type, TranslationBase translation) => type switch
+    internal static string TournamentTypeName(TournamentType type, TranslationBase translation) => type switch
     {
         TournamentType.RoundRobin => translation.Tournament_Type_RoundRobin,
         TournamentType.SingleElimination => translation.Tournament_Type_SingleElimination,

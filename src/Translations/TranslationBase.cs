@@ -2136,6 +2136,18 @@ namespace ALDENO.Translations {
             }
         }
 
+        public string Settings_Topic_ask_message {
+            get {
+                return ResourceManager.GetString("Settings Topic ask message", CultureInfo);
+            }
+        }
+
+        public string Settings_Topic_was_set {
+            get {
+                return ResourceManager.GetString("Settings Topic was set", CultureInfo);
+            }
+        }
+
         public string Settings_Location_changed_notify {
             get {
                 return ResourceManager.GetString("Settings Location changed notify", CultureInfo);

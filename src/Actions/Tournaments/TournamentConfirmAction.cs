@@ -19,6 +19,19 @@ public class TournamentConfirmAction : ActionsBase, ITournamentConfirmAction
 
     public const string CONFIRM = "TournamentConfirm";
 
+    public TournamentConfirmAction(
+        ILogger<TournamentConfirmAction> _logger,
+        IDbService database,
+        ITelegramBotClient _botClient,
+        BotSettings botSettings,
+        ITournamentService _tournamentService)
+        : base(_logger, database, botSettings)
+    {
+        this._logger = _logger;
+        this._botClient = _botClient;
+        this._tournamentService = _tournamentService;
+    }
+
     /// <summary>
     /// Answers a confirm button press with a popup alert rather than a chat message; the player is
     /// resolved or created from the callback sender, and the chat id may be null when the callback

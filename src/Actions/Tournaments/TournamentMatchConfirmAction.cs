@@ -2,6 +2,8 @@ using Microsoft.Extensions.Logging;
 using Telegram.Bot;
 using Telegram.Bot.Types;
 using ALDENO.Actions.Abstractions;
+using ALDENO.Core;
+using ALDENO.DataProviders.Abstractions;
 using ALDENO.DataProviders;
 using ALDENO.DataProviders.Models;
 using ALDENO.Extensions;
@@ -17,9 +19,11 @@ namespace ALDENO.Actions.Tournaments;
 /// </summary>
 public class TournamentMatchConfirmAction(
     ILogger<TournamentMatchConfirmAction> logger,
+    IDbService database,
+    BotSettings botSettings,
     ITelegramBotClient botClient,
     ITournamentService tournamentService)
-    : ActionsBase, ITournamentMatchConfirmAction
+    : ActionsBase(logger, database, botSettings), ITournamentMatchConfirmAction
 {
     /// <summary>
     /// Inline-button callback for confirming another player's result.

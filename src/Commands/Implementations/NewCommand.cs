@@ -101,8 +101,8 @@ public class NewCommand : AbstractCommand
 		// Entity 0 is always the command, so the second player sits at index 1 when the sender
 		// plays and at 2 when both are named.
 		var player2EntityNumber = isSideRegistration ? 2 : 1;
-		// Needs the command plus at least one more entity.
-		if (Message.Entities.Length >= 2)
+		// Needs the second player's entity.
+		if (Message.Entities.Length > player2EntityNumber)
 		{			
 			var player2 = await playerEntityParser.ParsePlayerAsync(Message, player2EntityNumber);
 			if (player2 != null)
@@ -113,7 +113,7 @@ public class NewCommand : AbstractCommand
 
 		// The score is read only from text after the second player's entity. "/new @a 3:1" has
 		// entities [command, @a], so parsing starts after "@a" and gives 3 and 1.
-		if (Message.Entities.Length >= 2 &&
+		if (Message.Entities.Length > player2EntityNumber &&
 			ScoreParser.TryParseScoreValue(
 				Message.Text[(Message.Entities[player2EntityNumber].Offset + Message.Entities[player2EntityNumber].Length)..],
 				BotSettings.OnlyIntScoreAllowed,

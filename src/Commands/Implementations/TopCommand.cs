@@ -3,6 +3,7 @@ using ALDENO.Actions;
 using ALDENO.Commands.Abstractions;
 using ALDENO.Commands.Models;
 using ALDENO.DataProviders.Abstractions;
+using ALDENO.Extensions;
 
 namespace ALDENO.Commands.Implementations;
 /// <summary>
@@ -86,8 +87,8 @@ public class TopCommand : AbstractCommand
 		}
 		else
 		{
-			// Unknown chat falls back to the limit configured for private messages.
-			Model.Limit = BotSettings.Configuration.TopLimitInPM;
+			// Unknown chat falls back to the limit configured for chats, as the interval does.
+			Model.Limit = BotSettings.Configuration.TopLimitInChat;
 		}
 
 		return this;

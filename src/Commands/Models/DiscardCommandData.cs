@@ -16,7 +16,7 @@ public class DiscardCommandData : AbstractCommandModel
 
     public long InitiatorId { get; set; }
 
-    public TelegramIds? OriginalIds { get; set; }
+    public TelegramIds OriginalIds { get; set; }
 
     public Dictionary<int, (string Message, bool IsChecked)> Games { get; set; } = new();
 }

@@ -12,5 +12,5 @@ public class ForceConfirmCommandData : AbstractCommandModel
 {
     public long InitiatorId { get; set; }
 
-    public TelegramIds? OriginalIds { get; set; }
+    public TelegramIds OriginalIds { get; set; }
 }

@@ -31,6 +31,10 @@ public interface IChatService
 	Task UpdateChatLastMessageAsync(TelegramIds confirmationIds, int playerId);
 	Task<ChatModel> UpdateChatLocationAsync(int chatId, Point location, CancellationToken cancellationToken = default);
 	/// <summary>
+	/// Sets the topic the bot posts to in a forum chat; null means the general topic.
+	/// </summary>
+	Task<ChatModel> UpdateChatDefaultTopicAsync(int chatId, int? topicId, CancellationToken cancellationToken = default);
+	/// <summary>
 	/// Only settings passed as non-null are changed; null arguments leave current values as they
 	/// are.
 	/// </summary>

@@ -71,16 +71,16 @@ public interface IGameRepository
     /// <param name="newScore1">Corrected score of the first hand.</param>
     /// <param name="newScore2">Corrected score of the second hand.</param>
     /// <param name="recompute">
-    /// Ratings callback: given the open <c>TTRatingDB</c> connection and the refreshed game, persist the updated
-    /// ratings and game and return the pre-existing after-game ratings of both hands plus whether the
-    /// qualifying-games multiplier applies (requires the caller's post-save DB state).
+    /// Ratings callback: given the open <c>TTRatingDB</c> connection and the refreshed game, whose hands are back
+    /// at their ratings before it, return the new rating deltas of both hands plus whether the qualifying-games
+    /// multiplier applies.
     /// </param>
     /// <returns>The updated game, or <c>null</c> when the game doesn't exist or wasn't confirmed.</returns>
     Task<GameModel?> ReRateGameAsync(
         int gameId,
         decimal newScore1,
         decimal newScore2,
-        Func<TTRatingDB, GameModel, Task<(int Rating1, int Rating2, bool IsQualifyingMultiplierApplied)>> recompute);
+        Func<TTRatingDB, GameModel, Task<(int RatingDelta1, int RatingDelta2, bool IsQualifyingMultiplierApplied)>> recompute);
 
     /// <summary>
     /// Tournament counterpart of DiscardGameAsync; it is kept separate so tournament games go
@@ -134,7 +134,7 @@ public interface IGameRepository
     /// </summary>
     Task<List<GameModel>> GetUnconfirmedGamesAsync(int playerId, TimeSpan noOlderThan = default, CancellationToken cancellationToken = default);
     /// <summary>
-    /// Writes the after-game ratings and deltas for the game found by its confirmation ids.
+    /// Writes the ratings before the game and the deltas for the rated game found by its confirmation ids.
     /// </summary>
     Task<GameModel> UpdateGameRatingAsync(TelegramIds confirmationIds, int rating1, int rating2, int ratingDelta1, int ratingDelta2);
     /// <summary>

@@ -127,7 +127,7 @@ public static class TournamentCalendar
             return (DefaultDurationMinutes, false, translation.Tournament_Calendar_Basis_NoFormat);
         }
 
-        if (type is TournamentType.League or TournamentType.Ladder || !tournament.IsOneDayFormat)
+        if (type is TournamentType.League || !tournament.IsOneDayFormat)
         {
             var typeName = TournamentService.TournamentTypeName(type.Value, translation);
             return (DefaultDurationMinutes, false, Format(translation, translation.Tournament_Calendar_Basis_MultiDay, typeName));
@@ -146,7 +146,7 @@ public static class TournamentCalendar
                 ? schema with { Type = TournamentFormatCatalog.FromTournamentType(type.Value) }
                 : schema;
         var validation = TournamentSchemaValidator.Validate(
-            schema, tournament.MaxParticipants.Value, isNextPlan: false, allowZeroTables: true);
+            schema, tournament.MaxParticipants.Value, requireType: false, isPlan: false);
         schema = validation.Schema ?? schema;
 
         var tables = schema.Tables ?? (int)(tournament.TablesCount ?? 0);

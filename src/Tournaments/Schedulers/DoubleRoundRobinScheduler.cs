@@ -1,4 +1,5 @@
 using ALDENO.DataProviders.Models;
+using ALDENO.Types;
 
 
 namespace ALDENO.Tournaments.Schedulers;

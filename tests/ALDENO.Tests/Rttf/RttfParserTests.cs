@@ -5,6 +5,7 @@ using ALDENO.ExternalRatings;
 using ALDENO.ExternalRatings.Abstractions;
 using ALDENO.ExternalRatings.Models;
 using ALDENO.Types;
+using TournamentStatus = ALDENO.ExternalRatings.Models.TournamentStatus;
 using Xunit;
 
 namespace ALDENO.Tests.Rttf;

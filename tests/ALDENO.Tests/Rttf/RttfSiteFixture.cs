@@ -1,8 +1,10 @@
 using System.Net;
 using System.Net.Sockets;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using ALDENO.DataProviders.Models;
 using ALDENO.DI;
 using Rttf;
 using Xunit;
@@ -22,10 +24,7 @@ public sealed class RttfSiteFixture : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        BaseAddress = $"http://localhost:{((IPEndPoint)listener.LocalEndpoint).Port}/";
-        listener.Stop();
+        BaseAddress = $"http://localhost:{FreePort()}/";
         _site = await RttfSite.StartAsync(BaseAddress);
 
         var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
@@ -38,6 +37,25 @@ public sealed class RttfSiteFixture : IAsyncLifetime
         }).Build();
         Services = new ServiceCollection().AddLogging().AddParsers(configuration).BuildServiceProvider();
     }
+
+    /// <summary>
+    /// A port free on this machine, for a stand-in hosted by a test.
+    /// </summary>
+    public static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
+    /// <summary>
+    /// The stand-in's RTTF ids belong to no member but the ones a test links.
+    /// </summary>
+    public static async Task ReleaseRttfIdsAsync(TTRatingDB context) =>
+        await context.Players.Where(p => p.RttfUserId >= 101 && p.RttfUserId <= 104 && !p.IsExternal)
+            .ForEachAsync(p => (p.RttfUserId, p.IsRttfProfileConfirmed) = (null, false));
 
     public async Task DisposeAsync()
     {

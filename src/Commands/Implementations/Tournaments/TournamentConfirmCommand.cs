@@ -17,17 +17,16 @@ public class TournamentConfirmCommand : AbstractCommand
     }
 
     /// <summary>
-    /// Callback data has the form TournamentConfirm_{id}_{result}; the first value is passed on as
-    /// a match id.
+    /// Callback data has the form TournamentConfirm_{tournamentId}_{participantId}.
     /// </summary>
     public override async Task ExecuteAsync(CancellationToken cancellationToken)
     {
         // Unparseable data ends the handler with no reply.
-        if (!Helper.TryParseCallbackLink<int>(CallbackQuery.Data, "TournamentConfirm", out var matchId, out var resultCode))
+        if (!Helper.TryParseCallbackLink<int>(CallbackQuery.Data, "TournamentConfirm", out var tournamentId, out var participantId))
         {
             return;
         }
 
-        await this.InitializeAction(_confirmSR).HandleConfirmCallbackAsync(CallbackQuery, matchId, resultCode, cancellationToken);
+        await this.InitializeAction(_confirmSR).HandleConfirmCallbackAsync(CallbackQuery, tournamentId, participantId, cancellationToken);
     }
 }

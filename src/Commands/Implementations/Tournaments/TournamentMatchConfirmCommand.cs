@@ -19,7 +19,7 @@ namespace ALDENO.Commands.Implementations.Tournaments
             if (!Helper.TryParseCallbackLink<int>(CallbackQuery.Data, "TournamentMatchConfirm", out var tournamentId, out var matchId))
                 return;
 
-            await InitializeAction(_confirmSR).HandleConfirmCallbackAsync(CallbackQuery, Player, tournamentId, matchId, cancellationToken);
+            await InitializeAction(_confirmSR).HandleConfirmCallbackAsync(CallbackQuery, Player, matchId, tournamentId, cancellationToken);
         }
     }
 }

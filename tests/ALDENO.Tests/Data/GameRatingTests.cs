@@ -1,0 +1,71 @@
+using Microsoft.Extensions.Logging.Abstractions;
+using ALDENO.DataProviders;
+using ALDENO.Exceptions;
+using ALDENO.RatingSystems;
+using ALDENO.Types;
+using Xunit;
+
+namespace ALDENO.Tests.Data;
+
+public class GameRatingTests
+{
+    private readonly GameRepository _games = new(NullLoggerFactory.Instance, TestDatabase.ConnectionString, TimeProvider.System);
+    private RatingCalculator Calculator => new(new EloSystem(1), _games);
+
+    [Fact]
+    public async Task Game_is_confirmed_by_both_rated_and_reverted()
+    {
+        var rated = await TestDatabase.AddPlayerAsync("Rated", games: 40, qualificationPoints: 10);
+        var newbie = await TestDatabase.AddPlayerAsync("Newbie");
+        var game = await Calculator.RegisterGameAsync(rated.Hands[0], newbie.Hands[0], "3:1", new TelegramIds(-1, 1));
+
+        // The author's confirmation is already there, so confirming again changes nothing.
+        var pending = await Calculator.ConfirmGameAndUpdateRatingAsync(game.Id, rated.Id);
+        Assert.False(pending.IsValuable);
+        Assert.Equal(1000, pending.PlayerHand1.Rating);
+
+        var confirmed = await Calculator.ConfirmGameAndUpdateRatingAsync(game.Id, newbie.Id);
+        // Elo over 4 sets at 3:1: the rated player (K 20) gains 18. The unqualified one loses half of
+        // the loss at the qualification coefficient (40): 1000 - 34 / 2.
+        Assert.Equal((1018, 983), (confirmed.PlayerHand1.Rating, confirmed.PlayerHand2.Rating));
+        Assert.Equal((18, -17), (confirmed.RatingDelta1, confirmed.RatingDelta2));
+        Assert.Equal((41, 1), (confirmed.PlayerHand1.Games, confirmed.PlayerHand2.Games));
+        Assert.Equal((11, 1), (confirmed.PlayerHand1.QualificationPoints, confirmed.PlayerHand2.QualificationPoints));
+        Assert.True(confirmed.IsValuable && confirmed.IsQualifying && confirmed.IsQualifyingMultiplierApplied);
+        await Assert.ThrowsAsync<GameAlreadyConfirmedException>(() => Calculator.ConfirmGameAndUpdateRatingAsync(game.Id, newbie.Id));
+        Assert.Null(await _games.DiscardGameAsync(game.Id, newbie.Id));
+
+        var reverted = await _games.RevertGameAsync(game.Id, newbie.Id);
+        Assert.Equal((1000, 1000), (reverted!.PlayerHand1.Rating, reverted.PlayerHand2.Rating));
+        Assert.Equal((40, 0), (reverted.PlayerHand1.Games, reverted.PlayerHand2.Games));
+        Assert.False(reverted.IsValuable);
+        Assert.Null(await _games.RevertGameAsync(game.Id, newbie.Id));
+    }
+
+    [Fact]
+    public async Task Second_game_of_a_pair_gets_no_qualification_multiplier()
+    {
+        var rated = await TestDatabase.AddPlayerAsync("Rated", games: 40, qualificationPoints: 10);
+        var newbie = await TestDatabase.AddPlayerAsync("Newbie");
+        foreach (var expectMultiplier in new[] { true, false })
+        {
+            var game = await Calculator.RegisterGameAsync(rated.Hands[0], newbie.Hands[0], "1:3", new TelegramIds(-1, 2));
+            var confirmed = await Calculator.ConfirmGameAndUpdateRatingAsync(game.Id, newbie.Id);
+            Assert.Equal(expectMultiplier, confirmed.IsQualifyingMultiplierApplied);
+        }
+    }
+
+    [Fact]
+    public async Task Unconfirmed_game_is_discarded()
+    {
+        var player1 = await TestDatabase.AddPlayerAsync("Author");
+        var player2 = await TestDatabase.AddPlayerAsync("Opponent");
+        var game = await Calculator.RegisterGameAsync(player1.Hands[0], player2.Hands[0], "2:0", new TelegramIds(-1, 3));
+
+        var discarded = await _games.DiscardGameAsync(game.Id, player2.Id);
+
+        Assert.Equal(player2.Id, discarded!.DiscardedById);
+        Assert.Null(await _games.ConfirmGameAsync(game.Id, player2.Id));
+        Assert.Equal(0, discarded.PlayerHand2.Games);
+    }
+}

@@ -1,0 +1,187 @@
+using System.Net.Http.Json;
+using System.Text.Json.Nodes;
+using Microsoft.Extensions.DependencyInjection;
+using Telegram.Bot;
+using ALDENO.Core;
+using ALDENO.DataProviders.Abstractions;
+using ALDENO.DataProviders.Models;
+using ALDENO.Extensions;
+using ALDENO.Tests.EndToEnd;
+using ALDENO.Types;
+using Xunit;
+
+namespace ALDENO.Tests.Games;
+
+/// <summary>
+/// Recording, confirming, reverting and force-confirming games as players do it in a group chat,
+/// through the start's DI graph and the Telegram stand-in.
+/// </summary>
+public class GameJobsTests(BotFixture bot) : IClassFixture<BotFixture>
+{
+    private readonly TestChat _chat = new(-Random.Shared.NextInt64(1_000_000, 1_000_000_000), "supergroup", "Club");
+    private readonly TestUser _alice = BotFixture.NewUser("Alice");
+    private readonly TestUser _bob = BotFixture.NewUser("Bob");
+
+    /// <summary>
+    /// Alice owns the group and adds the bot; Bob writes there and to the bot in private.
+    /// </summary>
+    private async Task SetUpAsync()
+    {
+        var botUser = new { id = bot.Services.GetRequiredService<ITelegramBotClient>().BotId, is_bot = true, first_name = "ALDENO", username = "tt_rating_dev_bot" };
+        await bot.PostAsync("/test/message", new { chat = _chat, from = _alice, text = "Hello" });
+        await bot.PostAsync("/test/admin", new { chat_id = _chat.id, user_id = _alice.id, status = "creator" });
+        await bot.SendAsync("/test/join", new { chat = _chat, from = _alice, member = botUser });
+        await bot.SendAsync("/test/message", new { chat = _chat, from = _bob, text = "Hello" });
+        await bot.SendAsync("/test/message", new { from = _bob, text = "/start" });
+    }
+
+    private Task SayAsync(TestUser from, string text, long? replyTo = null) =>
+        bot.SendAsync("/test/message", new { chat = _chat, from, text, reply_to_message_id = replyTo });
+
+    /// <summary>
+    /// Presses the button on the bot's message and returns the answer the user sees.
+    /// </summary>
+    private async Task<string?> PressAsync(TestUser from, long messageId, string data)
+    {
+        var update = await bot.SendAsync("/test/press", new { chat_id = _chat.id, message_id = messageId, from, data });
+        return (string?)(await bot.Telegram.GetFromJsonAsync<JsonObject>($"/test/queries/{update.CallbackQuery!.Id}"))!["text"];
+    }
+
+    private async Task<JsonNode> LastBotMessageAsync(long chatId) =>
+        (await bot.MessagesAsync(chatId)).Last(m => m!["deleted"] is null)!;
+
+    private async Task<string> LastTextAsync() => (string)(await LastBotMessageAsync(_chat.id))["text"]!;
+
+    private static IEnumerable<string?> Buttons(JsonNode message) =>
+        message["reply_markup"]?["inline_keyboard"]?.AsArray().SelectMany(row => row!.AsArray())
+            .Select(button => (string?)button!["callback_data"]) ?? [];
+
+    private async Task<GameModel?> GameAsync(long cardId) =>
+        await bot.Services.CreateScope().ServiceProvider.GetRequiredService<IGameRepository>()
+            .GetGameAsync(new TelegramIds(_chat.id, (int)cardId));
+
+    /// <summary>
+    /// Alice records 3:1 against Bob; returns the chat card's id.
+    /// </summary>
+    private async Task<long> RecordAsync()
+    {
+        await SayAsync(_alice, $"/new @{_bob.username} 3:1");
+        return (long)(await LastBotMessageAsync(_chat.id))["message_id"]!;
+    }
+
+    [Fact]
+    public async Task New_game_is_posted_for_confirmation_in_chat_and_to_the_opponent()
+    {
+        await SetUpAsync();
+        var cardId = await RecordAsync();
+
+        var card = await LastBotMessageAsync(_chat.id);
+        Assert.Contains("3:1", (string)card["text"]!);
+        Assert.Equal(["MatchConfirmed", "MatchDiscarded"], Buttons(card));
+        var game = await GameAsync(cardId);
+        Assert.NotNull(game);
+        Assert.Equal((_alice.id, _bob.id), (game.PlayerHand1.TelegramUserId, game.PlayerHand2.TelegramUserId));
+        Assert.Equal((3m, 1m, true, false), (game.Score1, game.Score2, game.IsConfirmed1, game.IsConfirmed2));
+
+        var privateCard = await LastBotMessageAsync(_bob.id);
+        Assert.Contains("3:1", (string)privateCard["text"]!);
+        Assert.Equal(["MatchConfirmedAll", "MatchDiscardedAll"], Buttons(privateCard));
+    }
+
+    [Fact]
+    public async Task New_game_is_refused_with_oneself_over_the_daily_limit_and_asks_what_is_missing()
+    {
+        await SetUpAsync();
+        await SayAsync(_alice, $"/new @{_alice.username} 3:1");
+        Assert.Equal("You can't play with yourself.", await LastTextAsync());
+
+        // The opponent and the score are asked for; an answer naming nobody is asked again.
+        await SayAsync(_alice, "/new");
+        Assert.StartsWith("Who was your opponent?", await LastTextAsync());
+        await SayAsync(_alice, "nobody");
+        Assert.StartsWith("I couldn't recognise the opponent", await LastTextAsync());
+        await SayAsync(_alice, $"@{_bob.username}");
+        Assert.StartsWith("What was the score?", await LastTextAsync());
+        await SayAsync(_alice, "3:0");
+        var card = await LastBotMessageAsync(_chat.id);
+        Assert.Contains("3:0", (string)card["text"]!);
+        Assert.NotNull(await GameAsync((long)card["message_id"]!));
+
+        // 50 points a day at most: with 48 already scored, 3 more are refused.
+        var services = bot.Services.CreateScope().ServiceProvider;
+        var database = services.GetRequiredService<IDbService>();
+        var alice = await database.GetOrCreatePlayerHandAsync(_alice.username, HandType.Main);
+        var bob = await database.GetOrCreatePlayerHandAsync(_bob.username, HandType.Main);
+        await services.GetRequiredService<IGameRepository>().RegisterNewUnconfirmedGameAsync(alice, bob, 45, 0, true, false);
+        await RecordAsync();
+        Assert.Equal("The daily limit of games between these players has been reached.", await LastTextAsync());
+    }
+
+    [Fact]
+    public async Task Only_the_opponent_discards_the_game()
+    {
+        await SetUpAsync();
+        var cardId = await RecordAsync();
+
+        Assert.StartsWith("Only the opponent", await PressAsync(BotFixture.NewUser("Carol"), cardId, "MatchDiscarded"));
+        Assert.False((await GameAsync(cardId))!.IsDiscarded());
+
+        Assert.Equal("The game result was discarded.", await PressAsync(_bob, cardId, "MatchDiscarded"));
+        Assert.True((await GameAsync(cardId))!.IsDiscarded());
+        var card = (await bot.MessagesAsync(_chat.id)).Single(m => (long)m!["message_id"]! == cardId)!;
+        Assert.Empty(Buttons(card));
+    }
+
+    [Fact]
+    public async Task Chat_admin_reverts_a_confirmed_game_within_the_timeout()
+    {
+        await SetUpAsync();
+        var cardId = await RecordAsync();
+        await PressAsync(_bob, cardId, "MatchConfirmed");
+        Assert.True((await GameAsync(cardId))!.PlayerHand1.Rating > 1000);
+
+        await SayAsync(_bob, "/revert", cardId);
+        Assert.Equal("You are not allowed to use this command.", await LastTextAsync());
+
+        var configuration = bot.Services.GetRequiredService<BotSettings>().Configuration;
+        configuration.RevertTimeoutDays = 0;
+        try
+        {
+            await SayAsync(_alice, "/revert", cardId);
+            Assert.Equal("Games older than 0 days can't be cancelled.", await LastTextAsync());
+        }
+        finally
+        {
+            configuration.RevertTimeoutDays = 30;
+        }
+
+        await SayAsync(_alice, "/revert", cardId);
+        var selection = await LastBotMessageAsync(_chat.id);
+        Assert.Contains("RevertAll", Buttons(selection));
+        await PressAsync(_alice, (long)selection["message_id"]!, "RevertAll");
+
+        var game = (await GameAsync(cardId))!;
+        Assert.True(game.IsDiscarded());
+        Assert.Equal((1000, 1000), (game.PlayerHand1.Rating, game.PlayerHand2.Rating));
+        Assert.StartsWith("↩️ The game was cancelled", await LastTextAsync());
+    }
+
+    [Fact]
+    public async Task Super_admin_force_confirms_an_unconfirmed_game()
+    {
+        await SetUpAsync();
+        var cardId = await RecordAsync();
+
+        await SayAsync(_alice, "/forceconfirm", cardId);
+        Assert.Equal("You are not allowed to use this command.", await LastTextAsync());
+
+        var admin = new TestUser(bot.Services.GetRequiredService<BotSettings>().Configuration.SuperAdmin, "Admin", "aldeno_admin", "en");
+        await SayAsync(admin, "/forceconfirm", cardId);
+        var prompt = await LastBotMessageAsync(_chat.id);
+        Assert.Equal(["ForceConfirmed", "ForceDiscarded"], Buttons(prompt));
+        await PressAsync(admin, (long)prompt["message_id"]!, "ForceConfirmed");
+
+        Assert.True((await GameAsync(cardId))!.IsConfirmed());
+        Assert.StartsWith("The games were confirmed by the admin", await LastTextAsync());
+    }
+}
