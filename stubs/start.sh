@@ -24,7 +24,7 @@ fi
     bash stubs/Fcm/make-credentials.sh src/firebase-adminsdk-credentials.json http://127.0.0.1:9091
 
 for project in stubs/TelegramBotApi stubs/Rttf stubs/Smtp stubs/Fcm src; do
-    dotnet build "$project" -v q -nologo
+    dotnet build "$project" -v q -nologo >/tmp/aldeno-build.log || { cat /tmp/aldeno-build.log; exit 1; }
 done
 bin=bin/Debug/net10.0
 trap 'kill $(jobs -p) 2>/dev/null' EXIT

@@ -41,8 +41,9 @@ namespace ALDENO.Configuration
         /// <summary>Shortest time between two refreshes of a chat's data.</summary>
         public TimeSpan ChatUpdateInterval { get; set; } = TimeSpan.FromDays(1);
 
-        /// <summary>Longest time an RTTF tournament import may take.</summary>
-        public TimeSpan TournamentImportTimeout { get; set; } = TimeSpan.FromMinutes(2);
+        /// <summary>Age after which an RTTF tournament is too old to import, and an unfinished one
+        /// is no longer re-imported.</summary>
+        public TimeSpan TournamentImportTimeout { get; set; } = TimeSpan.FromDays(30);
 
         /// <summary>Days without games after which a hand loses its qualification.</summary>
         public int InactiveQualificationDays { get; set; } = 180;

@@ -719,7 +719,7 @@ public class DbService : SqlServicesBase, IDbService
         // A hand is inactive if it is a qualified main or weak hand with no valuable game on
         // either side, and no import, since fromDate. Example: with 30 days on the 31st, a game
         // submitted on the 2nd still counts as inactive.
-        return context.Hands.Where(h => h.QualificationPoints > _configuration.InactiveQualificationPoints && !h.Player.IsExternal && !h.Player.IsTournamentGuest
+        return context.Hands.Include(h => h.Player).Where(h => h.QualificationPoints > _configuration.InactiveQualificationPoints && !h.Player.IsExternal && !h.Player.IsTournamentGuest
             && (h.HandType == HandType.Main || h.HandType == HandType.Weak)
             && !context.Games.Any(g => g.IsValuable && g.SubmitDate > fromDate && g.PlayerHand1Id == h.Id)
             && !context.Games.Any(g => g.IsValuable && g.SubmitDate > fromDate && g.PlayerHand2Id == h.Id))

@@ -52,7 +52,8 @@ namespace ALDENO.DataProviders
             bool includeNewbies = false, bool includeImages = false, 
             Point? location = null, double? distance = null, CancellationToken cancellationToken = default)
         {
-            IQueryable<HandModel> queryableHands = context.Hands;
+            // The player is loaded for the names the top shows.
+            IQueryable<HandModel> queryableHands = context.Hands.Include(h => h.Player);
 
             // Location and distance must be given together; a hand matches if either the player's
             // own location or last game location is within the distance.
@@ -194,7 +195,7 @@ namespace ALDENO.DataProviders
             
             
             // Hands are reloaded by id so ordering and image loading apply to each hand only once.
-            var query = context.Hands.Where(h => activeHandIdsQuery.Contains(h.Id));
+            var query = context.Hands.Include(h => h.Player).Where(h => activeHandIdsQuery.Contains(h.Id));
             
             if (includeImages)
             {

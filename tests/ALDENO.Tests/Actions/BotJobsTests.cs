@@ -58,13 +58,13 @@ public class BotJobsTests(BotFixture bot) : IClassFixture<BotFixture>
     [Fact]
     public async Task Inline_search_finds_a_player_by_name()
     {
-        var found = BotFixture.NewUser("Quintavius");
-        await WriteAsync(found, "/start");
+        // Players with no games are not searched.
+        var found = await TestDatabase.AddPlayerAsync("Quintavius", games: 3);
 
         var query = await bot.SendAsync("/test/inline", new { from = BotFixture.NewUser("Searcher"), query = "Quintavius" });
 
         var answer = (await bot.Telegram.GetFromJsonAsync<JsonObject>($"/test/queries/{query.InlineQuery!.Id}"))!;
-        Assert.Contains((await PlayerIdAsync(found.id)).ToString(), answer["results"]!.AsArray().Select(r => (string?)r!["id"]));
+        Assert.Contains(found.Id.ToString(), answer["results"]!.AsArray().Select(r => (string?)r!["id"]));
     }
 
     [Fact]
@@ -112,21 +112,21 @@ public class BotJobsTests(BotFixture bot) : IClassFixture<BotFixture>
     }
 
     [Fact]
-    public async Task Bot_added_to_a_group_links_the_chat()
+    public async Task Bot_added_to_a_group_stores_the_chat_with_its_creator_as_admin()
     {
-        var (chat, _) = await NewChatAsync();
+        var (chat, founder) = await NewChatAsync();
 
         using var context = TestDatabase.Context();
         var stored = await context.Chats.Include(c => c.Admins).SingleAsync(c => c.TelegramChatId == chat.id);
         Assert.Equal(chat.title, stored.Name);
-        Assert.NotEmpty(await BotMessagesAsync(chat.id));
+        Assert.Equal([founder.id], stored.Admins.Select(a => a.TelegramUserId));
     }
 
     [Fact]
     public async Task Broadcast_reaches_the_chats_of_the_chosen_language()
     {
         var (chat, _) = await NewChatAsync();
-        await bot.Services.GetRequiredService<IChatService>().UpdateChatSettingsAsync(chat.id, languageCode: "ka");
+        await Service<IChatService>().UpdateChatSettingsAsync(chat.id, languageCode: "ka");
 
         await WriteAsync(Admin, "/broadcast");
         await WriteAsync(Admin, "Tournament on Sunday", replyTo: (long)(await LastAsync(Admin.id))["message_id"]!);
@@ -189,13 +189,13 @@ public class BotJobsTests(BotFixture bot) : IClassFixture<BotFixture>
         await PressAsync(user, user.id, await LastAsync(user.id), $"ConfirmAuthentication_{token}");
 
         Assert.Contains("You are logged in", Text(await LastAsync(user.id)));
-        var player = await bot.Services.CreateScope().ServiceProvider.GetRequiredService<IPlayerService>().GetPlayerByTelegramTokenAsync(token);
+        var player = await Service<IPlayerService>().GetPlayerByTelegramTokenAsync(token);
         Assert.Equal(await PlayerIdAsync(user.id), player.Id);
     }
 
     /// <summary>
-    /// A group the bot was added to, so it is stored; its founder is its chat admin and has written to
-    /// the bot in private.
+    /// A group its founder (the Telegram creator, who has written to the bot in private) added the bot
+    /// to.
     /// </summary>
     private async Task<(TestChat Chat, TestUser Admin)> NewChatAsync()
     {
@@ -204,9 +204,10 @@ public class BotJobsTests(BotFixture bot) : IClassFixture<BotFixture>
         await WriteAsync(admin, "/start");
         var botUser = new { id = bot.Services.GetRequiredService<ITelegramBotClient>().BotId, is_bot = true, first_name = "ALDENO", username = "tt_rating_dev_bot" };
         await bot.SendAsync("/test/join", new { chat, from = admin, member = botUser });
-        await bot.Services.GetRequiredService<IChatService>().AddChatAdministratorAsync(chat.id, await PlayerIdAsync(admin.id));
         return (chat, admin);
     }
+
+    private T Service<T>() where T : notnull => bot.Services.CreateScope().ServiceProvider.GetRequiredService<T>();
 
     /// <summary>A user writes in the chat; no chat means the user's private chat with the bot.</summary>
     private Task WriteAsync(TestUser from, string text, TestChat? chat = null, long? replyTo = null) =>

@@ -18,7 +18,7 @@ namespace ALDENO.Tests.Games;
 /// </summary>
 public class GameJobsTests(BotFixture bot) : IClassFixture<BotFixture>
 {
-    private readonly TestChat _chat = new(-Random.Shared.NextInt64(1_000_000, 1_000_000_000), "supergroup", "Club");
+    private readonly long _chatId = -Random.Shared.NextInt64(1_000_000, 1_000_000_000);
     private readonly TestUser _alice = BotFixture.NewUser("Alice");
     private readonly TestUser _bob = BotFixture.NewUser("Bob");
 
@@ -28,29 +28,31 @@ public class GameJobsTests(BotFixture bot) : IClassFixture<BotFixture>
     private async Task SetUpAsync()
     {
         var botUser = new { id = bot.Services.GetRequiredService<ITelegramBotClient>().BotId, is_bot = true, first_name = "ALDENO", username = "tt_rating_dev_bot" };
-        await bot.PostAsync("/test/message", new { chat = _chat, from = _alice, text = "Hello" });
-        await bot.PostAsync("/test/admin", new { chat_id = _chat.id, user_id = _alice.id, status = "creator" });
-        await bot.SendAsync("/test/join", new { chat = _chat, from = _alice, member = botUser });
-        await bot.SendAsync("/test/message", new { chat = _chat, from = _bob, text = "Hello" });
+        await bot.PostAsync("/test/message", new { chat = Chat, from = _alice, text = "Hello" });
+        await bot.PostAsync("/test/admin", new { chat_id = _chatId, user_id = _alice.id, status = "creator" });
+        await bot.SendAsync("/test/join", new { chat = Chat, from = _alice, member = botUser });
+        await bot.SendAsync("/test/message", new { chat = Chat, from = _bob, text = "Hello" });
         await bot.SendAsync("/test/message", new { from = _bob, text = "/start" });
     }
 
+    private object Chat => new { id = _chatId, type = "supergroup", title = "Club" };
+
     private Task SayAsync(TestUser from, string text, long? replyTo = null) =>
-        bot.SendAsync("/test/message", new { chat = _chat, from, text, reply_to_message_id = replyTo });
+        bot.SendAsync("/test/message", new { chat = Chat, from, text, reply_to_message_id = replyTo });
 
     /// <summary>
     /// Presses the button on the bot's message and returns the answer the user sees.
     /// </summary>
     private async Task<string?> PressAsync(TestUser from, long messageId, string data)
     {
-        var update = await bot.SendAsync("/test/press", new { chat_id = _chat.id, message_id = messageId, from, data });
+        var update = await bot.SendAsync("/test/press", new { chat_id = _chatId, message_id = messageId, from, data });
         return (string?)(await bot.Telegram.GetFromJsonAsync<JsonObject>($"/test/queries/{update.CallbackQuery!.Id}"))!["text"];
     }
 
     private async Task<JsonNode> LastBotMessageAsync(long chatId) =>
         (await bot.MessagesAsync(chatId)).Last(m => m!["deleted"] is null)!;
 
-    private async Task<string> LastTextAsync() => (string)(await LastBotMessageAsync(_chat.id))["text"]!;
+    private async Task<string> LastTextAsync() => (string)(await LastBotMessageAsync(_chatId))["text"]!;
 
     private static IEnumerable<string?> Buttons(JsonNode message) =>
         message["reply_markup"]?["inline_keyboard"]?.AsArray().SelectMany(row => row!.AsArray())
@@ -58,7 +60,7 @@ public class GameJobsTests(BotFixture bot) : IClassFixture<BotFixture>
 
     private async Task<GameModel?> GameAsync(long cardId) =>
         await bot.Services.CreateScope().ServiceProvider.GetRequiredService<IGameRepository>()
-            .GetGameAsync(new TelegramIds(_chat.id, (int)cardId));
+            .GetGameAsync(new TelegramIds(_chatId, (int)cardId));
 
     /// <summary>
     /// Alice records 3:1 against Bob; returns the chat card's id.
@@ -66,7 +68,7 @@ public class GameJobsTests(BotFixture bot) : IClassFixture<BotFixture>
     private async Task<long> RecordAsync()
     {
         await SayAsync(_alice, $"/new @{_bob.username} 3:1");
-        return (long)(await LastBotMessageAsync(_chat.id))["message_id"]!;
+        return (long)(await LastBotMessageAsync(_chatId))["message_id"]!;
     }
 
     [Fact]
@@ -75,8 +77,8 @@ public class GameJobsTests(BotFixture bot) : IClassFixture<BotFixture>
         await SetUpAsync();
         var cardId = await RecordAsync();
 
-        var card = await LastBotMessageAsync(_chat.id);
-        Assert.Contains("3:1", (string)card["text"]!);
+        var card = await LastBotMessageAsync(_chatId);
+        Assert.StartsWith("🏓 New game result:", (string)card["text"]!);
         Assert.Equal(["MatchConfirmed", "MatchDiscarded"], Buttons(card));
         var game = await GameAsync(cardId);
         Assert.NotNull(game);
@@ -84,28 +86,46 @@ public class GameJobsTests(BotFixture bot) : IClassFixture<BotFixture>
         Assert.Equal((3m, 1m, true, false), (game.Score1, game.Score2, game.IsConfirmed1, game.IsConfirmed2));
 
         var privateCard = await LastBotMessageAsync(_bob.id);
-        Assert.Contains("3:1", (string)privateCard["text"]!);
+        Assert.StartsWith("🏓 New game results:", (string)privateCard["text"]!);
         Assert.Equal(["MatchConfirmedAll", "MatchDiscardedAll"], Buttons(privateCard));
     }
 
     [Fact]
-    public async Task New_game_is_refused_with_oneself_over_the_daily_limit_and_asks_what_is_missing()
+    public async Task Several_games_in_one_message_share_one_card_and_unrecognised_lines_are_listed()
     {
         await SetUpAsync();
+        await SayAsync(_alice, $"/new @{_bob.username} 3:1\n/new @{_bob.username} 2:3\n/new 3:1");
+
+        var card = await LastBotMessageAsync(_chatId);
+        Assert.Contains("/new 3:1", (string)card["text"]!);
+        Assert.Equal(["MatchConfirmedAll", "MatchDiscardedAll"], Buttons(card));
+        var games = await bot.Services.CreateScope().ServiceProvider.GetRequiredService<IGameRepository>()
+            .GetAllGamesAsync(new TelegramIds(_chatId, (int)(long)card["message_id"]!));
+        Assert.Equal([(3m, 1m), (2m, 3m)], games.Select(g => (g.Score1, g.Score2)));
+    }
+
+    [Fact]
+    public async Task New_game_is_refused_in_private_with_oneself_over_the_daily_limit_and_asks_what_is_missing()
+    {
+        await SetUpAsync();
+        await bot.SendAsync("/test/message", new { from = _alice, text = $"/new @{_bob.username} 3:1" });
+        Assert.StartsWith("Games are recorded in a group chat", (string)(await LastBotMessageAsync(_alice.id))["text"]!);
         await SayAsync(_alice, $"/new @{_alice.username} 3:1");
         Assert.Equal("You can't play with yourself.", await LastTextAsync());
 
-        // The opponent and the score are asked for; an answer naming nobody is asked again.
+        // The opponent and the score are asked for; an answer naming nobody or a set's points is asked
+        // again.
         await SayAsync(_alice, "/new");
         Assert.StartsWith("Who was your opponent?", await LastTextAsync());
         await SayAsync(_alice, "nobody");
         Assert.StartsWith("I couldn't recognise the opponent", await LastTextAsync());
         await SayAsync(_alice, $"@{_bob.username}");
         Assert.StartsWith("What was the score?", await LastTextAsync());
+        await SayAsync(_alice, "11:5");
+        Assert.StartsWith("This score looks unlikely", await LastTextAsync());
         await SayAsync(_alice, "3:0");
-        var card = await LastBotMessageAsync(_chat.id);
-        Assert.Contains("3:0", (string)card["text"]!);
-        Assert.NotNull(await GameAsync((long)card["message_id"]!));
+        var card = await LastBotMessageAsync(_chatId);
+        Assert.Equal(0m, (await GameAsync((long)card["message_id"]!))!.Score2);
 
         // 50 points a day at most: with 48 already scored, 3 more are refused.
         var services = bot.Services.CreateScope().ServiceProvider;
@@ -128,7 +148,7 @@ public class GameJobsTests(BotFixture bot) : IClassFixture<BotFixture>
 
         Assert.Equal("The game result was discarded.", await PressAsync(_bob, cardId, "MatchDiscarded"));
         Assert.True((await GameAsync(cardId))!.IsDiscarded());
-        var card = (await bot.MessagesAsync(_chat.id)).Single(m => (long)m!["message_id"]! == cardId)!;
+        var card = (await bot.MessagesAsync(_chatId)).Single(m => (long)m!["message_id"]! == cardId)!;
         Assert.Empty(Buttons(card));
     }
 
@@ -156,7 +176,7 @@ public class GameJobsTests(BotFixture bot) : IClassFixture<BotFixture>
         }
 
         await SayAsync(_alice, "/revert", cardId);
-        var selection = await LastBotMessageAsync(_chat.id);
+        var selection = await LastBotMessageAsync(_chatId);
         Assert.Contains("RevertAll", Buttons(selection));
         await PressAsync(_alice, (long)selection["message_id"]!, "RevertAll");
 
@@ -177,7 +197,7 @@ public class GameJobsTests(BotFixture bot) : IClassFixture<BotFixture>
 
         var admin = new TestUser(bot.Services.GetRequiredService<BotSettings>().Configuration.SuperAdmin, "Admin", "aldeno_admin", "en");
         await SayAsync(admin, "/forceconfirm", cardId);
-        var prompt = await LastBotMessageAsync(_chat.id);
+        var prompt = await LastBotMessageAsync(_chatId);
         Assert.Equal(["ForceConfirmed", "ForceDiscarded"], Buttons(prompt));
         await PressAsync(admin, (long)prompt["message_id"]!, "ForceConfirmed");
 

@@ -43,18 +43,25 @@ public class RttfImportTests(RttfSiteFixture site)
             from = new { id = owner.TelegramUserId, first_name = "Organizer" },
             text = "/import"
         });
-        var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
+        // FirebaseSdkServices reads its credential file at registration; the FCM stand-in's script
+        // writes one.
+        var credentials = Path.Combine(AppContext.BaseDirectory, "firebase-adminsdk-credentials.json");
+        if (!File.Exists(credentials))
         {
-            ["ConnectionStrings:Default"] = TestDatabase.ConnectionString,
-            ["TokenTT"] = "1000000001:local-stand-in-token",
-            ["TelegramBotApiUrl"] = telegramUrl,
-            ["AldenoConfiguration:TournamentImportTimeout"] = "3650.00:00:00",
-            ["EmailConfiguration:DisableSending"] = "true",
-            ["RTTF:BaseAddress"] = site.BaseAddress,
-            ["RTTF:Login"] = "aldeno",
-            ["RTTF:Password"] = "stand-in",
-            ["RTTF:Proxy:Address"] = site.BaseAddress,
-        }).Build();
+            var script = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/Fcm/make-credentials.sh"));
+            await System.Diagnostics.Process.Start("bash", [script, credentials])!.WaitForExitAsync();
+        }
+
+        var configuration = new ConfigurationBuilder()
+            .AddJsonFile(Path.Combine(AppContext.BaseDirectory, "appsettings.json"), optional: true)
+            .AddInMemoryCollection(new Dictionary<string, string?>
+            {
+                ["ConnectionStrings:Default"] = TestDatabase.ConnectionString,
+                ["TelegramBotApiUrl"] = telegramUrl,
+                // The stand-in's tournament is months old.
+                ["AldenoConfiguration:TournamentImportTimeout"] = "3650.00:00:00",
+                ["RTTF:BaseAddress"] = site.BaseAddress,
+            }).Build();
         await using var services = new ServiceCollection().AddLogging().AddSingleton<IConfiguration>(configuration)
             .AddCoreServices(configuration).AddActions(configuration).BuildServiceProvider();
         var link = AbstractRttfProvider.BaseUri + "tournaments/5001";

@@ -15,18 +15,10 @@ namespace ALDENO.Tests.Tournaments;
 /// The tournament jobs through <see cref="ITournamentService"/> as the program registers it, over
 /// the test database.
 /// </summary>
-public class TournamentServiceTests : IDisposable
+public class TournamentServiceTests : IAsyncLifetime
 {
     private static readonly Lazy<ServiceProvider> _provider = new(() =>
     {
-        // FirebaseSdkServices reads its credential file at registration; the FCM stand-in's script
-        // writes one.
-        var credentials = Path.Combine(AppContext.BaseDirectory, "firebase-adminsdk-credentials.json");
-        if (!File.Exists(credentials))
-        {
-            var script = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/Fcm/make-credentials.sh"));
-            System.Diagnostics.Process.Start("bash", [script, credentials])!.WaitForExit();
-        }
         var configuration = new ConfigurationBuilder()
             .AddJsonFile(Path.Combine(AppContext.BaseDirectory, "appsettings.json"), optional: true)
             .AddInMemoryCollection(new Dictionary<string, string?> { ["ConnectionStrings:Default"] = TestDatabase.ConnectionString })
@@ -40,11 +32,13 @@ public class TournamentServiceTests : IDisposable
         return services.BuildServiceProvider();
     });
 
-    private readonly IServiceScope _scope = _provider.Value.CreateScope();
+    private readonly AsyncServiceScope _scope = _provider.Value.CreateAsyncScope();
     private ITournamentService Service => _scope.ServiceProvider.GetRequiredService<ITournamentService>();
     private ITournamentRepository Repository => _scope.ServiceProvider.GetRequiredService<ITournamentRepository>();
 
-    public void Dispose() => _scope.Dispose();
+    public Task InitializeAsync() => Task.CompletedTask;
+
+    public async Task DisposeAsync() => await _scope.DisposeAsync();
 
     /// <summary>An open tournament of the organizer, its results rated as they are confirmed.</summary>
     private async Task<TournamentModel> CreateAsync(PlayerModel organizer, TournamentType type, byte? maxParticipants = null, int? minRating = null)
