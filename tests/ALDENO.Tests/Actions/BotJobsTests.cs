@@ -131,12 +131,15 @@ public class BotJobsTests(BotFixture bot) : IClassFixture<BotFixture>
         await WriteAsync(Admin, "/broadcast");
         await WriteAsync(Admin, "Tournament on Sunday", replyTo: (long)(await LastAsync(Admin.id))["message_id"]!);
         var confirmation = await LastAsync(Admin.id);
-        // Back from one language to "All", which is a choice of its own, then on to Georgian.
-        foreach (var data in new[] { "ChangeLanguage_en", "ChangeLanguage_", "ChangeLanguage_ka", "BroadcastConfirmed" })
+        // Back from one language to "All", which is a choice of its own, then on to Georgian; each
+        // choice is marked on its button.
+        foreach (var data in new[] { "ChangeLanguage_en", "ChangeLanguage_", "ChangeLanguage_ka" })
         {
-            Assert.Contains(data, Buttons((await BotMessagesAsync(Admin.id)).Single(m => (long)m["message_id"]! == (long)confirmation["message_id"]!)));
             await PressAsync(Admin, Admin.id, confirmation, data);
+            var keyboard = (await BotMessagesAsync(Admin.id)).Single(m => (long)m["message_id"]! == (long)confirmation["message_id"]!)["reply_markup"]!;
+            Assert.StartsWith("✅", (string?)keyboard["inline_keyboard"]!.AsArray().SelectMany(row => row!.AsArray()).Single(b => (string?)b!["callback_data"] == data)!["text"]);
         }
+        await PressAsync(Admin, Admin.id, confirmation, "BroadcastConfirmed");
 
         Assert.Contains(await BotMessagesAsync(chat.id), m => Text(m) == "Tournament on Sunday");
     }
