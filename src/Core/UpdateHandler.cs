@@ -6,6 +6,7 @@ using Telegram.Bot;
 using Telegram.Bot.Polling;
 using Telegram.Bot.Types;
 using Telegram.Bot.Types.Enums;
+using ALDENO.Actions;
 using ALDENO.Actions.Abstractions;
 using ALDENO.Commands.Abstractions;
 using ALDENO.Configuration;
@@ -72,6 +73,10 @@ public class UpdateHandler(
                     {
                         await command.ExecuteAsync(cancellationToken);
                     }
+                    break;
+                case { MyChatMember: { OldChatMember.Status: ChatMemberStatus.Left or ChatMemberStatus.Kicked, NewChatMember.Status: ChatMemberStatus.Member or ChatMemberStatus.Administrator } myChatMember }:
+                    // The bot was added to a chat: it is linked, welcomed and reported to the super admin.
+                    await serviceProvider.GetRequiredService<ChatSettingsAction>().OnBotAddedViaMyChatMemberAsync(myChatMember, cancellationToken);
                     break;
                 case { InlineQuery: { } inlineQuery }:
                     command = commandBuilder.CreateCommand(inlineQuery, botSettings);

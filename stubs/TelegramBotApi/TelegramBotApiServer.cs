@@ -371,6 +371,11 @@ public sealed class BotApiState(string botUsername)
             string newStatus = joined ? "member" : "left";
             if (memberId == BotId)
             {
+                // A bot that joins was not in the group before.
+                if (joined)
+                {
+                    chat.Members.TryAdd(BotId, new JsonObject { ["status"] = "left" });
+                }
                 ChangeBotStatus(chat, from, new JsonObject { ["status"] = newStatus });
             }
             else

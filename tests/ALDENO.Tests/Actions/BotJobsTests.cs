@@ -4,6 +4,8 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 using Telegram.Bot;
+using Telegram.Bot.Types;
+using Telegram.Bot.Types.Enums;
 using ALDENO.Core;
 using ALDENO.DataProviders;
 using ALDENO.DataProviders.Abstractions;
@@ -120,6 +122,20 @@ public class BotJobsTests(BotFixture bot) : IClassFixture<BotFixture>
         var stored = await context.Chats.Include(c => c.Admins).SingleAsync(c => c.TelegramChatId == chat.id);
         Assert.Equal(chat.title, stored.Name);
         Assert.Equal([founder.id], stored.Admins.Select(a => a.TelegramUserId));
+
+        // Telegram also tells the bot it became a member: that links the chat with a welcome.
+        var botUser = new User { Id = bot.Services.GetRequiredService<ITelegramBotClient>().BotId, IsBot = true, FirstName = "ALDENO" };
+        await bot.HandleAsync(new Update
+        {
+            MyChatMember = new ChatMemberUpdated
+            {
+                Chat = new Chat { Id = chat.id, Type = ChatType.Supergroup, Title = chat.title },
+                From = new User { Id = founder.id, FirstName = founder.first_name },
+                OldChatMember = new ChatMemberLeft { User = botUser },
+                NewChatMember = new ChatMemberMember { User = botUser },
+            }
+        });
+        Assert.Contains(await BotMessagesAsync(chat.id), m => Text(m) == new ALDENO.Translations.TranslationBase().Chat_bot_linked);
     }
 
     [Fact]
