@@ -281,7 +281,10 @@ public sealed class BotApiState(string botUsername)
     {
         long offset = Long(p["offset"]) ?? 0;
         int limit = (int)Math.Clamp(Long(p["limit"]) ?? 100, 1, 100);
-        DateTime deadline = DateTime.UtcNow.AddSeconds(Math.Max(0, Long(p["timeout"]) ?? 0));
+        long timeout = Math.Max(0, Long(p["timeout"]) ?? 0);
+        // A short poll (timeout 0) with nothing queued is answered after about a network round trip,
+        // as a remote server would, so a client polling in a loop does not spin.
+        DateTime deadline = DateTime.UtcNow + (timeout > 0 ? TimeSpan.FromSeconds(timeout) : TimeSpan.FromMilliseconds(100));
         bool forgotten = false;
         while (true)
         {

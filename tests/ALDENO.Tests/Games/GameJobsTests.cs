@@ -79,6 +79,7 @@ public class GameJobsTests(BotFixture bot) : IClassFixture<BotFixture>
 
         var card = await LastBotMessageAsync(_chatId);
         Assert.StartsWith("🏓 New game result:", (string)card["text"]!);
+        Assert.Contains(": 3:1.", (string)card["text"]!);
         Assert.Equal(["MatchConfirmed", "MatchDiscarded"], Buttons(card));
         var game = await GameAsync(cardId);
         Assert.NotNull(game);
