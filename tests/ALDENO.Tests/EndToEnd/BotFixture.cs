@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.Net;
 using System.Net.Http.Json;
 using System.Net.Sockets;
@@ -45,15 +44,6 @@ public sealed class BotFixture : IAsyncLifetime
         Environment.SetEnvironmentVariable("TelegramBotApiUrl", url);
         Environment.SetEnvironmentVariable("ConnectionStrings__Default",
             Environment.GetEnvironmentVariable("ALDENO_TEST_DB") ?? "Server=127.0.0.1;Database=aldeno_test;User=aldeno;Password=aldeno");
-        // FirebaseSdkServices reads the credential file at registration.
-        var credentials = Path.Combine(AppContext.BaseDirectory, "firebase-adminsdk-credentials.json");
-        if (!File.Exists(credentials))
-        {
-            var script = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/Fcm/make-credentials.sh"));
-            using var process = Process.Start("bash", [script, credentials])!;
-            await process.WaitForExitAsync();
-        }
-
         _bot = new WebApplicationFactory<UpdateHandler>()
             .WithWebHostBuilder(builder => builder.ConfigureTestServices(services => services.RemoveAll<IHostedService>()));
         // The stand-in learns the bot's id from its first request.
