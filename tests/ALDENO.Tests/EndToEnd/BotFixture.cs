@@ -1,6 +1,4 @@
-using System.Net;
 using System.Net.Http.Json;
-using System.Net.Sockets;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
@@ -12,6 +10,7 @@ using Microsoft.Extensions.Hosting;
 using Telegram.Bot;
 using Telegram.Bot.Types;
 using ALDENO.Core;
+using ALDENO.Tests.Services;
 using Xunit;
 
 namespace ALDENO.Tests.EndToEnd;
@@ -32,10 +31,7 @@ public sealed class BotFixture : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
-        listener.Stop();
+        var url = $"http://127.0.0.1:{FreePort.Next()}";
         _telegram = TelegramBotApi.TelegramBotApiServer.Build(["--urls", url]);
         await _telegram.StartAsync();
         Telegram.BaseAddress = new Uri(url);

@@ -12,6 +12,7 @@ using ALDENO.ExternalRatings.Abstractions;
 using ALDENO.Tests.Data;
 using ALDENO.Types;
 using TelegramBotApi;
+using ALDENO.Tests.Services;
 using Xunit;
 
 namespace ALDENO.Tests.Rttf;
@@ -22,7 +23,7 @@ public class RttfImportTests(RttfSiteFixture site)
     [Fact]
     public async Task Import_stores_the_tournament_and_rates_its_games_once()
     {
-        var telegramUrl = $"http://localhost:{RttfSiteFixture.FreePort()}";
+        var telegramUrl = $"http://localhost:{FreePort.Next()}";
         await using var telegram = TelegramBotApiServer.Build(["--urls", telegramUrl]);
         await telegram.StartAsync();
         var chatId = -1000000000000 - Random.Shared.Next(1_000_000);

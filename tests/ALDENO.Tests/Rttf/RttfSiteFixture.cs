@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
@@ -7,6 +5,7 @@ using Microsoft.Extensions.DependencyInjection;
 using ALDENO.DataProviders.Models;
 using ALDENO.DI;
 using Rttf;
+using ALDENO.Tests.Services;
 using Xunit;
 
 namespace ALDENO.Tests.Rttf;
@@ -24,7 +23,7 @@ public sealed class RttfSiteFixture : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
-        BaseAddress = $"http://localhost:{FreePort()}/";
+        BaseAddress = $"http://localhost:{FreePort.Next()}/";
         _site = await RttfSite.StartAsync(BaseAddress);
 
         var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
@@ -36,18 +35,6 @@ public sealed class RttfSiteFixture : IAsyncLifetime
             ["RTTF:Proxy:Address"] = BaseAddress,
         }).Build();
         Services = new ServiceCollection().AddLogging().AddParsers(configuration).BuildServiceProvider();
-    }
-
-    /// <summary>
-    /// A port free on this machine, for a stand-in hosted by a test.
-    /// </summary>
-    public static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
     }
 
     /// <summary>
