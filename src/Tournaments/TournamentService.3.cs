@@ -261,7 +261,7 @@ public partial class TournamentService : ITournamentService
     }
 
     private string TournamentPageUrl(int tournamentId) =>
-        $"{_settings.Configuration.WebAppUrl.TrimEnd('/')}/tournaments/{tournamentId}";
+        _settings.Configuration.TournamentPageUrl(tournamentId);
 
     internal static string TournamentTypeName(TournamentType type, TranslationBase translation) => type switch
     {
