@@ -74,7 +74,7 @@ namespace ALDENO.Actions
             HandModel? hand;
             try
             {
-                hand = await _database.GetHandAsync(targetHandId);
+                hand = await _database.GetHandAsync(targetHandId, true);
             }
             catch (HandNotFoundException)
             {
@@ -97,7 +97,7 @@ namespace ALDENO.Actions
             HandModel? hand;
             try
             {
-                hand = await _database.GetHandAsync(targetHandId);
+                hand = await _database.GetHandAsync(targetHandId, true);
             }
             catch (HandNotFoundException)
             {
@@ -142,7 +142,7 @@ namespace ALDENO.Actions
 
             var pageInfo = new PageInfo();
             // The player is reloaded by id so that its hands are loaded before Hand() is called.
-            player = await _playerService.GetPlayerAsync(player.Id);
+            player = await _playerService.GetPlayerAsync(player.Id, includeHands: true);
             var hand = player!.Hand(DefaultRatingType);
             var (games, import) = await _gameRepository.GetLatestGamesAsync(hand.Id, pageInfo, cancellationToken: cancellationToken);
             var text2 = await GenerateHeaderAsync(asker, hand, null, pageInfo);
@@ -212,7 +212,7 @@ namespace ALDENO.Actions
         {
             try
             {
-                return int.TryParse(value, out var handId) ? await _database.GetHandAsync(handId) : null;
+                return int.TryParse(value, out var handId) ? await _database.GetHandAsync(handId, true) : null;
             }
             catch (HandNotFoundException)
             {
@@ -324,7 +324,8 @@ namespace ALDENO.Actions
                 var hand = await _playerEntityParser.ParsePlayerAsync(message, 1);
                 if (hand != null)
                 {
-                    return hand.Player;
+                    // A hand found by @username comes without its player, so the player is read by id.
+                    return await _playerService.GetPlayerAsync(hand.PlayerId, cancellationToken: cancellationToken);
                 }
             }
             var str = message.Text!.Split('~')!;

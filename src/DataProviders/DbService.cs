@@ -588,7 +588,8 @@ public class DbService : SqlServicesBase, IDbService
         if (includePattern)
         {
             // The MATCH column set must stay identical to the one used for the relevance score
-            // below, and MySQL requires a FULLTEXT index covering exactly these columns.
+            // below, and MySQL requires a FULLTEXT index covering exactly these columns. A row matched
+            // only through a lowered ('<') variant has a negative relevance, so any non-zero one is kept.
             query = query.Where(p =>
                 EF.Functions.Match(
                     new[]
@@ -599,7 +600,7 @@ public class DbService : SqlServicesBase, IDbService
                         p.RttfUsername
                     },
                     pattern!,
-                    Microsoft.EntityFrameworkCore.MySqlMatchSearchMode.Boolean) > 0);
+                    Microsoft.EntityFrameworkCore.MySqlMatchSearchMode.Boolean) != 0);
         }
 
         if (includeChats)

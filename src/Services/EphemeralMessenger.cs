@@ -220,7 +220,7 @@ public class EphemeralMessenger : IEphemeralMessenger
         }
 
         // Without an ephemeral id a regular message id is required; a null here throws.
-        await _botClient.SafeEditMessageText(_logger, chatId, messageId!.Value, text,
+        await _botClient.SafeEditMessageText(_logger, chatId, messageId!.Value, text, ParseMode.Html,
             linkPreviewOptions: LinkPreviewOptions.Disabled, replyMarkup: replyMarkup, cancellationToken: cancellationToken);
     }
 

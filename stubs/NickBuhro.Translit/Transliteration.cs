@@ -1,4 +1,5 @@
 // Replacement of the NickBuhro.Translit package, which NuGet does not serve: only the members ALDENO calls.
+using System.Diagnostics.CodeAnalysis;
 using System.Text;
 
 namespace NickBuhro.Translit;
@@ -36,10 +37,16 @@ public static class Transliteration
 
     /// <summary>
     /// Writes the Cyrillic letters of <paramref name="text"/> in Latin ones; the hard and soft
-    /// signs are dropped.
+    /// signs are dropped. A null text is given back as it is.
     /// </summary>
-    public static string CyrillicToLatin(string text, Language language = Language.Unknown)
+    [return: NotNullIfNotNull(nameof(text))]
+    public static string? CyrillicToLatin(string? text, Language language = Language.Unknown)
     {
+        if (text is null)
+        {
+            return null;
+        }
+
         var result = new StringBuilder(text.Length);
         for (var i = 0; i < text.Length; i++)
         {
@@ -58,10 +65,16 @@ public static class Transliteration
 
     /// <summary>
     /// Writes the Latin letters of <paramref name="text"/> in Cyrillic ones. A lone "y" is read as
-    /// "ы" after a consonant and as "й" elsewhere.
+    /// "ы" after a consonant and as "й" elsewhere. A null text is given back as it is.
     /// </summary>
-    public static string LatinToCyrillic(string text, Language language = Language.Unknown)
+    [return: NotNullIfNotNull(nameof(text))]
+    public static string? LatinToCyrillic(string? text, Language language = Language.Unknown)
     {
+        if (text is null)
+        {
+            return null;
+        }
+
         var result = new StringBuilder(text.Length);
         var i = 0;
         while (i < text.Length)

@@ -22,12 +22,12 @@ public class PlayerQueryTests
     [InlineData("Kuznetsov", "Кузнецов")]
     public async Task Name_search_finds_the_other_script(string name, string query)
     {
-        // Full-text relevance depends on the table's size: in a nearly empty one the lowered
-        // transliterated terms score below zero, so the table is first filled to a hundred players.
+        // A word in a tenth of the rows or more weighs less than one, and a row matched only through
+        // a lowered ('<') variant of it scores below zero: the name is given to a fifth of the players.
         using (var context = TestDatabase.Context())
         {
-            var missing = 100 - await context.Players.CountAsync();
-            context.Players.AddRange(Enumerable.Range(0, Math.Max(0, missing)).Select(i => new PlayerModel { Name = $"Player{i}" }));
+            var missing = await context.Players.CountAsync() / 5 - await context.Players.CountAsync(p => p.Name == name);
+            context.Players.AddRange(Enumerable.Range(0, Math.Max(0, missing)).Select(_ => new PlayerModel { Name = name }));
             await context.SaveChangesAsync();
         }
 

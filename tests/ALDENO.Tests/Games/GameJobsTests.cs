@@ -92,6 +92,33 @@ public class GameJobsTests(BotFixture bot) : IClassFixture<BotFixture>
     }
 
     [Fact]
+    public async Task New_game_against_a_user_the_bot_has_not_met_is_posted()
+    {
+        await SetUpAsync();
+        var stranger = BotFixture.NewUser("Stranger");
+
+        await SayAsync(_alice, $"/new @{stranger.username} 3:1");
+
+        var card = await LastBotMessageAsync(_chatId);
+        Assert.Contains($"@{stranger.username}: 3:1.", (string)card["text"]!);
+        Assert.Equal(["MatchConfirmed", "MatchDiscarded"], Buttons(card));
+    }
+
+    [Fact]
+    public async Task Whois_and_the_history_link_show_the_players_games()
+    {
+        await SetUpAsync();
+        var cardId = await RecordAsync();
+        await PressAsync(_bob, cardId, "MatchConfirmed");
+
+        await SayAsync(_alice, $"/whois @{_bob.username}");
+        Assert.StartsWith($"\u200eBob\u200e (@{_bob.username}): 966 TT rating", await LastTextAsync());
+
+        await bot.SendAsync("/test/message", new { from = _alice, text = $"/start MyInfo_{(await GameAsync(cardId))!.PlayerHand2Id}" });
+        Assert.StartsWith($"\u200eBob\u200e (@{_bob.username}): 966 TT rating", (string)(await LastBotMessageAsync(_alice.id))["text"]!);
+    }
+
+    [Fact]
     public async Task Several_games_in_one_message_share_one_card_and_unrecognised_lines_are_listed()
     {
         await SetUpAsync();
@@ -179,6 +206,9 @@ public class GameJobsTests(BotFixture bot) : IClassFixture<BotFixture>
         await SayAsync(_alice, "/revert", cardId);
         var selection = await LastBotMessageAsync(_chatId);
         Assert.Contains("RevertAll", Buttons(selection));
+        // Selecting a game edits the list and keeps its text formatted.
+        await PressAsync(_alice, (long)selection["message_id"]!, $"SelectGameRevert_{(await GameAsync(cardId))!.Id}");
+        Assert.DoesNotContain("<a href", await LastTextAsync());
         await PressAsync(_alice, (long)selection["message_id"]!, "RevertAll");
 
         var game = (await GameAsync(cardId))!;
