@@ -140,10 +140,10 @@ public class UnclassifiedAction : ActionsBase, IUnclassifiedAction
 
         if (!message.Text.EndsWith("silent", StringComparison.InvariantCultureIgnoreCase))
         {
-            // Only the last 15 games have their confirmation messages re-rendered. Each is
-            // reloaded through GetGameAsync so the text shows the rating just recalculated, not
-            // the values from the earlier list.
-            foreach (var game in games.TakeLast(15))
+            // Only the last 15 games with a confirmation message (tournament games have none) have
+            // it re-rendered. Each is reloaded through GetGameAsync so the text shows the rating
+            // just recalculated, not the values from the earlier list.
+            foreach (var game in games.Where(g => g.TelegramMessageId.HasValue).TakeLast(15))
             {
                 var g = await _gameRepository.GetGameAsync(new TelegramIds(game));
                 AddDeferred(_botClient.SafeEditMessageText(_logger, game.Chat?.TelegramChatId, game.TelegramMessageId.Value, _gameMessageGenerator.NewConfirmedGame(g, CultureInfoHelper.GetCultureInfo(g, LanguageCode.en.ToString())), ParseMode.Html, null, LinkPreviewOptions.Disabled, null, $"{nameof(RecalculateRatingAsync)}", cancellationToken: cancellationToken));

@@ -64,11 +64,15 @@ internal class GameRepository(ILoggerFactory loggerFactory, string connectionStr
 
     /// <summary>
     /// Writes a rated game onto its hands: each rating becomes the start rating plus the delta, and
-    /// each hand counts one more game and one more qualification point.
+    /// each hand counts one more game and one more qualification point. A member's hand starts from
+    /// its stored rating, so games rated from earlier copies of it all count; an external hand
+    /// starts from the rating given, the tournament's.
     /// </summary>
     private static void ApplyRating(GameModel game, int rating1, int rating2, int ratingDelta1, int ratingDelta2,
         bool isQualifyingMultiplierApplied)
     {
+        rating1 = game.PlayerHand1.Player.IsExternal ? rating1 : game.PlayerHand1.Rating;
+        rating2 = game.PlayerHand2.Player.IsExternal ? rating2 : game.PlayerHand2.Rating;
         game.IsQualifying = game.PlayerHand1.IsNotQualified() || game.PlayerHand2.IsNotQualified();
         game.StartRatingPlayer1 = rating1;
         game.StartRatingPlayer2 = rating2;
@@ -195,18 +199,41 @@ internal class GameRepository(ILoggerFactory loggerFactory, string connectionStr
         return await GetGameAsync(gameId);
     }
 
-    public async Task<GameModel> ConfirmAndUpdateRatingAsync(int gameId, int playerId, int rating1, int rating2,
+    public Task<GameModel> ConfirmAndUpdateRatingAsync(int gameId, int playerId, int rating1, int rating2,
         int ratingDelta1, int ratingDelta2, bool isQualifyingMultiplierApplied)
+    {
+        return ConfirmAndUpdateRatingAsync(gameId, rating1, rating2, ratingDelta1, ratingDelta2, isQualifyingMultiplierApplied, byPlayer: true);
+    }
+
+    /// <summary>
+    /// Tournament and imported games are not confirmed by a player: the rating recovery and the
+    /// recalculation hand them in already confirmed, and are not refused.
+    /// </summary>
+    public Task<GameModel> ConfirmTournamentGameAndUpdateRatingAsync(int gameId, int playerId, int rating1, int rating2,
+        int ratingDelta1, int ratingDelta2, bool isQualifyingMultiplierApplied)
+    {
+        return ConfirmAndUpdateRatingAsync(gameId, rating1, rating2, ratingDelta1, ratingDelta2, isQualifyingMultiplierApplied, byPlayer: false);
+    }
+
+    private async Task<GameModel> ConfirmAndUpdateRatingAsync(int gameId, int rating1, int rating2,
+        int ratingDelta1, int ratingDelta2, bool isQualifyingMultiplierApplied, bool byPlayer)
     {
         await ExecuteInTransactionAsync(async context =>
         {
             var game = await context.Games
-                .Include(g => g.PlayerHand1)
-                .Include(g => g.PlayerHand2)
+                .Include(g => g.PlayerHand1).ThenInclude(h => h.Player)
+                .Include(g => g.PlayerHand2).ThenInclude(h => h.Player)
                 .FirstOrDefaultAsync(g => g.Id == gameId) ?? throw new Exceptions.GameNotFoundException(gameId);
-            if (game.IsConfirmed())
+            if (byPlayer && game.IsConfirmed())
             {
                 throw new Exceptions.GameAlreadyConfirmedException(game);
+            }
+
+            // A game that already carries a rating has it taken off the hands before the new one,
+            // so that no game is counted twice.
+            if (game.IsValuable)
+            {
+                UndoRating(game);
             }
 
             game.IsConfirmed1 = true;
@@ -217,12 +244,6 @@ internal class GameRepository(ILoggerFactory loggerFactory, string connectionStr
         });
 
         return (await GetGameAsync(gameId))!;
-    }
-
-    public Task<GameModel> ConfirmTournamentGameAndUpdateRatingAsync(int gameId, int playerId, int rating1, int rating2,
-        int ratingDelta1, int ratingDelta2, bool isQualifyingMultiplierApplied)
-    {
-        return ConfirmAndUpdateRatingAsync(gameId, playerId, rating1, rating2, ratingDelta1, ratingDelta2, isQualifyingMultiplierApplied);
     }
 
     public Task<GameModel> UpdateGameRatingAsync(TelegramIds confirmationIds, int rating1, int rating2, int ratingDelta1, int ratingDelta2)

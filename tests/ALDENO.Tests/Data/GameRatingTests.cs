@@ -1,5 +1,6 @@
 using Microsoft.Extensions.Logging.Abstractions;
 using ALDENO.DataProviders;
+using ALDENO.DataProviders.Models;
 using ALDENO.Exceptions;
 using ALDENO.RatingSystems;
 using ALDENO.Types;
@@ -53,6 +54,35 @@ public class GameRatingTests
             var confirmed = await Calculator.ConfirmGameAndUpdateRatingAsync(game.Id, newbie.Id);
             Assert.Equal(expectMultiplier, confirmed.IsQualifyingMultiplierApplied);
         }
+    }
+
+    [Fact]
+    public async Task Recalculation_rates_confirmed_games_again_and_counts_each_once()
+    {
+        var winner = await TestDatabase.AddPlayerAsync("Winner", games: 40, qualificationPoints: 10);
+        var loser = await TestDatabase.AddPlayerAsync("Loser");
+        var ids = new List<int>();
+        foreach (var score in new[] { "3:1", "3:0" })
+        {
+            var game = await Calculator.RegisterGameAsync(winner.Hands[0], loser.Hands[0], score, new TelegramIds(-1, 5));
+            ids.Add((await Calculator.ConfirmGameAndUpdateRatingAsync(game.Id, loser.Id)).Id);
+        }
+
+        // As /recalculaterating does: every confirmed game, loaded once, rated again in turn.
+        var games = (await _games.GetAllConfirmedGamesAsync()).Where(g => ids.Contains(g.Id)).ToList();
+        foreach (var game in games)
+        {
+            await Calculator.RecoverTournamentGameRatingAsync(game);
+        }
+
+        var recalculated = new List<GameModel>();
+        foreach (var id in ids)
+        {
+            recalculated.Add((await _games.GetGameAsync(id))!);
+        }
+        var hand = recalculated[^1].PlayerHand1;
+        Assert.Equal(games[^1].PlayerHand1.Rating + recalculated.Sum(g => g.RatingDelta1) - games.Sum(g => g.RatingDelta1), hand.Rating);
+        Assert.Equal(42, hand.Games);
     }
 
     [Fact]

@@ -1,8 +1,10 @@
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging.Abstractions;
 using ALDENO.DataProviders.Abstractions;
 using ALDENO.DataProviders.Models;
 using ALDENO.DI;
+using ALDENO.Timers;
 using ALDENO.Tests.Data;
 using ALDENO.Tournaments;
 using ALDENO.Tournaments.Rttf;
@@ -132,6 +134,32 @@ public class TournamentServiceTests : IAsyncLifetime
             .Export((await Repository.GetTournamentAsync(tournament.Id, includeParticipants: true, includeMatches: true))!);
         Assert.All(players, p => Assert.Contains(p.Name!, export));
         Assert.Equal(3, System.Text.RegularExpressions.Regex.Count(export, "<Game>"));
+    }
+
+    [Fact]
+    public async Task Rating_recovery_counts_every_stuck_game_of_a_player()
+    {
+        var organizer = await TestDatabase.AddPlayerAsync("Organizer");
+        var tournament = await CreateAsync(organizer, TournamentType.RoundRobin);
+        var players = await RegisterAsync(tournament, 3);
+        var games = _scope.ServiceProvider.GetRequiredService<IGameRepository>();
+        // Both games with the third player lost their rating calculation.
+        var stuck = new[]
+        {
+            await games.RegisterTournamentGameAsync(players[0].Hands[0], players[2].Hands[0], 3, 0, default, tournament.Id),
+            await games.RegisterTournamentGameAsync(players[1].Hands[0], players[2].Hands[0], 1, 3, default, tournament.Id),
+        };
+
+        await new TournamentRatingRecoveryTimer(_provider.Value.GetRequiredService<IServiceScopeFactory>(), NullLogger<TournamentRatingRecoveryTimer>.Instance)
+            .InvokeInternalAsync(_scope.ServiceProvider, CancellationToken.None);
+
+        var rated = new List<GameModel>();
+        foreach (var game in stuck)
+        {
+            rated.Add((await games.GetGameAsync(game.Id))!);
+        }
+        Assert.All(rated, g => Assert.NotEqual(0, g.RatingDelta2));
+        Assert.Equal(players[2].Hands[0].Rating + rated.Sum(g => g.RatingDelta2), rated[1].PlayerHand2.Rating);
     }
 
     [Fact]
