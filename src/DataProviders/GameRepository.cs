@@ -1,5 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
+using ALDENO.Configuration;
 using ALDENO.DataProviders.Abstractions;
 using ALDENO.DataProviders.Models;
 using ALDENO.Extensions;
@@ -13,7 +14,7 @@ namespace ALDENO.DataProviders;
 /// Each method opens and disposes its own context, so returned games are detached; they come with
 /// both hands, their players and the chat.
 /// </summary>
-internal class GameRepository(ILoggerFactory loggerFactory, string connectionString, TimeProvider timeProvider)
+internal class GameRepository(ILoggerFactory loggerFactory, string connectionString, AldenoConfiguration configuration, TimeProvider timeProvider)
     : SqlServicesBase(loggerFactory, connectionString, timeProvider), IGameRepository
 {
     /// <summary>
@@ -191,6 +192,11 @@ internal class GameRepository(ILoggerFactory loggerFactory, string connectionStr
                 return null;
             }
 
+            if (game.IsExpired(configuration))
+            {
+                throw new Exceptions.GameExpiredException(game);
+            }
+
             game.IsConfirmed1 |= game.PlayerHand1.PlayerId == playerId;
             game.IsConfirmed2 |= game.PlayerHand2.PlayerId == playerId;
             await context.SaveChangesAsync();
@@ -206,8 +212,8 @@ internal class GameRepository(ILoggerFactory loggerFactory, string connectionStr
     }
 
     /// <summary>
-    /// Tournament and imported games are not confirmed by a player: the rating recovery and the
-    /// recalculation hand them in already confirmed, and are not refused.
+    /// Tournament and imported games are not confirmed by a player: they are not refused when
+    /// expired, and the rating recovery and the recalculation hand them in already confirmed.
     /// </summary>
     public Task<GameModel> ConfirmTournamentGameAndUpdateRatingAsync(int gameId, int playerId, int rating1, int rating2,
         int ratingDelta1, int ratingDelta2, bool isQualifyingMultiplierApplied)
@@ -227,6 +233,11 @@ internal class GameRepository(ILoggerFactory loggerFactory, string connectionStr
             if (byPlayer && game.IsConfirmed())
             {
                 throw new Exceptions.GameAlreadyConfirmedException(game);
+            }
+
+            if (byPlayer && game.IsExpired(configuration))
+            {
+                throw new Exceptions.GameExpiredException(game);
             }
 
             // A game that already carries a rating has it taken off the hands before the new one,

@@ -7,6 +7,7 @@ using Telegram.Bot;
 using Telegram.Bot.Types;
 using Telegram.Bot.Types.Enums;
 using ALDENO.Core;
+using ALDENO.Configuration;
 using ALDENO.DataProviders;
 using ALDENO.DataProviders.Abstractions;
 using ALDENO.RatingSystems;
@@ -33,7 +34,7 @@ public class BotJobsTests(BotFixture bot) : IClassFixture<BotFixture>
         var (chat, admin) = await NewChatAsync();
         var rated = await TestDatabase.AddPlayerAsync($"Ratedtop{-chat.id % 10000}", games: 40, qualificationPoints: 10);
         var newbie = await TestDatabase.AddPlayerAsync($"Newbietop{-chat.id % 10000}");
-        var calculator = new RatingCalculator(new EloSystem(1), new GameRepository(NullLoggerFactory.Instance, TestDatabase.ConnectionString, TimeProvider.System));
+        var calculator = new RatingCalculator(new EloSystem(1), new GameRepository(NullLoggerFactory.Instance, TestDatabase.ConnectionString, new AldenoConfiguration(), TimeProvider.System));
         var game = await calculator.RegisterGameAsync(rated.Hands[0], newbie.Hands[0], "3:1", new TelegramIds(chat.id, 1));
         await calculator.ConfirmGameAndUpdateRatingAsync(game.Id, newbie.Id);
 

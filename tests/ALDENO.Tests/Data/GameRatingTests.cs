@@ -1,4 +1,5 @@
 using Microsoft.Extensions.Logging.Abstractions;
+using ALDENO.Configuration;
 using ALDENO.DataProviders;
 using ALDENO.DataProviders.Models;
 using ALDENO.Exceptions;
@@ -10,7 +11,7 @@ namespace ALDENO.Tests.Data;
 
 public class GameRatingTests
 {
-    private readonly GameRepository _games = new(NullLoggerFactory.Instance, TestDatabase.ConnectionString, TimeProvider.System);
+    private readonly GameRepository _games = new(NullLoggerFactory.Instance, TestDatabase.ConnectionString, new AldenoConfiguration(), TimeProvider.System);
     private RatingCalculator Calculator => new(new EloSystem(1), _games);
 
     [Fact]

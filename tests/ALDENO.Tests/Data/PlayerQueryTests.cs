@@ -15,7 +15,7 @@ namespace ALDENO.Tests.Data;
 public class PlayerQueryTests
 {
     private readonly DbService _database = new(NullLoggerFactory.Instance, TestDatabase.ConnectionString, new AldenoConfiguration(), TimeProvider.System);
-    private readonly GameRepository _games = new(NullLoggerFactory.Instance, TestDatabase.ConnectionString, TimeProvider.System);
+    private readonly GameRepository _games = new(NullLoggerFactory.Instance, TestDatabase.ConnectionString, new AldenoConfiguration(), TimeProvider.System);
 
     [Theory]
     [InlineData("Шапошников", "Shaposhnikov")]

@@ -1,11 +1,13 @@
 using System.Net.Http.Json;
 using System.Text.Json.Nodes;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Telegram.Bot;
 using ALDENO.Core;
 using ALDENO.DataProviders.Abstractions;
 using ALDENO.DataProviders.Models;
 using ALDENO.Extensions;
+using ALDENO.Tests.Data;
 using ALDENO.Tests.EndToEnd;
 using ALDENO.Types;
 using Xunit;
@@ -102,6 +104,27 @@ public class GameJobsTests(BotFixture bot) : IClassFixture<BotFixture>
         var card = await LastBotMessageAsync(_chatId);
         Assert.Contains($"@{stranger.username}: 3:1.", (string)card["text"]!);
         Assert.Equal(["MatchConfirmed", "MatchDiscarded"], Buttons(card));
+    }
+
+    [Fact]
+    public async Task Game_past_the_confirmation_time_is_not_confirmed()
+    {
+        await SetUpAsync();
+        var cardId = await RecordAsync();
+        var gameId = (await GameAsync(cardId))!.Id;
+        using (var context = TestDatabase.Context())
+        {
+            var game = await context.Games.SingleAsync(g => g.Id == gameId);
+            game.SubmitDate -= bot.Services.GetRequiredService<BotSettings>().Configuration.ConfirmTimeout + TimeSpan.FromMinutes(1);
+            await context.SaveChangesAsync();
+        }
+
+        Assert.Equal("The time to confirm this game has run out.", await PressAsync(_bob, cardId, "MatchConfirmed"));
+
+        var expired = (await GameAsync(cardId))!;
+        Assert.False(expired.IsConfirmed());
+        Assert.Equal((1000, 1000), (expired.PlayerHand1.Rating, expired.PlayerHand2.Rating));
+        Assert.StartsWith("The game result was discarded", await LastTextAsync());
     }
 
     [Fact]
