@@ -122,10 +122,12 @@ public partial class ImportAction
         var stored = await _externalTournamentRepository.RegisterNewExternalTournamentAsync(normalizedUrl, tournament.Name, tournament.Date, owner, isFinished, idsWithoutMessageId);
         tournament.DbId = stored.Id;
 
-        // An unfinished tournament stays stored; TournamentsTimer imports its games once it is finished.
+        // An unfinished tournament stays stored, with the ids of this answer as its post until
+        // TournamentsTimer imports its games once it is finished.
         if (!isFinished)
         {
-            await _botClient.RespondInChat(idsWithoutMessageId, translation.Import_Tournament_NotFinished, cancellationToken: cancellationToken);
+            var answer = await _botClient.RespondInChat(idsWithoutMessageId, translation.Import_Tournament_NotFinished, cancellationToken: cancellationToken);
+            await _externalTournamentRepository.UpdateExternalTournamentDataAsync(stored.Id, answer.GetTelegramIds(false), cancellationToken: cancellationToken);
             return;
         }
 

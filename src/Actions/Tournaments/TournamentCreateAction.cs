@@ -82,9 +82,10 @@ public class TournamentCreateAction : ActionsBase, ITournamentCreateAction
 	}
 
 	/// <summary>
-	/// Fills missing fields one step per message: each step first tries to read the current message
-	/// text as its answer, and if that fails asks the question, saves the partial command to the
-	/// dialog and returns. The next reply re-enters here with the saved command.
+	/// Fills missing fields one step per message: the first missing step tries to read the message
+	/// text as its answer; a step that has no answer (it failed, or the text was taken by the step
+	/// before) asks its question, saves the partial command to the dialog and returns. The next
+	/// reply re-enters here with the saved command.
 	/// </summary>
 	public async Task DialogAsync(
 		Message message,
@@ -93,15 +94,18 @@ public class TournamentCreateAction : ActionsBase, ITournamentCreateAction
 	{
 		var ids = message.GetTelegramIds();
 		var player = await message.From.GetOrCreatePlayerAsync(_database, message.Chat.Id, cancellationToken);
+		// The text answers one step only: the step that takes it clears it.
+		var text = message.Text;
 
 		// Step 1: ask for the name
 		if (command.Name == null)
 		{
 			// A text starting with '/' is the command itself, not an answer, so it triggers the
 			// question instead of becoming the name.
-			if (message.Text != null && !message.Text.StartsWith('/'))
+			if (text != null && !text.StartsWith('/'))
 			{
-				command.Name = message.Text.Trim();
+				command.Name = text.Trim();
+				text = null;
 			}
 			else
 			{
@@ -116,9 +120,10 @@ public class TournamentCreateAction : ActionsBase, ITournamentCreateAction
 		{
 			// Accepts 1 to 5 and maps it to the zero-based enum, so an answer of 3 becomes
 			// (TournamentType)2. Types beyond the fifth enum value cannot be chosen here.
-			if (message.Text != null && int.TryParse(message.Text.Trim(), out var typeNumber) && typeNumber >= 1 && typeNumber <= 5)
+			if (text != null && int.TryParse(text.Trim(), out var typeNumber) && typeNumber >= 1 && typeNumber <= 5)
 			{
 				command.TournamentType = (TournamentType)(typeNumber - 1);
+				text = null;
 			}
 			else
 			{
@@ -133,13 +138,15 @@ public class TournamentCreateAction : ActionsBase, ITournamentCreateAction
 		{
 			// Only the exact strings "1" and "2" are accepted; surrounding spaces are not trimmed
 			// here, unlike the other steps.
-			if (message.Text == "1")
+			if (text == "1")
 			{
 				command.IsOneDayFormat = true;
+				text = null;
 			}
-			else if (message.Text == "2")
+			else if (text == "2")
 			{
 				command.IsOneDayFormat = false;
+				text = null;
 			}
 			else
 			{
@@ -153,7 +160,7 @@ public class TournamentCreateAction : ActionsBase, ITournamentCreateAction
 		if (command.SetsInMatch == null)
 		{
 			// Parsing as byte rejects negatives and values over 255 before the 1 to 7 range check.
-			if (message.Text != null && byte.TryParse(message.Text.Trim(), out var sets) && sets >= 1 && sets <= 7)
+			if (text != null && byte.TryParse(text.Trim(), out var sets) && sets >= 1 && sets <= 7)
 			{
 				command.SetsInMatch = sets;
 			}

@@ -112,14 +112,15 @@ public class TournamentStartAction : ActionsBase, ITournamentStartAction
 	{
 		var ids = message.GetTelegramIds();
 		var player = await message.From.GetOrCreatePlayerAsync(_database, message.Chat.Id, cancellationToken);
+		// The text answers one step only: an id taken from it is not tried as the table count too.
+		var text = message.Text;
 
 		if (command.TournamentId == null)
 		{
-			// If the first message already holds a numeric id, the same text is then tried as the
-			// table count; "3" would fill both fields at once.
-			if (message.Text != null && int.TryParse(message.Text.Trim(), out var tournamentId))
+			if (text != null && int.TryParse(text.Trim(), out var tournamentId))
 			{
 				command.TournamentId = tournamentId;
+				text = null;
 			}
 			else
 			{
@@ -132,7 +133,7 @@ public class TournamentStartAction : ActionsBase, ITournamentStartAction
 		if (command.TablesCount == null)
 		{
 			// Byte parsing limits tables to 1 to 255; zero is rejected by the explicit check.
-			if (message.Text != null && byte.TryParse(message.Text.Trim(), out var tables) && tables >= 1)
+			if (text != null && byte.TryParse(text.Trim(), out var tables) && tables >= 1)
 			{
 				command.TablesCount = tables;
 			}

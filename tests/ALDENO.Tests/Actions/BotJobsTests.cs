@@ -20,7 +20,7 @@ using Xunit;
 namespace ALDENO.Tests.Actions;
 
 /// <summary>
-/// The bot's jobs beside games and tournaments, each through the command and action the program routes
+/// The bot's jobs beside games and tournament play, each through the command and action the program routes
 /// to, checked by what the user sees in Telegram and what changed in the database. Every test makes its
 /// own users and chats.
 /// </summary>
@@ -197,6 +197,24 @@ public class BotJobsTests(BotFixture bot) : IClassFixture<BotFixture>
         var text = Text(await LastAsync(Admin.id));
         Assert.StartsWith("System status", text);
         Assert.Contains("Database:", text);
+    }
+
+    [Fact]
+    public async Task Tournament_creation_dialog_takes_one_answer_per_reply()
+    {
+        var organizer = BotFixture.NewUser("Organizer");
+        var name = $"Cup {Guid.NewGuid():N}";
+
+        await WriteAsync(organizer, $"/tournament create {name}");
+        foreach (var answer in new[] { "1", "2", "3" })
+        {
+            await WriteAsync(organizer, answer, replyTo: (long)(await LastAsync(organizer.id))["message_id"]!);
+        }
+
+        Assert.StartsWith("✅ Tournament", Text(await LastAsync(organizer.id)));
+        using var context = TestDatabase.Context();
+        var tournament = await context.Tournaments.SingleAsync(t => t.Name == name);
+        Assert.Equal(((TournamentType?)TournamentType.RoundRobin, false, (byte)3), (tournament.TournamentType, tournament.IsOneDayFormat, tournament.SetsInMatch));
     }
 
     [Fact]

@@ -23,6 +23,37 @@ public class RttfImportTests(RttfSiteFixture site)
     [Fact]
     public async Task Import_stores_the_tournament_and_rates_its_games_once()
     {
+        var (link, _, member) = await ImportTwiceAsync(5001);
+
+        await using (var context = TestDatabase.Context())
+        {
+            var tournament = await context.ExternalTournaments.SingleAsync(t => t.Link == link);
+            Assert.True(tournament.IsFinished);
+            Assert.NotNull(tournament.TelegramMessageId);
+            // Games with the member are imported; the walkover and the game of two external players aren't.
+            var games = await context.Games.Where(g => g.ExternalTournamentId == tournament.Id).ToListAsync();
+            Assert.Equal(3, games.Count);
+            Assert.All(games, g => Assert.NotNull(g.ConfirmDate));
+            var hand = await context.Hands.SingleAsync(h => h.PlayerId == member.Id && h.HandType == HandType.Main);
+            Assert.Equal(3, hand.Games);
+            Assert.NotEqual(1000, hand.Rating);
+        }
+    }
+
+    [Fact]
+    public async Task Unfinished_tournament_imported_again_is_answered_with_its_post()
+    {
+        var (_, answers, _) = await ImportTwiceAsync(5003);
+
+        Assert.Contains("this tournament is already imported and will be updated when it ends: https://t.me/c/", answers[^1]);
+    }
+
+    /// <summary>
+    /// A chat admin imports the stand-in's tournament twice in a group; returns the tournament's
+    /// link, the texts the bot answered in the group and the member who plays in it.
+    /// </summary>
+    private async Task<(string Link, List<string> Answers, PlayerModel Member)> ImportTwiceAsync(int rttfTournamentId)
+    {
         var telegramUrl = $"http://localhost:{FreePort.Next()}";
         await using var telegram = TelegramBotApiServer.Build(["--urls", telegramUrl]);
         await telegram.StartAsync();
@@ -65,7 +96,7 @@ public class RttfImportTests(RttfSiteFixture site)
             }).Build();
         await using var services = new ServiceCollection().AddLogging().AddSingleton<IConfiguration>(configuration)
             .AddCoreServices(configuration).AddActions(configuration).BuildServiceProvider();
-        var link = AbstractRttfProvider.BaseUri + "tournaments/5001";
+        var link = AbstractRttfProvider.BaseUri + $"tournaments/{rttfTournamentId}";
 
         for (var i = 0; i < 2; i++)
         {
@@ -85,18 +116,7 @@ public class RttfImportTests(RttfSiteFixture site)
             await ((IAsyncDisposable)action).DisposeAsync();
         }
 
-        await using (var context = TestDatabase.Context())
-        {
-            var tournament = await context.ExternalTournaments.SingleAsync(t => t.Link == link);
-            Assert.True(tournament.IsFinished);
-            Assert.NotNull(tournament.TelegramMessageId);
-            // Games with the member are imported; the walkover and the game of two external players aren't.
-            var games = await context.Games.Where(g => g.ExternalTournamentId == tournament.Id).ToListAsync();
-            Assert.Equal(3, games.Count);
-            Assert.All(games, g => Assert.NotNull(g.ConfirmDate));
-            var hand = await context.Hands.SingleAsync(h => h.PlayerId == member.Id && h.HandType == HandType.Main);
-            Assert.Equal(3, hand.Games);
-            Assert.NotEqual(1000, hand.Rating);
-        }
+        var answers = (await http.GetFromJsonAsync<System.Text.Json.Nodes.JsonArray>($"{telegramUrl}/test/chats/{chatId}/messages"))!;
+        return (link, answers.Select(m => (string)m!["text"]!).ToList(), member);
     }
 }
