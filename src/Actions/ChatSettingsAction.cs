@@ -926,7 +926,8 @@ namespace ALDENO.Actions
             var otherAdmins = chat.Admins;
             var chatLink = Helper.CreateChatLink(chat.ChatLink, chat.Name);
 
-            chat = await _chatService.UpdateChatLocationAsync(chat.Id, location, cancellationToken);
+            // The stored chat comes back without its admins; the card keeps the chat loaded here.
+            chat.Location = (await _chatService.UpdateChatLocationAsync(chat.Id, location, cancellationToken)).Location;
 
             var m2 = await _botClient.SendMessage(message.Chat.Id, translation.Settings_Location_was_set,
                 replyMarkup: new ReplyKeyboardRemove(),

@@ -5,8 +5,13 @@
 // messages with ids, texts, entities and inline keyboards, edits and deletions, and queues updates for
 // getUpdates. Only the methods the bot calls are answered. Under /test/ it takes what users do and lists
 // what the bot sent:
-//   POST /test/message  {"chat":{"id","type","title"}?, "from":{"id","first_name","username",...}, "text",
-//                        "reply_to_message_id"?, "message_thread_id"?}   (no chat: the user's private chat)
+//   POST /test/message  {"chat":{"id","type","title"}?, "from":{"id","first_name","username",...}, "text" |
+//                        "location":{"latitude","longitude"}, "reply_to_message_id"?, "message_thread_id"?}
+//                        (no chat: the user's private chat; a text gets bot_command, mention and url entities)
+//   POST /test/service  {"chat", "from", one of "new_chat_title", "migrate_to_chat_id", "group_chat_created": true,
+//                        "supergroup_chat_created": true}  chat service message; a new title renames the chat, and a
+//                        group's migration moves it (members, messages) to the new supergroup id: migrate_to_chat_id
+//                        is queued in the old chat, then migrate_from_chat_id in the new one (the one answered)
 //   POST /test/join     {"chat", "from"?, "member"?}  new_chat_members service message (member: default from;
 //                        the bot as member also queues my_chat_member);  POST /test/leave: left_chat_member
 //   POST /test/press    {"chat_id", "message_id" | "ephemeral_message_id", "from", "data"}  callback_query
@@ -84,6 +89,7 @@ public static class TelegramBotApiServer
             state.FileBytes(path) is { } bytes ? Results.Bytes(bytes, "application/octet-stream") : Results.NotFound());
 
         Test("/test/message", (state, body) => state.PostMessage(body));
+        Test("/test/service", (state, body) => state.ServiceMessage(body));
         Test("/test/join", (state, body) => state.ChangeMembership(body, joined: true));
         Test("/test/leave", (state, body) => state.ChangeMembership(body, joined: false));
         Test("/test/press", (state, body) => state.Press(body));
@@ -327,7 +333,8 @@ public sealed class BotApiState(string botUsername)
     // ---- What users do (the /test/ paths) ----
 
     /// <summary>
-    /// A user's text message in a private or group chat, with bot_command and mention entities.
+    /// A user's message in a private or group chat: a text, with bot_command, mention and url
+    /// entities, or a location.
     /// </summary>
     public JsonNode PostMessage(JsonObject body)
     {
@@ -335,13 +342,25 @@ public sealed class BotApiState(string botUsername)
         {
             JsonObject from = RememberUser(body["from"]);
             Chat chat = EnsureChat(body["chat"], from);
-            string text = Str(body["text"]) ?? throw new ApiException(400, "Bad Request: text is required");
+            JsonNode? location = body["location"];
+            string? text = Str(body["text"]);
+            if (text is null && location is null)
+            {
+                throw new ApiException(400, "Bad Request: text or location is required");
+            }
+
             JsonObject message = NewMessage(chat, from, Long(body["message_thread_id"]), Long(body["reply_to_message_id"]), false);
+            if (text is null)
+            {
+                message["location"] = new JsonObject { ["latitude"] = Double(location!["latitude"]), ["longitude"] = Double(location["longitude"]) };
+                return Enqueue("message", Store(chat, message, false));
+            }
+
             message["text"] = text;
-            JsonArray entities = new(Regex.Matches(text, @"(?<=^|\s)(/[A-Za-z0-9_]{1,32}(?:@[A-Za-z0-9_]{3,32})?|@[A-Za-z0-9_]{4,32})")
+            JsonArray entities = new(Regex.Matches(text, @"(?<=^|\s)(/[A-Za-z0-9_]{1,32}(?:@[A-Za-z0-9_]{3,32})?|@[A-Za-z0-9_]{4,32}|https?://\S+)")
                 .Select(m => (JsonNode)new JsonObject
                 {
-                    ["type"] = m.Value.StartsWith('/') ? "bot_command" : "mention",
+                    ["type"] = m.Value.StartsWith('/') ? "bot_command" : m.Value.StartsWith('@') ? "mention" : "url",
                     ["offset"] = m.Index,
                     ["length"] = m.Length,
                 }).ToArray());
@@ -351,6 +370,51 @@ public sealed class BotApiState(string botUsername)
             }
 
             return Enqueue("message", Store(chat, message, false));
+        }
+    }
+
+    /// <summary>
+    /// A service message in a group: a new title, a group or supergroup just created, or a group's
+    /// migration to a supergroup (see the list at the top).
+    /// </summary>
+    public JsonNode ServiceMessage(JsonObject body)
+    {
+        lock (this)
+        {
+            JsonObject from = RememberUser(body["from"]);
+            Chat chat = EnsureChat(body["chat"], from);
+            string kind = new[] { "new_chat_title", "migrate_to_chat_id", "group_chat_created", "supergroup_chat_created" }
+                .FirstOrDefault(key => body[key] is not null) ?? throw new ApiException(400, "Bad Request: no service message given");
+            long? newId = Long(body["migrate_to_chat_id"]);
+            if (!chat.IsGroup || (newId is not null && ((string?)chat.Json["type"] != "group" || _chats.ContainsKey(newId.Value))))
+            {
+                throw new ApiException(400, $"Bad Request: {kind} can't be sent in this chat");
+            }
+
+            JsonObject message = NewMessage(chat, from, null, null, false);
+            message[kind] = body[kind]!.DeepClone();
+            if (kind == "new_chat_title")
+            {
+                chat.Json["title"] = body[kind]!.DeepClone();
+                message["chat"] = chat.Json.DeepClone();
+            }
+
+            if (newId is null)
+            {
+                return Enqueue("message", Store(chat, message, false));
+            }
+
+            // The group becomes the supergroup: the same members and messages under the new id.
+            Enqueue("message", Store(chat, message, false));
+            long oldId = chat.Id;
+            _chats.Remove(oldId);
+            chat.Json["id"] = newId;
+            chat.Json["type"] = "supergroup";
+            chat.Messages.ForEach(m => m.Json["chat"] = chat.Json.DeepClone());
+            _chats[newId.Value] = chat;
+            JsonObject migrated = NewMessage(chat, (JsonObject)from.DeepClone(), null, null, false);
+            migrated["migrate_from_chat_id"] = oldId;
+            return Enqueue("message", Store(chat, migrated, false));
         }
     }
 

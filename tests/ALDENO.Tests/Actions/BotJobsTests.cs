@@ -140,6 +140,60 @@ public class BotJobsTests(BotFixture bot) : IClassFixture<BotFixture>
     }
 
     [Fact]
+    public async Task Chat_and_player_locations_rank_the_chats_by_distance()
+    {
+        // A random spot, so chats of earlier runs stay far.
+        var (latitude, longitude) = (Random.Shared.Next(-60, 60) + 0.5, Random.Shared.Next(-170, 170) + 0.5);
+        var chatIds = new List<int>();
+        foreach (var shift in new[] { 0.5, 0.01 })
+        {
+            var (chat, admin) = await NewChatAsync();
+            int chatId;
+            using (var context = TestDatabase.Context())
+                chatId = (await context.Chats.SingleAsync(c => c.TelegramChatId == chat.id)).Id;
+            chatIds.Add(chatId);
+            var players = new[] { await TestDatabase.AddPlayerAsync("Local"), await TestDatabase.AddPlayerAsync("Local") };
+            var calculator = new RatingCalculator(new EloSystem(1), new GameRepository(NullLoggerFactory.Instance, TestDatabase.ConnectionString, new AldenoConfiguration(), TimeProvider.System));
+            await calculator.ConfirmGameAndUpdateRatingAsync((await calculator.RegisterGameAsync(players[0].Hands[0], players[1].Hands[0], "3:1", new TelegramIds(chat.id, 1))).Id, players[1].Id);
+
+            await WriteAsync(admin, "/settings");
+            var list = await LastAsync(admin.id);
+            await PressAsync(admin, admin.id, list, $"SelectChat_{chatId}");
+            await PressAsync(admin, admin.id, list, $"AskLocation_{chatId}");
+            await SendLocationAsync(admin, latitude + shift, longitude);
+
+            Assert.Contains("👮 Admins in the bot: 1", Text(await LastAsync(admin.id)));
+        }
+
+        var player = BotFixture.NewUser("Traveller");
+        await WriteAsync(player, "/location");
+        await SendLocationAsync(player, latitude, longitude);
+
+        var buttons = Buttons(await LastAsync(player.id));
+        Assert.True(buttons.IndexOf($"selectChatTopInterval_{chatIds[1]}_1") is >= 0 and var near
+            && near < buttons.IndexOf($"selectChatTopInterval_{chatIds[0]}_1"));
+        using var after = TestDatabase.Context();
+        Assert.NotNull((await after.Players.SingleAsync(p => p.TelegramUserId == player.id)).Location);
+    }
+
+    [Fact]
+    public async Task Group_created_renamed_and_migrated_stays_one_chat()
+    {
+        var founder = BotFixture.NewUser("Founder");
+        var group = new TestChat(-Random.Shared.NextInt64(1_000_000, 1_000_000_000), "group", "Small club");
+        var supergroupId = -1_000_000_000_000 - Random.Shared.NextInt64(1_000_000, 1_000_000_000);
+
+        await bot.SendAsync("/test/service", new { chat = group, from = founder, group_chat_created = true });
+        await bot.SendAsync("/test/service", new { chat = group, from = founder, new_chat_title = "Big club" });
+        await bot.SendAsync("/test/service", new { chat = group, from = founder, migrate_to_chat_id = supergroupId });
+
+        using var context = TestDatabase.Context();
+        var chat = await context.Chats.SingleAsync(c => c.TelegramChatId == supergroupId);
+        Assert.Equal("Big club", chat.Name);
+        Assert.False(await context.Chats.AnyAsync(c => c.TelegramChatId == group.id));
+    }
+
+    [Fact]
     public async Task Broadcast_reaches_the_chats_of_the_chosen_language()
     {
         var (chat, _) = await NewChatAsync();
@@ -250,6 +304,10 @@ public class BotJobsTests(BotFixture bot) : IClassFixture<BotFixture>
     /// <summary>A user writes in the chat; no chat means the user's private chat with the bot.</summary>
     private Task WriteAsync(TestUser from, string text, TestChat? chat = null, long? replyTo = null) =>
         bot.SendAsync("/test/message", new { chat, from, text, reply_to_message_id = replyTo });
+
+    /// <summary>A user answers the bot's last question in private with a location.</summary>
+    private async Task SendLocationAsync(TestUser from, double latitude, double longitude) =>
+        await bot.SendAsync("/test/message", new { from, location = new { latitude, longitude }, reply_to_message_id = (long)(await LastAsync(from.id))["message_id"]! });
 
     private Task PressAsync(TestUser from, long chatId, JsonNode message, string data) =>
         bot.SendAsync("/test/press", new { chat_id = chatId, message_id = (long)message["message_id"]!, from, data });
