@@ -385,7 +385,7 @@ public sealed class BotApiState(string botUsername)
             Chat chat = EnsureChat(body["chat"], from);
             string kind = new[] { "new_chat_title", "migrate_to_chat_id", "group_chat_created", "supergroup_chat_created" }
                 .FirstOrDefault(key => body[key] is not null) ?? throw new ApiException(400, "Bad Request: no service message given");
-            long? newId = Long(body["migrate_to_chat_id"]);
+            long? newId = kind == "migrate_to_chat_id" ? Long(body[kind]) : null;
             if (!chat.IsGroup || (newId is not null && ((string?)chat.Json["type"] != "group" || _chats.ContainsKey(newId.Value))))
             {
                 throw new ApiException(400, $"Bad Request: {kind} can't be sent in this chat");
