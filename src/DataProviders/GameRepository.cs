@@ -273,8 +273,8 @@ internal class GameRepository(ILoggerFactory loggerFactory, string connectionStr
         var gameId = await ExecuteInTransactionAsync(async context =>
         {
             var game = await find(context)
-                .Include(g => g.PlayerHand1)
-                .Include(g => g.PlayerHand2)
+                .Include(g => g.PlayerHand1).ThenInclude(h => h.Player)
+                .Include(g => g.PlayerHand2).ThenInclude(h => h.Player)
                 .FirstOrDefaultAsync() ?? throw new Exceptions.GameNotFoundException();
             if (!game.IsValuable)
             {
