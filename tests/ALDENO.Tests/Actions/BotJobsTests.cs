@@ -145,6 +145,7 @@ public class BotJobsTests(BotFixture bot) : IClassFixture<BotFixture>
         // A random spot, so chats of earlier runs stay far.
         var (latitude, longitude) = (Random.Shared.Next(-60, 60) + 0.5, Random.Shared.Next(-170, 170) + 0.5);
         var chatIds = new List<int>();
+        var calculator = new RatingCalculator(new EloSystem(1), new GameRepository(NullLoggerFactory.Instance, TestDatabase.ConnectionString, new AldenoConfiguration(), TimeProvider.System));
         foreach (var shift in new[] { 0.5, 0.01 })
         {
             var (chat, admin) = await NewChatAsync();
@@ -153,7 +154,6 @@ public class BotJobsTests(BotFixture bot) : IClassFixture<BotFixture>
                 chatId = (await context.Chats.SingleAsync(c => c.TelegramChatId == chat.id)).Id;
             chatIds.Add(chatId);
             var players = new[] { await TestDatabase.AddPlayerAsync("Local"), await TestDatabase.AddPlayerAsync("Local") };
-            var calculator = new RatingCalculator(new EloSystem(1), new GameRepository(NullLoggerFactory.Instance, TestDatabase.ConnectionString, new AldenoConfiguration(), TimeProvider.System));
             await calculator.ConfirmGameAndUpdateRatingAsync((await calculator.RegisterGameAsync(players[0].Hands[0], players[1].Hands[0], "3:1", new TelegramIds(chat.id, 1))).Id, players[1].Id);
 
             await WriteAsync(admin, "/settings");
