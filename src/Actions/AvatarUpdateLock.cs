@@ -19,6 +19,8 @@ namespace ALDENO.Actions
         /// </summary>
         private readonly ConcurrentDictionary<int, SemaphoreSlim> _playerSemaphores = new();
 
+        private readonly object _semaphoresSync = new();
+
         /// <summary>
         /// Attempts to acquire an exclusive lock for avatar updates for the specified player.
         /// </summary>
@@ -35,11 +37,18 @@ namespace ALDENO.Actions
         public async Task<IDisposable?> TryAcquireLockAsync(int playerId,
             CancellationToken cancellationToken)
         {
-            // Get or create semaphore for this player
-            var semaphore = _playerSemaphores.GetOrAdd(playerId, _ => new SemaphoreSlim(1, 1));
+            SemaphoreSlim semaphore;
+            Task<bool> acquireTask;
+            lock (_semaphoresSync)
+            {
+                // Get or create semaphore for this player
+                semaphore = _playerSemaphores.GetOrAdd(playerId, _ => new SemaphoreSlim(1, 1));
 
-            // Try to acquire the lock without waiting
-            var acquired = await semaphore.WaitAsync(0, cancellationToken);
+                // Try to acquire the lock without waiting
+                acquireTask = semaphore.WaitAsync(0, cancellationToken);
+            }
+
+            var acquired = await acquireTask;
 
             // The zero timeout means a busy lock returns false at once; the caller gets null and
             // must skip the update instead of waiting.
@@ -67,13 +76,16 @@ namespace ALDENO.Actions
         {
             // A semaphore whose count is back to 1 is removed; a later call for the same player
             // creates a fresh one through GetOrAdd.
-            if (_playerSemaphores.TryGetValue(playerId, out var semaphore))
+            lock (_semaphoresSync)
             {
-                // Only remove if it's currently unlocked
-                if (semaphore.CurrentCount == 1)
+                if (_playerSemaphores.TryGetValue(playerId, out var semaphore))
                 {
-                    _playerSemaphores.TryRemove(playerId, out _);
-                    _logger.LogDebug("Cleaned up semaphore for PlayerId: {PlayerId}", playerId);
+                    // Only remove if it's currently unlocked
+                    if (semaphore.CurrentCount == 1)
+                    {
+                        _playerSemaphores.TryRemove(playerId, out _);
+                        _logger.LogDebug("Cleaned up semaphore for PlayerId: {PlayerId}", playerId);
+                    }
                 }
             }
         }
