@@ -103,13 +103,13 @@ namespace ALDENO.Actions
                 try
                 {
                     await _botClient.SendMessage(target, translation.Chat_bot_linked,
-                        messageThreadId: topicId,
+                        messageThreadId: target == telegramChatId ? topicId : null,
                         replyMarkup: new ReplyKeyboardRemove(),
                         cancellationToken: cancellationToken);
                     var warning = BuildWelcomePermissionsWarning(admins, translation);
                     if (!string.IsNullOrEmpty(warning))
                         await _botClient.SendMessage(target, warning,
-                            messageThreadId: topicId,
+                            messageThreadId: target == telegramChatId ? topicId : null,
                             cancellationToken: cancellationToken);
                     return;
                 }
