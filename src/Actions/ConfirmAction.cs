@@ -567,9 +567,10 @@ public class ConfirmAction(ILogger<ConfirmAction> logger,
                 }
 
                 // refresh custom titles for users who can have changed
+                var titleChatId = games.FirstOrDefault(g => g.Chat != null)?.Chat?.TelegramChatId;
                 foreach (var player in players)
                 {
-                    AddDeferred(customTitle.UpdateCustomTitleAsync(message.Chat.Id, player.PlayerId, cancellationToken));
+                    AddDeferred(customTitle.UpdateCustomTitleAsync(titleChatId, player.PlayerId, cancellationToken));
                 }
 
                 break;
