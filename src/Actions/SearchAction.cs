@@ -75,7 +75,7 @@ namespace ALDENO.Actions
                 inlineQueryId: inlineQuery.Id,
                 results: results,
                 cacheTime: null,
-                isPersonal: false,
+                isPersonal: true,
                 nextOffset: (pageInfo.CurrentPage + 1).ToString(),
                 button: button,
                 cancellationToken: cancellationToken
