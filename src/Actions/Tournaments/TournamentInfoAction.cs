@@ -76,7 +76,7 @@ public class TournamentInfoAction : ActionsBase, ITournamentInfoAction
 
 		// The text uses HTML bold tags; the maximum is appended only when one is set, for example
 		// "5/16" or just "5".
-		var stats = $"🏓 <b>{tournament.Name}</b> (ID: {tournament.Id})\n" +
+		var stats = $"🏓 <b>{System.Net.WebUtility.HtmlEncode(tournament.Name)}</b> (ID: {tournament.Id})\n" +
 			$"{Translation().Tournament_Info_Status}: {statusText}\n" +
 			$"{Translation().Tournament_Info_Type}: {typeText}\n" +
 			$"{Translation().Tournament_Info_Sets}: {tournament.SetsInMatch}\n" +
@@ -97,7 +97,7 @@ public class TournamentInfoAction : ActionsBase, ITournamentInfoAction
 
 		if (tournament.EntryFeeNote != null)
 		{
-			stats += $"{Translation().Tournament_Info_Fee}: {tournament.EntryFeeNote}\n";
+			stats += $"{Translation().Tournament_Info_Fee}: {System.Net.WebUtility.HtmlEncode(tournament.EntryFeeNote)}\n";
 		}
 
 		await _botClient.RespondInChat(message, stats, cancellationToken: cancellationToken);
