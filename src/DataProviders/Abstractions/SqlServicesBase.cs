@@ -233,9 +233,9 @@ public abstract class SqlServicesBase(ILoggerFactory loggerFactory, string conne
                 .ForEach(ch => ch.LastMessagePlayerId = replacement.Id);
 
             (await context.Chats
-                .Where(c => c.Admins.Contains(removingPlayer))
+                .Where(c => c.Admins.Contains(removingPlayer) && !c.Admins.Any(a => a.Id == replacement.Id))
                 .ToListAsync(cancellationToken))
-                .ForEach(s => replacement.AdminChats.Add(s));
+                .ForEach(s => { if (!replacement.AdminChats.Contains(s)) replacement.AdminChats.Add(s); });
 
             (await context.RefreshTokens
                 .Where(rt => rt.Player == removingPlayer)
@@ -310,7 +310,8 @@ public abstract class SqlServicesBase(ILoggerFactory loggerFactory, string conne
             foreach (var pc in playersChatsParticipants)
             {
                 var replacementParticipates = await context.Set<PlayersChatsModel>()
-                    .AnyAsync(x => x.PlayersId == replacement.Id && x.ChatsId == pc.ChatsId, cancellationToken);
+                    .AnyAsync(x => x.PlayersId == replacement.Id && x.ChatsId == pc.ChatsId, cancellationToken)
+                    || context.Set<PlayersChatsModel>().Local.Any(x => x.PlayersId == replacement.Id && x.ChatsId == pc.ChatsId);
 
                 if (!replacementParticipates)
                 {
@@ -435,7 +436,9 @@ public abstract class SqlServicesBase(ILoggerFactory loggerFactory, string conne
             .ToListAsync(cancellationToken);
         // ToDictionary throws on a repeated tournament id, so this expects at most one entry per
         // player per tournament.
-        var destParticipantByTournament = destParticipants.ToDictionary(p => p.TournamentId);
+        var destParticipantByTournament = destParticipants
+            .Union(context.TournamentParticipants.Local.Where(p => p.PlayerId == replacement.Id && sourceTournamentIds.Contains(p.TournamentId)))
+            .ToDictionary(p => p.TournamentId);
 
         foreach (var sourceParticipant in sourceParticipants)
         {
