@@ -172,10 +172,11 @@ public class DbService : SqlServicesBase, IDbService
     }
 
     /// <summary>
-    /// Assumes every player has at least one hand and that Hands[0] is the relevant one. Players
-    /// without a Telegram id all map to key 0, and ToDictionary throws on that duplicate key.
+    /// Assumes that Hands[0] is the relevant hand. Players without a Telegram id or without
+    /// hands are skipped.
     /// </summary>
     internal Dictionary<long, int> GetRatingTable() => GetPlayers()
+        .Where(p => p.TelegramUserId != null && p.Hands.Count > 0)
         .Select(p => new KeyValuePair<long, int>(p.TelegramUserId ?? 0, p.Hands[0].Rating))
         .ToDictionary(k => k.Key, v => v.Value);
 
