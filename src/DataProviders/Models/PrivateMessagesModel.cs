@@ -12,10 +12,10 @@ namespace ALDENO.DataProviders.Models
         public int Id { get; set; }
         public int SenderId { get; set; }
         /// <summary>
-        /// Sender starts as a new empty player, not null; unless replaced, it is tracked as a new
-        /// player when the message is added.
+        /// Sender starts as null; unless set, the sender is taken from SenderId when the message
+        /// is added.
         /// </summary>
-        public PlayerModel Sender { get; set; } = new PlayerModel();
+        public PlayerModel Sender { get; set; }
         public int RecipientId { get; set; }
         public PlayerModel Recipient { get; set; }
         public string Content { get; set; } = string.Empty;
