@@ -20,6 +20,7 @@ public static class PlayerModelExtensions {
             : new HandModel {
                 Player = player,
                 PlayerId = player.Id,
+                HandType = handType,
                 Id = 0
             };
     }
