@@ -364,10 +364,10 @@ public static class Helper
         }
         if (url is null)
         {
-            return title;
+            return HttpUtility.HtmlEncode(title);
         }
 
-        return $"<a href=\"{url}\">{title}</a>";
+        return $"<a href=\"{HttpUtility.HtmlEncode(url)}\">{HttpUtility.HtmlEncode(title)}</a>";
     }
 
     /// <summary>
