@@ -30,15 +30,15 @@ public class RTTFSystem : IRatingSystem
 
         if (score1 > score2)
         {
-            newRating1 = ToExternalRating(rating1 + delta);
-            // The loser loses half of what the winner gains. The result is floored at MIN_RATING
-            // before it is scaled, so a stored rating never drops below 100.
-            newRating2 = ToExternalRating(NormalizeRating(rating2 - delta / 2));
+            newRating1 = player1.Rating + ToExternalRating(delta);
+            // The loser loses half of what the winner gains. The result is floored at MIN_RATING,
+            // so a stored rating never drops below 100.
+            newRating2 = Math.Max(player2.Rating - ToExternalRating(delta / 2), ToExternalRating(MIN_RATING));
         }
         else
         {
-            newRating1 = ToExternalRating(NormalizeRating(rating1 - delta / 2));
-            newRating2 = ToExternalRating(rating2 + delta);
+            newRating1 = Math.Max(player1.Rating - ToExternalRating(delta / 2), ToExternalRating(MIN_RATING));
+            newRating2 = player2.Rating + ToExternalRating(delta);
         }
     }
 
