@@ -192,13 +192,14 @@ public class SystemService : ISystemService
             var batchText = string.Format(
                 translation.Exception_repeatable_log,
                 _repeatCount,
-                WebUtility.HtmlEncode(message));
+                WebUtility.HtmlEncode(_lastErrorMessage));
 
             await _botClient.SendMessage(_configuration.SuperAdmin, batchText, parseMode: ParseMode.Html);
         }
 
         // The new error becomes the reference for repeat detection, and the counters start over.
         _lastErrorKey = errorKey;
+        _lastErrorMessage = message;
         _repeatCount = 0;
         _firstRepeatTime = DateTime.MinValue;
 
@@ -225,4 +226,6 @@ public class SystemService : ISystemService
     }
 
     private static string? _lastErrorKey;
+
+    private static string? _lastErrorMessage;
 }
