@@ -44,7 +44,16 @@ public abstract class TimersBase : ITimers, IDisposable
         // When both flags are set, the start-up run is skipped and only reconnects trigger it.
         if (RunOnStart && RunOnSessionStart == false)
         {
-            await InvokeInternalWithErrorReportingAsync(cancellationToken);
+            try
+            {
+                await InvokeInternalWithErrorReportingAsync(cancellationToken);
+            }
+            catch (ScopeRecreationRequiredException ex)
+            {
+                _logger.LogWarning(ex,
+                    "Critical error in {TimerType} during start-up run",
+                    GetType().Name);
+            }
         }
 
         if (RunOnSessionStart)
@@ -97,7 +106,16 @@ public abstract class TimersBase : ITimers, IDisposable
             await foreach (CancellationToken token in notifier.ReadAllAsync(cancellationToken))
             {
                 // The run uses the token sent with the event, not the shutdown token.
-                await InvokeInternalWithErrorReportingAsync(token);
+                try
+                {
+                    await InvokeInternalWithErrorReportingAsync(token);
+                }
+                catch (ScopeRecreationRequiredException ex)
+                {
+                    _logger.LogWarning(ex,
+                        "Critical error in {TimerType} during reconnect run",
+                        GetType().Name);
+                }
             }
         }
         catch (OperationCanceledException)
