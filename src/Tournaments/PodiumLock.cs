@@ -242,8 +242,8 @@ public static partial class PodiumLock
             return walkoverWinner;
         }
 
-        // A draw with equal scores resolves to Participant2Id; missing scores count as zero.
-        return !IsDecided(m)
+        // A draw with equal scores has no winner; missing scores count as zero.
+        return !IsDecided(m) || m.Score1.GetValueOrDefault() == m.Score2.GetValueOrDefault()
             ? null
             : (m.Score1.GetValueOrDefault() > m.Score2.GetValueOrDefault() ? m.Participant1Id : m.Participant2Id);
     }
