@@ -13,7 +13,7 @@ namespace ALDENO.Tournaments.Rttf;
 /// </summary>
 public static class RttfExporter
 {
-    private const int RoundRobinMaxPlayerCount = 12;
+    private const int RoundRobinMaxPlayerCount = RoundRobinPlayerLimit;
     private const int RoundRobinPlayerLimit = 16;
     private const int RoundRobinGridSize = 16;
 
