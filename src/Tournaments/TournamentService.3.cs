@@ -481,7 +481,7 @@ public partial class TournamentService : ITournamentService
 
             // The tournament name goes into an HTML link because the message is sent with HTML
             // parse mode.
-            var htmlTournamentLink = $"<a href=\"{TournamentPageUrl(tournament.Id)}\">{tournament.Name}</a>";
+            var htmlTournamentLink = $"<a href=\"{TournamentPageUrl(tournament.Id)}\">{System.Net.WebUtility.HtmlEncode(tournament.Name)}</a>";
             var lines = new List<string>
             {
                 string.Format(translation.Tournament_Completed_Header, htmlTournamentLink),
