@@ -668,7 +668,7 @@ public class TournamentStandingsCalculator
         var stats = BuildBracketStats(tournament);
 
         var eliminatedInRound = new Dictionary<int, int>();
-        var maxRound = tournament.Matches.Max(m => m.Round ?? 0);
+        var maxRound = tournament.Matches.Select(m => m.Round ?? 0).DefaultIfEmpty(0).Max();
 
         foreach (var match in tournament.Matches.Where(m => m.Status == TournamentMatchStatus.Completed || m.Status == TournamentMatchStatus.Walkover))
         {
@@ -697,7 +697,7 @@ public class TournamentStandingsCalculator
         }
 
         var ordered = participants
-            .OrderBy(p => eliminatedInRound.TryGetValue(p.Id, out var roundInt) ? -roundInt : 0)
+            .OrderBy(p => eliminatedInRound.TryGetValue(p.Id, out var roundInt) ? -roundInt : -(maxRound + 1))
             .ThenBy(p => p.Id)
             .ToList();
 
