@@ -353,7 +353,7 @@ public partial class TournamentService : ITournamentService
       if (chat != null && !chat.IsInaccessible)
       {
         var translation = Helper.GetTranslation(CultureInfoHelper.GetCultureInfo(chat.LanguageCode));
-        var link = $"<a href=\"{TournamentPageUrl(tournament.Id)}\">{tournament.Name}</a>";
+        var link = $"<a href=\"{TournamentPageUrl(tournament.Id)}\">{System.Net.WebUtility.HtmlEncode(tournament.Name)}</a>";
         var fmt = cancelled ? translation.Tournament_Game_Cancelled_Chat : translation.Tournament_Score_Corrected_Chat;
         var message = string.Format(fmt, link, name1, score1, score2, name2);
         await _botClient.SendMessage(
@@ -399,8 +399,8 @@ public partial class TournamentService : ITournamentService
     var playerRating = Helper.FormatPlayerRating(after, ratingDelta, false, false);
 
     var text = cancelled
-      ? string.Format(tr.Tournament_Game_Cancelled_PM, opponentName, myScore, oppScore, tournament.Name, playerRating)
-      : string.Format(tr.Tournament_Score_Corrected_PM, opponentName, tournament.Name, myScore, oppScore, playerRating);
+      ? string.Format(tr.Tournament_Game_Cancelled_PM, opponentName, myScore, oppScore, System.Net.WebUtility.HtmlEncode(tournament.Name), playerRating)
+      : string.Format(tr.Tournament_Score_Corrected_PM, opponentName, System.Net.WebUtility.HtmlEncode(tournament.Name), myScore, oppScore, playerRating);
 
     _botClient.SafeRespondPersonalMessage(_logger, _dbService, player.TelegramUserId.Value, text, ct);
   }

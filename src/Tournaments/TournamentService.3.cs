@@ -165,7 +165,7 @@ public partial class TournamentService : ITournamentService
             var translation = Helper.GetTranslation(culture);
             // The cancellation line is put above the normal announcement body, which is rendered
             // without the registration note.
-            var text = string.Format(translation.Tournament_Announcement_Cancelled, tournament.Name) + "\n"
+            var text = string.Format(translation.Tournament_Announcement_Cancelled, System.Net.WebUtility.HtmlEncode(tournament.Name)) + "\n"
                 + BuildAnnouncementText(tournament, culture, registrationOpen: false);
 
             await _botClient.SafeEditMessageText(
@@ -217,7 +217,7 @@ public partial class TournamentService : ITournamentService
         // must use the same placeholder.
         var lines = new List<string>
         {
-            string.Format(header ?? translation.Tournament_Announcement_Header, tournament.Name),
+            string.Format(header ?? translation.Tournament_Announcement_Header, System.Net.WebUtility.HtmlEncode(tournament.Name)),
         };
 
         if (!string.IsNullOrWhiteSpace(tournament.Description))
@@ -234,7 +234,7 @@ public partial class TournamentService : ITournamentService
         if (!string.IsNullOrWhiteSpace(tournament.Place))
             lines.Add($"<b>{translation.Tournament_Info_Place}:</b> {tournament.Place}");
         if (!string.IsNullOrWhiteSpace(tournament.EntryFeeNote))
-            lines.Add($"<b>{translation.Tournament_Info_Fee}:</b> {tournament.EntryFeeNote}");
+            lines.Add($"<b>{translation.Tournament_Info_Fee}:</b> {System.Net.WebUtility.HtmlEncode(tournament.EntryFeeNote)}");
 
         lines.Add(string.Format(translation.Tournament_Announcement_Participants, people));
         // The format note describes how players register, which is moot once

@@ -222,7 +222,7 @@ public partial class TournamentService : ITournamentService
 
             var message = string.Format(
                 translation.Tournament_Completed_PM,
-                tournament.Name,
+                System.Net.WebUtility.HtmlEncode(tournament.Name),
                 TournamentPageUrl(tournament.Id),
                 place,
                 resultLines);

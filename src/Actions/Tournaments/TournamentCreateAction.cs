@@ -77,7 +77,7 @@ public class TournamentCreateAction : ActionsBase, ITournamentCreateAction
 
 		tournament = await _tournamentRepositorySR.CreateTournamentAsync(tournament, cancellationToken);
 
-		var successText = string.Format(Translation().Tournament_Create_Success, tournament.Name, tournament.Id);
+		var successText = string.Format(Translation().Tournament_Create_Success, System.Net.WebUtility.HtmlEncode(tournament.Name), tournament.Id);
 		await _botClient.RespondInChat(message, successText, cancellationToken: cancellationToken);
 	}
 

@@ -95,7 +95,7 @@ public class TournamentStartAction : ActionsBase, ITournamentStartAction
 		else
 		{
 			// The success text shows the requested table count.
-			text = string.Format(Translation().Tournament_Start_Success, startedTournament.Name, command.TablesCount);
+			text = string.Format(Translation().Tournament_Start_Success, System.Net.WebUtility.HtmlEncode(startedTournament.Name), command.TablesCount);
 		}
 
 		await _botClient.RespondInChat(message, text, cancellationToken: cancellationToken);
