@@ -555,7 +555,7 @@ namespace ALDENO.Actions
             }
 
             var replyMarkup = GenerateLanguagesKeyboard(settings, translation);
-            var text = string.Format(translation.Settings_Header, settings.Name);
+            var text = string.Format(translation.Settings_Header, System.Net.WebUtility.HtmlEncode(settings.Name));
             text += translation.Settings_Select_languages;
             await _botClient.SafeEditMessageText(_logger,
                 admin.TelegramUserId!, callbackQuery.Message!.Id,
@@ -603,7 +603,7 @@ namespace ALDENO.Actions
         private async Task ShowTopSettingsAsync(CallbackQuery callbackQuery, PlayerModel admin, ChatModel settings, TranslationBase translation, CancellationToken cancellationToken)
         {
             var replyMarkup = GenerateTopSettingsKeyboard(settings, translation);
-            var text = string.Format(translation.Settings_Header, settings.Name);
+            var text = string.Format(translation.Settings_Header, System.Net.WebUtility.HtmlEncode(settings.Name));
             text += string.Format(translation.Settings_Select_Top, settings.TopInterval, settings.TopLimit);
             await _botClient.SafeEditMessageText(_logger,
                 admin.TelegramUserId!, callbackQuery.Message!.Id,
@@ -726,7 +726,7 @@ namespace ALDENO.Actions
             // after outside changes.
             await AddChatOwnerIfMissingAsync(chatAdmins, settings, cancellationToken);
             var replyMarkup = await GenerateAdminListKeyboardAsync(chatAdmins, settings, cancellationToken);
-            var text = string.Format(Translation().Settings_Header, settings.Name);
+            var text = string.Format(Translation().Settings_Header, System.Net.WebUtility.HtmlEncode(settings.Name));
             text += Translation().Settings_Edit_admins;
             await _botClient.SafeEditMessageText(_logger,
                 admin.TelegramUserId!, callbackQuery.Message!.Id,
@@ -1089,7 +1089,7 @@ namespace ALDENO.Actions
             }
 
             // The private-chat prompt id becomes the dialog key for the reply.
-            var text = string.Format(translation.Settings_Topic_ask_message, chat.Name) + translation.Dialog_cancel_advice;
+            var text = string.Format(translation.Settings_Topic_ask_message, System.Net.WebUtility.HtmlEncode(chat.Name)) + translation.Dialog_cancel_advice;
             var prompt = await _botClient.SendMessage(admin.TelegramUserId!, text, ParseMode.Html,
                 replyMarkup: new ForceReplyMarkup(), cancellationToken: cancellationToken);
             var model = new TopicCommandData { ChatId = chat.Id, Command = ASK_TOPIC_LINK, DialogRespondId = prompt.Id, InitiatorId = admin.TelegramUserId!.Value };
@@ -1157,13 +1157,13 @@ namespace ALDENO.Actions
             var translation = Translation();
             if (chat.Location is null)
             {
-                await _botClient.SendMessage(player.TelegramUserId, translation.Settings_Location_Show_message + string.Format(translation.Settings_Location_Show_no_location, chat.Name),
+                await _botClient.SendMessage(player.TelegramUserId, translation.Settings_Location_Show_message + string.Format(translation.Settings_Location_Show_no_location, System.Net.WebUtility.HtmlEncode(chat.Name)),
                     ParseMode.Html,
                     cancellationToken: cancellationToken);
                 return;
             }
 
-            await _botClient.SendMessage(player.TelegramUserId, translation.Settings_Location_Show_message + string.Format(translation.Settings_Location_Show_location, chat.Name),
+            await _botClient.SendMessage(player.TelegramUserId, translation.Settings_Location_Show_message + string.Format(translation.Settings_Location_Show_location, System.Net.WebUtility.HtmlEncode(chat.Name)),
                     ParseMode.Html,
                     cancellationToken: cancellationToken);
             // The location is sent as latitude Y and longitude X, with a fixed 1500 m accuracy
