@@ -123,6 +123,24 @@ public class TournamentRulesTests
     }
 
     [Fact]
+    public void Single_elimination_standings_put_the_champion_first()
+    {
+        var tournament = new TournamentModel { Id = 1, TournamentType = TournamentType.SingleElimination, Participants = Field(4) };
+        var calculator = new TournamentStandingsCalculator();
+        // Before the draw there are no matches, and everyone is listed.
+        Assert.Equal(4, calculator.Calculate(tournament).Count);
+
+        // The first side wins every match: 1 beats 4 and 2 beats 3, then 1 beats 2 in the final.
+        tournament.Matches = [new() { Id = 1, Round = 1, Participant1Id = 1, Participant2Id = 4 },
+            new() { Id = 2, Round = 1, Participant1Id = 2, Participant2Id = 3 },
+            new() { Id = 3, Round = 2, Participant1Id = 1, Participant2Id = 2 }];
+        tournament.Matches.ForEach(m => Play(m, 3, 1));
+        var standings = calculator.Calculate(tournament);
+
+        Assert.Equal(new[] { 101, 102 }, standings.OrderBy(s => s.Place).Take(2).Select(s => s.PlayerId));
+    }
+
+    [Fact]
     public void Round_robin_standings_rank_by_wins_then_head_to_head()
     {
         var field = Field(3);
