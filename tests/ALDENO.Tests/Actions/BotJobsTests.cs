@@ -257,7 +257,7 @@ public class BotJobsTests(BotFixture bot) : IClassFixture<BotFixture>
     public async Task Tournament_creation_dialog_takes_one_answer_per_reply()
     {
         var organizer = BotFixture.NewUser("Organizer");
-        var name = $"Cup {Guid.NewGuid():N}";
+        var name = $"Cup <{Guid.NewGuid():N}> & Co";
 
         await WriteAsync(organizer, $"/tournament create {name}");
         foreach (var answer in new[] { "1", "2", "3" })
@@ -269,6 +269,8 @@ public class BotJobsTests(BotFixture bot) : IClassFixture<BotFixture>
         using var context = TestDatabase.Context();
         var tournament = await context.Tournaments.SingleAsync(t => t.Name == name);
         Assert.Equal(((TournamentType?)TournamentType.RoundRobin, false, (byte)3), (tournament.TournamentType, tournament.IsOneDayFormat, tournament.SetsInMatch));
+        await WriteAsync(organizer, $"/tournament info {tournament.Id}");
+        Assert.StartsWith($"🏓 {name}", Text(await LastAsync(organizer.id)));
     }
 
     [Fact]
@@ -291,7 +293,7 @@ public class BotJobsTests(BotFixture bot) : IClassFixture<BotFixture>
     /// </summary>
     private async Task<(TestChat Chat, TestUser Admin)> NewChatAsync()
     {
-        var chat = new TestChat(-Random.Shared.NextInt64(1_000_000, 1_000_000_000), "supergroup", $"Club {Random.Shared.Next(100000)}");
+        var chat = new TestChat(-Random.Shared.NextInt64(1_000_000, 1_000_000_000), "supergroup", $"Club <{Random.Shared.Next(100000)}>");
         var admin = BotFixture.NewUser("Founder");
         await WriteAsync(admin, "/start");
         var botUser = new { id = bot.Services.GetRequiredService<ITelegramBotClient>().BotId, is_bot = true, first_name = "ALDENO", username = "tt_rating_dev_bot" };
