@@ -3,7 +3,7 @@ using ALDENO.DataProviders.Models;
 namespace ALDENO.Tournaments;
 
 /// <summary>
-/// #1024 ladder-game reactions performed outside ReportResults (issue 2.5.16):
+/// Ladder-game reactions performed outside ReportResults:
 /// the moderation queue and direct edit / delete. The newly confirmed/reverted
 /// game set is known outright at those points, so they respond directly.
 /// </summary>

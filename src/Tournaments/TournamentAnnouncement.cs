@@ -3,7 +3,7 @@ using Telegram.Bot.Types;
 namespace ALDENO.Tournaments;
 
 /// <summary>
-/// Bounds of the announcement re-post cadence (#1250) — the single source
+/// Bounds of the announcement re-post cadence — the single source
 /// for the server clamp and the UI ranges.
 /// </summary>
 public static class TournamentAnnouncementLimits
@@ -18,7 +18,7 @@ public static class TournamentAnnouncementLimits
 }
 
 /// <summary>
-/// External chat-message sink for the announcement re-post cadence (#1250).
+/// External chat-message sink for the announcement re-post cadence.
 /// Named here so the per-chat counter can be ticked without leaking bot
 /// implementation types.
 /// </summary>
@@ -31,7 +31,7 @@ public interface IAnnouncementMessageCounter
 }
 
 /// <summary>
-/// External trigger for announcement refreshes (#1250).
+/// External trigger for announcement refreshes.
 /// </summary>
 public interface IAnnouncementRefresher
 {

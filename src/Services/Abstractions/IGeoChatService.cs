@@ -5,7 +5,7 @@ using ALDENO.DataProviders.Models;
 namespace ALDENO.Services.Abstractions;
 
 /// <summary>
-/// Geo chat (#1063): anonymous messages readable to everyone inside a
+/// Geo chat: anonymous messages readable to everyone inside a
 /// radius around their author, with a per-reader radius setting.
 ///
 /// Member identity is never exposed to other members.
@@ -28,7 +28,7 @@ public interface IGeoChatService
     Task<GeoChatStatus> GetStatusAsync(int readerId, CancellationToken cancellationToken = default);
 
     /// <summary>
-    /// Persists the reader's personal radius to their profile (issue #1079) —
+    /// Persists the reader's personal radius to their profile —
     /// the radius belongs to the player, not the device, so every client shows
     /// the same feed.
     /// </summary>
@@ -44,12 +44,12 @@ public interface IGeoChatService
 
     /// <summary>
     /// Cheap existence check — does the chat hold any new message for the
-    /// reader? Backs the nav-tab badge (#1079).
+    /// reader? Backs the nav-tab badge.
     /// </summary>
     Task<bool> HasNewMessagesAsync(int readerId, CancellationToken cancellationToken = default);
 
     /// <summary>
-    /// Crowd signal (#1079 "app activity") around <paramref name="location"/>.
+    /// Crowd signal ("app activity") around <paramref name="location"/>.
     /// Anonymous, read-only — the hook for "others are messaging here, want to join?".
     /// </summary>
     Task<GeoChatActivity> GetActivityAsync(Point location, CancellationToken cancellationToken = default);
@@ -61,7 +61,7 @@ public interface IGeoChatService
     Task<GeoChatView> ResolveAsync(GeoChatMessageModel message, int readerId, CancellationToken cancellationToken = default);
 
     /// <summary>
-    /// The reader's geochat state for the inbox announcement (#1079).
+    /// The reader's geochat state for the inbox announcement.
     /// </summary>
     Task<GeoChatReaderState> GetReaderStateAsync(int readerId, CancellationToken cancellationToken = default);
 }

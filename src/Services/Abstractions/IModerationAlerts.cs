@@ -3,7 +3,7 @@ using ALDENO.DataProviders.Models;
 namespace ALDENO.Services.Abstractions;
 
 /// <summary>
-/// Alerts to moderators (#1078): named here (no Telegram/Email leak), implemented
+/// Alerts to moderators: named here (no Telegram/Email leak), implemented
 /// where every channel lives.
 /// </summary>
 public interface IModerationAlerts

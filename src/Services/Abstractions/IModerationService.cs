@@ -4,7 +4,7 @@ using ALDENO.Types;
 namespace ALDENO.Services.Abstractions;
 
 /// <summary>
-/// Error classification for the moderation queue and moderation actions (#1284).
+/// Error classification for the moderation queue and moderation actions.
 /// </summary>
 public enum ModerationError {
 	/// <summary>
@@ -55,12 +55,12 @@ public interface IModerationService
 	/// <summary>Every ban in effect right now.</summary>
 	Task<List<PlayerBanModel>> GetActiveBansAsync(CancellationToken cancellationToken = default);
 
-	/// <summary>A moderator's Telegram-notifications preference (#1154).</summary>
+	/// <summary>A moderator's Telegram-notifications preference.</summary>
 	Task<ModeratorSettingsModel> GetSettingsAsync(int moderatorId, CancellationToken cancellationToken = default);
 
 	/// <summary>Writes the preference and returns the stored value.</summary>
 	Task<ModeratorSettingsModel> SetSettingsAsync(int moderatorId, bool telegramNotify, CancellationToken cancellationToken = default);
 
-	/// <summary>Notification hook for a freshly filed report (#1154).</summary>
+	/// <summary>Notification hook for a freshly filed report.</summary>
 	Task OnReportFiledAsync(PlayerReportModel report, CancellationToken cancellationToken = default);
 }

@@ -4,7 +4,7 @@ using ALDENO.DataProviders.Models;
 namespace ALDENO.Services.Abstractions;
 
 /// <summary>
-/// Error classification for the safety foundation (#1284): a player's personal
+/// Error classification for the safety foundation: a player's personal
 /// block list and reports.
 /// </summary>
 public enum SafetyError {
