@@ -818,8 +818,7 @@ namespace ALDENO.Actions
                 // This call doubles as an access probe. Chat-not-found marks the chat inaccessible
                 // and throws ChatNotFoundException, which both ShowChatSettingsInternalAsync
                 // overloads catch.
-                var cmru = await _botClient.GetChatMember(chat.TelegramChatId, _botClient.BotId, cancellationToken: cancellationToken);
-                permissions = cmru as ChatMemberAdministrator;
+                permissions = await _botClient.GetChatMember(chat.TelegramChatId, _botClient.BotId, cancellationToken: cancellationToken) as ChatMemberAdministrator;
             }
             catch (ApiRequestException ex) when (ex.IsChatNotFound())
             {
@@ -877,13 +876,13 @@ namespace ALDENO.Actions
             var keyboard = new ReplyKeyboardMarkup(true) { OneTimeKeyboard = true }
                 .AddButton(KeyboardButton.WithRequestLocation(string.Format(translation.Settings_Location_Button_Set, chat.Name)));
             var text = translation.Settings_Location_ask_message + translation.Dialog_cancel_advice;
-            var m2 = await _botClient.SendMessage(admin.TelegramUserId!, text,
+            var prompt = await _botClient.SendMessage(admin.TelegramUserId!, text,
                 ParseMode.Html,
                 replyMarkup: keyboard,
                 linkPreviewOptions: null,
                 cancellationToken: cancellationToken);
-            LocationCommandData model = new LocationCommandData { ChatId = chat.Id, Command = ASK_LOCATION, DialogRespondId = m2.Id, InitiatorId = admin.TelegramUserId!.Value };
-            await _dialog.UpdateAsync(m2.GetTelegramIds(), m2.Id, model, admin.Id);
+            LocationCommandData model = new LocationCommandData { ChatId = chat.Id, Command = ASK_LOCATION, DialogRespondId = prompt.Id, InitiatorId = admin.TelegramUserId!.Value };
+            await _dialog.UpdateAsync(prompt.GetTelegramIds(), prompt.Id, model, admin.Id);
         }
 
         public async Task UpdateChatLocationAsync(Message message, PlayerModel admin, LocationCommandData model, CancellationToken cancellationToken)
@@ -929,12 +928,12 @@ namespace ALDENO.Actions
             // The stored chat comes back without its admins; the card keeps the chat loaded here.
             chat.Location = (await _chatService.UpdateChatLocationAsync(chat.Id, location, cancellationToken)).Location;
 
-            var m2 = await _botClient.SendMessage(message.Chat.Id, translation.Settings_Location_was_set,
+            var reply = await _botClient.SendMessage(message.Chat.Id, translation.Settings_Location_was_set,
                 replyMarkup: new ReplyKeyboardRemove(),
                 cancellationToken: cancellationToken);
             // When the location arrives as a reply, the dialog is keyed by the replied-to prompt,
             // so that message's ids are used. Otherwise the incoming message's own ids are used.
-            await _dialog.CompleteAsync(message.ReplyToMessage is null ? message.GetTelegramIds() : message.ReplyToMessage.GetTelegramIds(), m2.Id, model, admin.Id);
+            await _dialog.CompleteAsync(message.ReplyToMessage is null ? message.GetTelegramIds() : message.ReplyToMessage.GetTelegramIds(), reply.Id, model, admin.Id);
 
             await NotifyOtherAdminsLocationChangedAsync(admin, chatLink, location, otherAdmins, cancellationToken);
 
@@ -981,7 +980,7 @@ namespace ALDENO.Actions
                     ]
                 ]);
 
-            var m2 = await _botClient.SendMessage(message.Chat.Id, text,
+            var prompt = await _botClient.SendMessage(message.Chat.Id, text,
                 ParseMode.Html,
                 replyMarkup: keyboard,
                 cancellationToken: cancellationToken);
@@ -993,7 +992,7 @@ namespace ALDENO.Actions
             // The dialog is keyed by the admin's private chat and the prompt message id.
             // ConfirmChatLocationAsync and CancelChatLocationAsync load it back through
             // callbackQuery.Message's ids, so both keys must match.
-            await _dialog.UpdateAsync(new TelegramIds(admin.TelegramUserId!.Value, m2.Id), m2.Id, model, admin.Id);
+            await _dialog.UpdateAsync(new TelegramIds(admin.TelegramUserId!.Value, prompt.Id), prompt.Id, model, admin.Id);
         }
 
         public async Task ConfirmChatLocationAsync(CallbackQuery callbackQuery, PlayerModel admin, CancellationToken cancellationToken)
@@ -1192,9 +1191,9 @@ namespace ALDENO.Actions
                 ValidationIcon(hasManagePermission, translation));
         }
 
-        private static string ValidationIcon(bool isAdmin, TranslationBase translation)
+        private static string ValidationIcon(bool passed, TranslationBase translation)
         {
-            return isAdmin ? translation.IconSettingsPassed : translation.IconSettingsFailed;
+            return passed ? translation.IconSettingsPassed : translation.IconSettingsFailed;
         }
 
         public const string SELECT_CHAT = "SelectChat";

@@ -63,13 +63,13 @@ public class DiscardAction : ActionsBase, IDiscardAction
   {
     var translation =
       Translation(CultureInfoHelper.GetCultureInfo(confirmer, chatLanguage));
-    var chat = callbackQuery.Message!;
+    var message = callbackQuery.Message!;
     var callbackQueryId = callbackQuery.Id;
     var discardingDialog = _discarder.CreateDiscardingDialog(discardingGames, confirmer,
-      translation, chat);
+      translation, message);
     var (text, markup) = _discarder.GenerateSelectMessage(discardingDialog, confirmer,
       SELECT_GAME, CONFIRM_DISCARD, CONFIRM_ALL, translation);
-    var sent = await _ephemeralMessenger.SendAsync(chat, text, EphemeralFallback.VisibleWithNotice, cancellationToken,
+    var sent = await _ephemeralMessenger.SendAsync(message, text, EphemeralFallback.VisibleWithNotice, cancellationToken,
       confirmer.TelegramUserId, markup, callbackQueryId);
 
     if (sent.Message == null)

@@ -557,8 +557,8 @@ namespace ALDENO.Actions
             {
                 var t = Translation();
                 var alternativeHandText = alternateType == HandType.Main ? t.Label_main_hand : t.Label_weak_hand;
-                var alternativeHand = alternateHand.ToHistoryLink(BotName, alternativeHandText, false);
-                result = string.Format(t.MyInfo_another_rating_link, alternativeHand, alternateHand.Rating, RatingName);
+                var alternateHandLink = alternateHand.ToHistoryLink(BotName, alternativeHandText, false);
+                result = string.Format(t.MyInfo_another_rating_link, alternateHandLink, alternateHand.Rating, RatingName);
             }
 
             return result;

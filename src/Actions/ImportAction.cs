@@ -370,7 +370,7 @@ public partial class ImportAction : ActionsBase, IImportAction, IAldenoAction
     {
         var playersIds = new List<int>();
         var games = new List<GameModel>();
-        var i = 0;
+        var importedGamesCount = 0;
         foreach (var g in tournament.Games)
         {
             _logger.LogInformation($"Registering game {g}.");
@@ -391,11 +391,11 @@ public partial class ImportAction : ActionsBase, IImportAction, IAldenoAction
                 continue;
             }
             
-            var r = await _gameRepository.RegisterExternalTournamentGameAsync(hand1, hand2, (decimal)g.Score1, (decimal)g.Score2, ids, tournament.DbId);
+            var game = await _gameRepository.RegisterExternalTournamentGameAsync(hand1, hand2, (decimal)g.Score1, (decimal)g.Score2, ids, tournament.DbId);
 
-            games.Add(r);
+            games.Add(game);
             // Counts only registered games, so ImportedGamesCount can be lower than GamesCount.
-            i++;
+            importedGamesCount++;
             if (!hand1.IsExternal)
             {
                 playersIds.Add(hand1.Player.Id);
@@ -407,12 +407,12 @@ public partial class ImportAction : ActionsBase, IImportAction, IAldenoAction
         }
 
         // A player appears once per game, so duplicates are removed before counting.
-        var players = playersIds.Distinct().Count();
+        var importedPlayersCount = playersIds.Distinct().Count();
         return (
             tournament: tournament with
             {
-                ImportedGamesCount = i,
-                ImportedPlayersCount = players
+                ImportedGamesCount = importedGamesCount,
+                ImportedPlayersCount = importedPlayersCount
             },
             games: games
         );

@@ -103,11 +103,11 @@ public class ProfileSettingsAction : ActionsBase
             rttfLink += translation.Settings_profile_RTTF_switch_name_hint;
         }
 
-        string rating = player.GetDisplayName();
+        string displayName = player.GetDisplayName();
 
         return string.Format(
             translation.Settings_profile,
-            player.ToUserLink(rating),
+            player.ToUserLink(displayName),
             rttfLink);
     }
 

@@ -323,14 +323,14 @@ public class RevertAction(
         {
             AddDeferred(SafeRespondPersonalMessage(telegramBotClient, result.PlayerHand1, body, cancellationToken));
         }
-        var textRu = string.Format(
+        var pushText1 = string.Format(
             translation.Push_GameReverted_Text,
             result.PlayerHand1.GetDisplayNameRTL(),
             result.PlayerHand2.GetDisplayNameRTL(),
             result.Score1,
             result.Score2,
             result.PlayerHand1.FormatPlayerRating(-result.RatingDelta1, true));
-        AddDeferred(_fcmNotificationService.SendRevertGameNotificationAsync(result.PlayerHand1.Player, result, translation.Push_GameReverted_Title, textRu, cancellationToken));
+        AddDeferred(_fcmNotificationService.SendRevertGameNotificationAsync(result.PlayerHand1.Player, result, translation.Push_GameReverted_Title, pushText1, cancellationToken));
 
         // The translation is rebuilt for the second player, whose language may differ from the
         // first player's.
@@ -348,14 +348,14 @@ public class RevertAction(
         {
             AddDeferred(SafeRespondPersonalMessage(telegramBotClient, result.PlayerHand2, body, cancellationToken));
         }
-        var textEng = string.Format(
+        var pushText2 = string.Format(
             translation.Push_GameReverted_Text,
             result.PlayerHand1.GetDisplayNameRTL(),
             result.PlayerHand2.GetDisplayNameRTL(),
             result.Score1,
             result.Score2,
             result.PlayerHand2.FormatPlayerRating(-result.RatingDelta2, true));
-        AddDeferred(_fcmNotificationService.SendRevertGameNotificationAsync(result.PlayerHand2.Player, result, translation.Push_GameReverted_Title, textEng, cancellationToken));
+        AddDeferred(_fcmNotificationService.SendRevertGameNotificationAsync(result.PlayerHand2.Player, result, translation.Push_GameReverted_Title, pushText2, cancellationToken));
 
         return result;
     }

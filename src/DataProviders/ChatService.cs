@@ -31,7 +31,7 @@ using Types;
 /// </summary>
 internal class ChatService : SqlServicesBase, IChatService
 {
-    private IMemoryCache bom;
+    private IMemoryCache _cache;
 
     private readonly ILogger<ChatService> _logger;
 
@@ -55,7 +55,7 @@ internal class ChatService : SqlServicesBase, IChatService
         IMemoryCache cache)
         : base(loggerFactory, connectionString, timeProvider)
     {
-        bom = cache;
+        _cache = cache;
         _logger = loggerFactory.CreateLogger<ChatService>();
     }
 
@@ -133,7 +133,7 @@ internal class ChatService : SqlServicesBase, IChatService
         // The cache holds only the full, unfiltered chat list. An admin filter is applied to a
         // copy, and the full list is also returned as a copy, so callers can't change the cached
         // list itself. The ChatModel objects inside are still shared with the cache.
-        if (useCache && bom.TryGetValue(AllowedChatsCacheKey, out List<ChatModel>? cachedChats) && cachedChats != null)
+        if (useCache && _cache.TryGetValue(AllowedChatsCacheKey, out List<ChatModel>? cachedChats) && cachedChats != null)
         {
             // Apply the same filtering on the returned cached list
             return adminId.HasValue ? (from s in cachedChats where s.Admins.Any(p => p.Id == adminId.Value) select s).ToList() : [.. cachedChats];
@@ -151,7 +151,7 @@ internal class ChatService : SqlServicesBase, IChatService
 
             // Only the unfiltered load fills the cache. Admin-filtered results are never cached,
             // so a later unfiltered call still gets every chat.
-            bom.Set(AllowedChatsCacheKey, allChats);
+            _cache.Set(AllowedChatsCacheKey, allChats);
             return [.. allChats];
         }
 
@@ -160,7 +160,7 @@ internal class ChatService : SqlServicesBase, IChatService
         return chats;
     }
 
-    private void InvalidateAllowedChatsCache() => bom.Remove(AllowedChatsCacheKey);
+    private void InvalidateAllowedChatsCache() => _cache.Remove(AllowedChatsCacheKey);
 
     /// <summary>
     /// Get the chat language code based on the specified Telegram chat ID.

@@ -291,20 +291,20 @@ public class DbService : SqlServicesBase, IDbService
         }
         else if (telegramChatId != default)
         {
-            var chat = player.PlayersChats.FirstOrDefault(ch => ch.Chat.TelegramChatId == telegramChatId);
-            if (chat != null)
+            var membership = player.PlayersChats.FirstOrDefault(ch => ch.Chat.TelegramChatId == telegramChatId);
+            if (membership != null)
             {
-                chat.LastActivity = DateTime.UtcNow;
+                membership.LastActivity = DateTime.UtcNow;
             }
             else
             {
-                var chatObj = await context.Chats.FirstOrDefaultAsync(ch => ch.TelegramChatId == telegramChatId!, cancellationToken);
-                if (chatObj != null)
+                var chat = await context.Chats.FirstOrDefaultAsync(ch => ch.TelegramChatId == telegramChatId!, cancellationToken);
+                if (chat != null)
                 {
                     player.PlayersChats.Add(new PlayersChatsModel
                     {
                         Player = player,
-                        Chat = chatObj,
+                        Chat = chat,
                         LastActivity = DateTime.UtcNow,
                     });
                 }

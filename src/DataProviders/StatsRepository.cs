@@ -33,11 +33,11 @@ internal class StatsRepository : SqlServicesBase, IStatsRepository
             .AsNoTracking()
             .ToListAsync(cancellationToken);
 
-        var onlinePlayerIds = await context.Hands
+        var playerIdsWithHands = await context.Hands
             .Select(h => h.PlayerId)
             .Distinct()
             .ToListAsync(cancellationToken);
-        var onlineSet = onlinePlayerIds.ToHashSet();
+        var playersWithHands = playerIdsWithHands.ToHashSet();
 
         // Hand 1 and hand 2 are aggregated by separate queries, one per side of the game, and
         // merged in memory.
@@ -61,7 +61,7 @@ internal class StatsRepository : SqlServicesBase, IStatsRepository
             var qualifiedAt = qualifiedDates.TryGetValue(p.Id, out var d) ? (DateTime?)d : null;
             // A player counts as engaged if they have any hand, have ever had a token date, or
             // allow private messages.
-            var isEngaged = onlineSet.Contains(p.Id) || p.LastTokenDate.HasValue || p.IsPMAllowed;
+            var isEngaged = playersWithHands.Contains(p.Id) || p.LastTokenDate.HasValue || p.IsPMAllowed;
 
             result.Add(new PlayerStatsProjection
             {

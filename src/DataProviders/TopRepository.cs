@@ -146,7 +146,7 @@ namespace ALDENO.DataProviders
 
             // One row per side of every recent game, ordered by confirm date ascending, so the
             // first row for a hand holds its rating before its earliest recent game.
-            var activeById =
+            var recentGameSides =
                 (await context.Games
                     .Where(g => fromDate < g.ConfirmDate && (chatId == null || g.ChatId == chatId))
                     .Select(g => new
@@ -216,18 +216,18 @@ namespace ALDENO.DataProviders
             var positions = hands.Where(h => targetIds.Contains(h.Hand.Id)).Select(h => h.Position).ToList();
             
             // Rating change is computed only for the hands on the requested page.
-            var ids = new Dictionary<int, (HandModel, int)>(pageInfo.PageSize);
+            var ratedByPosition = new Dictionary<int, (HandModel, int)>(pageInfo.PageSize);
             foreach (var item in hands.Skip(pageInfo.StartIndex).Take(pageInfo.PageSize))
             {
                 // The rating change is the current rating minus the starting rating of the
                 // earliest recent game. For example, a current rating of 1540 against a starting
                 // rating of 1500 gives +40.
-                var rating = activeById.First(g => g.Id == item.Hand.Id).Rating;
-                ids.Add(item.Position, (item.Hand, item.Hand.Rating - rating));
+                var rating = recentGameSides.First(g => g.Id == item.Hand.Id).Rating;
+                ratedByPosition.Add(item.Position, (item.Hand, item.Hand.Rating - rating));
             }
             
 
-            return new TopActive(ids, positions, pageInfo with { TotalItems = hands.Count });
+            return new TopActive(ratedByPosition, positions, pageInfo with { TotalItems = hands.Count });
         }
         
         public async Task<(List<TopChats> topChats, PageInfo pageInfo)> GetTopChatsAsync(PlayerModel player, PageInfo pageInfo)

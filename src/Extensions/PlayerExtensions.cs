@@ -49,17 +49,17 @@ public static class PlayerExtensions {
         // Without any name the plain user link is used instead of a history link.
         if (name is null && hand.Name is null)
             return hand.ToUserLink();
-        var culture = Helper.GetTranslation(CultureInfo.InvariantCulture);
+        var translation = Helper.GetTranslation(CultureInfo.InvariantCulture);
         name ??= hand.GetDisplayNameRTL();
         string link;
         if (hand.IsExternalOrGuest) {
-            link = hand.ToUserLink(culture.IconProfile, true);
+            link = hand.ToUserLink(translation.IconProfile, true);
         } else {
-            var profileLink = displayProfileIcon && hand.TelegramUserId is not null ? hand.ToUserLink(culture.IconProfile, true) : string.Empty;
+            var profileLink = displayProfileIcon && hand.TelegramUserId is not null ? hand.ToUserLink(translation.IconProfile, true) : string.Empty;
             // A hand with id 0 is not stored yet, so it gets no history link and only the profile
             // icon plus name.
             link = hand.Id != 0
-                ? string.Format(culture.Top_myinfo_link, profileLink, botName, hand.Id, name)
+                ? string.Format(translation.Top_myinfo_link, profileLink, botName, hand.Id, name)
                 : profileLink + name;
         }
         return DecorateHand(link, hand.HandType);
@@ -124,9 +124,9 @@ public static class PlayerExtensions {
         : $"@{telegramUsername}";
 
     private static string DecorateHand(string link, HandType handType) {
-        var culture = Helper.GetTranslation(CultureInfo.InvariantCulture);
+        var translation = Helper.GetTranslation(CultureInfo.InvariantCulture);
         // Only weak hand types get the decoration template.
-        return WeakHandExtensions.PossibleWeakHands.Contains(handType) ? string.Format(culture.Decoration_Weak_Hand_link, link)
+        return WeakHandExtensions.PossibleWeakHands.Contains(handType) ? string.Format(translation.Decoration_Weak_Hand_link, link)
             : link;
     }
 

@@ -153,9 +153,9 @@ public class EloSystem : IRatingSystem
             return 0m;
         // This is the expected score. For example, when the opponent is rated 400 higher, it is 1
         // / (1 + 10) ≈ 0.09.
-        decimal deno = decimal.One / (decimal.One + (decimal)Math.Pow(10f, (double)GetRatingDelta(rating1, rating2, applyRule400) / 400f));
-        decimal m = GetGameResult(score1, score2);
-        return (decimal)k * (m - deno);
+        decimal expectedScore = decimal.One / (decimal.One + (decimal)Math.Pow(10f, (double)GetRatingDelta(rating1, rating2, applyRule400) / 400f));
+        decimal actualScore = GetGameResult(score1, score2);
+        return (decimal)k * (actualScore - expectedScore);
     }
 
     private static decimal GetRatingDelta(decimal rating1, decimal rating2, bool applyRule400)

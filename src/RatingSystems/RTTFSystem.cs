@@ -69,17 +69,17 @@ public class RTTFSystem : IRatingSystem
         }
     }
 
-    private static double CalculateDelta(double winnerRating, double looserRating, double tournamentFactor, double scoreFactor)
+    private static double CalculateDelta(double winnerRating, double loserRating, double tournamentFactor, double scoreFactor)
     {
         // When the winner is ahead by more than the configured gap, the game moves neither rating.
-        if (winnerRating - looserRating > AldenoConfiguration.RttfPlayersDifference)
+        if (winnerRating - loserRating > AldenoConfiguration.RttfPlayersDifference)
         {
             return 0.0;
         }
 
         // For equal ratings with an average of 300, a 3:0 win gives 100/10 * 0.25 * 1.2 = 3.0
         // points. A wider gap in the winner's favour shrinks the gain, and an upset grows it.
-        return (100.0 - (winnerRating - looserRating)) / 10.0 * tournamentFactor * scoreFactor;
+        return (100.0 - (winnerRating - loserRating)) / 10.0 * tournamentFactor * scoreFactor;
     }
 
     /// <summary>

@@ -14,12 +14,12 @@ namespace ALDENO.RatingSystems;
 
 public class RatingCalculator : IRatingCalculator
 {
-    private IRatingSystem blm;
+    private IRatingSystem _ratingSystem;
     internal readonly IGameRepository _gameRepository;
 
     public RatingCalculator(IRatingSystem _ratingSystem, IGameRepository _gameRepository)
     {
-        blm = _ratingSystem;
+        this._ratingSystem = _ratingSystem;
         this._gameRepository = _gameRepository;
     }
 
@@ -139,7 +139,7 @@ public class RatingCalculator : IRatingCalculator
 
         #region Combined rating
 
-        blm.CalculateNewRating(player1, player2, game.Score1, game.Score2, out var newRating1, out var newRating2,
+        _ratingSystem.CalculateNewRating(player1, player2, game.Score1, game.Score2, out var newRating1, out var newRating2,
             canIncreaseRating400: canIncreaseRating400);
 
         #endregion
@@ -186,7 +186,7 @@ public class RatingCalculator : IRatingCalculator
         if (!isQualifyingMultiplierAlreadyApplied)
         {
             isQualifyingMultiplierApplied = true;
-            blm.CalculateNewRating(player1, player2, game.Score1, game.Score2, out newQualifiedRating1,
+            _ratingSystem.CalculateNewRating(player1, player2, game.Score1, game.Score2, out newQualifiedRating1,
                 out newQualifiedRating2, isQualified: true, canIncreaseRating400: canIncreaseRating400);
         }
 

@@ -82,11 +82,11 @@ public class Discarder
     public virtual (string, InlineKeyboardMarkup) GenerateTournamentOnlyMessage(PlayerModel confirmer, TranslationBase translation, string revertTournamentCallback, string tournamentName)
     {
         var text = GenerateSelectGamesText(confirmer, translation);
-        var byebyeButton = new InlineKeyboardButton(string.Format(translation.Revert_tournament_button, tournamentName))
+        var revertTournamentButton = new InlineKeyboardButton(string.Format(translation.Revert_tournament_button, tournamentName))
         {
             CallbackData = revertTournamentCallback,
         };
-        var buttons = new List<InlineKeyboardButton[]> { new[] { byebyeButton } };
+        var buttons = new List<InlineKeyboardButton[]> { new[] { revertTournamentButton } };
         return (text, new InlineKeyboardMarkup(buttons));
     }
 
@@ -119,11 +119,11 @@ public class Discarder
         }
 
         // Throws KeyNotFoundException if the callback names a game that is not in this dialog.
-        var oldGameModel = discardingDialog.Games[gameId]; // State - (data, selected).
+        var oldState = discardingDialog.Games[gameId]; // State - (data, selected).
         // Only the selected flag flips; the button text stays as built at dialog creation, so a
         // second click deselects.
-        var updatedGameModel = oldGameModel with { Item2 = !oldGameModel.Item2 };
-        discardingDialog.Games[gameId] = updatedGameModel;
+        var updatedState = oldState with { Item2 = !oldState.Item2 };
+        discardingDialog.Games[gameId] = updatedState;
 
         var newText = GenerateSelectGamesText(player, translation);
         var keyboard = GenerateSelectGamesKeyboard(discardingDialog, translation, selectPrefix, confirmSelected, confirmAll, revertTournamentCallback, tournamentName);
@@ -171,11 +171,11 @@ public class Discarder
         // The revert row is shown only when both the callback and the tournament name are given.
         if (revertTournamentCallback is not null && tournamentName is not null)
         {
-            var byebyeButton = new InlineKeyboardButton(string.Format(translation.Revert_tournament_button, tournamentName))
+            var revertTournamentButton = new InlineKeyboardButton(string.Format(translation.Revert_tournament_button, tournamentName))
             {
                 CallbackData = revertTournamentCallback,
             };
-            buttons.Add([byebyeButton]);
+            buttons.Add([revertTournamentButton]);
         }
 
         var confirmAllText = string.Format(translation.Discard_selected_games_Template, translation.Discard_ALL_games);

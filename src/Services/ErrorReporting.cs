@@ -147,8 +147,7 @@ public class ErrorReporting : IErrorReporting
         // (already encoded above; no second encoding)
         if (content.Length > AldenoConfiguration.MaxMessageLength && exception != null)
         {
-            var fileBodyForAttachment = encodedError + "\n\n" + encodedException; // single HTML encode applied above
-            content = fileBodyForAttachment;
+            content = encodedError + "\n\n" + encodedException; // single HTML encode applied above
         }
 
         try

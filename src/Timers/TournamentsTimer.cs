@@ -47,11 +47,11 @@ public class TournamentsTimer : TimersBase
 
         // Only unfinished linked tournaments are reloaded on each 4-hour run.
         var unfinishedLinks = await externalTournamentRepository.GetUnfinishedExternalTournamentsAsync(true, cancellationToken);
-        foreach (ExternalTournamentModel dbTounament in unfinishedLinks)
+        foreach (ExternalTournamentModel dbTournament in unfinishedLinks)
         {
             // The Uri constructor throws on a malformed stored link, and this sits outside the try
             // block, so one bad link ends the whole run.
-            var link = new Uri(dbTounament.Link);
+            var link = new Uri(dbTournament.Link);
 
             ExternalRatings.Models.ExternalTournament tournament;
             try
@@ -63,14 +63,14 @@ public class TournamentsTimer : TimersBase
             catch (Exception ex)
             {
                 logger.LogError("Failed to load tournament {tournament}: {error}",
-                    dbTounament,
+                    dbTournament,
                     ex.Message);
                 //don't let other tournaments to be skipped due to this exception
                 continue;
             }
             // The loaded tournament carries the database id so the import can link games back to
             // the stored record.
-            tournament.DbId = dbTounament.Id;
+            tournament.DbId = dbTournament.Id;
 
             // Games are registered once the loaded tournament reports Completed status; an
             // unfinished one is loaded again on the next run.
@@ -78,14 +78,14 @@ public class TournamentsTimer : TimersBase
             {
                 // Without Telegram ids the import cannot run, so this is logged as critical and
                 // the tournament is retried each run until they are set.
-                if (dbTounament.TelegramIds == null)
+                if (dbTournament.TelegramIds == null)
                 {
                     logger.LogCritical("Tournament {tournament} has not specified Telegram ids!",
-                        dbTounament);
+                        dbTournament);
                 }
                 else
                 {
-                    await importAction.RegisterTournamentGamesAsync(tournament, dbTounament.TelegramIds.Value, dbTounament.ImportedBy, cancellationToken);
+                    await importAction.RegisterTournamentGamesAsync(tournament, dbTournament.TelegramIds.Value, dbTournament.ImportedBy, cancellationToken);
                 }
             }
         }

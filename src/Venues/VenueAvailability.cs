@@ -68,7 +68,7 @@ public static class VenueAvailability
     {
         var res = 0;
         var bookings = 0;
-        var kamikaze = false;
+        var anyVenueBusy = false;
 
         foreach (var o in occupancies)
         {
@@ -89,14 +89,13 @@ public static class VenueAvailability
                 // above.
                 res += count;
                 // One sentinel row is enough to block the slot, whatever the other rows add.
-                kamikaze |= venueBusy;
+                anyVenueBusy |= venueBusy;
             }
         }
 
         // A venue-busy sentinel occupies the whole pool, so Free = 0.
-        var blocked = kamikaze;
         // The sentinel forces zero even when reservedRemainder is zero or negative.
-        var freeNew = blocked
+        var freeNew = anyVenueBusy
             ? 0
             : System.Math.Max(0, tablesCount - res - reservedRemainder);
         // Bookings reduce only this second value. For example, 10 tables, 3 reserved and a

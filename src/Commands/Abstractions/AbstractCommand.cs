@@ -126,14 +126,12 @@ public abstract class AbstractCommand
     /// Sets the culture on the instance passed in and returns that same instance, so the action
     /// must be used after this call.
     /// </summary>
-    internal T InitializeAction<T>(T _serviceResolver)
+    internal T InitializeAction<T>(T action)
         where T: IAldenoAction
     {
-        var actionSR = _serviceResolver;
-        
-        actionSR.CurrentCultureInfo = _cultureInfo;
+        action.CurrentCultureInfo = _cultureInfo;
 
-        return actionSR;
+        return action;
     }
 
     /// <summary>

@@ -168,12 +168,12 @@ public abstract class SqlServicesBase(ILoggerFactory loggerFactory, string conne
 
         // Merging is refused when any valuable game already pairs a duplicate's hand with the
         // replacement's hand, since remapping it would leave the replacement playing itself.
-        var gamesInfo = await SqlServicesBase.QueryGamesForBoth(context, replacement, handIds)
+        var gamesCount = await SqlServicesBase.QueryGamesForBoth(context, replacement, handIds)
             .CountAsync(cancellationToken);
 
-        if (gamesInfo > 0)
+        if (gamesCount > 0)
         {
-            throw new MergePlayersException(gamesInfo);
+            throw new MergePlayersException(gamesCount);
         }
 
         foreach (var removingPlayer in players)
