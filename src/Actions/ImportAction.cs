@@ -277,7 +277,7 @@ public partial class ImportAction : ActionsBase, IImportAction, IAldenoAction
         {
             // More than 5 external tournaments gives 10 qualification points, otherwise 0; e.g. 5
             // tournaments gives 0 and 6 gives 10.
-            hand.QualificationPoints = externalTournaments <= 5 ? 0 : 10;
+            hand.QualificationPoints = externalTournaments <= 5 ? 0 : AldenoConfiguration.EloQualificationPoints;
         }
         else
         {
@@ -288,7 +288,7 @@ public partial class ImportAction : ActionsBase, IImportAction, IAldenoAction
                 // A profile without a rating for this hand type counts as 0 tournaments, which
                 // means not qualified.
                 var profileExternalTournaments = profile.RatingInfo.TryGetValue(hand.HandType, out var info) ? info.Tournaments : 0;
-                hand.QualificationPoints = profileExternalTournaments <= 5 ? 0 : 10;
+                hand.QualificationPoints = profileExternalTournaments <= 5 ? 0 : AldenoConfiguration.EloQualificationPoints;
                 // Cached per tournament so later games of the same player do not load the profile
                 // again.
                 tournament.PlayerTournamentsCount[rttfId] = profileExternalTournaments;
@@ -303,7 +303,7 @@ public partial class ImportAction : ActionsBase, IImportAction, IAldenoAction
                 _logger.LogError("Failed to load RTTF player profile {rttfId}: {error}, force setting qualification passed.", rttfId, error);
                 // When the profile cannot be loaded, the qualification is forced to passed so the
                 // game can still be rated.
-                hand.QualificationPoints = 10;
+                hand.QualificationPoints = AldenoConfiguration.EloQualificationPoints;
             }
         }
 

@@ -92,8 +92,8 @@ public class EloSystem : IRatingSystem
     {
         // The rating is never allowed to fall below 1.
         var result = rating + delta * multiplier;
-        if (result < 1m)
-            result = 1m;
+        if (result < MIN_RATING)
+            result = MIN_RATING;
 
         return result;
     }
