@@ -111,16 +111,16 @@ public static class RttfSite
     }
 
     private static IResult Page(string title, string main) => Results.Content(
-        $"<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>{E(title)}</title></head><body><div class=\"wrapper\"><main>{main}</main></div></body></html>",
+        $"<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>{Encode(title)}</title></head><body><div class=\"wrapper\"><main>{main}</main></div></body></html>",
         "text/html; charset=utf-8");
 
-    private static string E(string text) => WebUtility.HtmlEncode(text);
+    private static string Encode(string text) => WebUtility.HtmlEncode(text);
 
     private static string PlayerHtml(PlayerData player)
     {
-        var html = new StringBuilder($"<section class=\"player-info\"><h1>{E(player.Name)}</h1>");
-        if (player.City is not null) html.Append($"<p>Город: <strong>{E(player.City)}</strong></p>");
-        if (player.BirthDate is not null) html.Append($"<p>Дата рождения: <strong>{E(player.BirthDate)}</strong></p>");
+        var html = new StringBuilder($"<section class=\"player-info\"><h1>{Encode(player.Name)}</h1>");
+        if (player.City is not null) html.Append($"<p>Город: <strong>{Encode(player.City)}</strong></p>");
+        if (player.BirthDate is not null) html.Append($"<p>Дата рождения: <strong>{Encode(player.BirthDate)}</strong></p>");
         if (player.BornYear is not null) html.Append($"<p>Год рождения: <strong>{player.BornYear}</strong></p>");
         html.Append("</section><ul id=\"tabs\">");
         foreach (var (tab, rating) in Ratings(player))
@@ -134,9 +134,9 @@ public static class RttfSite
             html.Append($"<section class=\"{tab}\"><section class=\"player-stats\"><table><tbody>")
                 .Append($"<tr><td>Рейтинг</td><td>{rating.Rating}</td></tr>")
                 .Append($"<tr><td>Турниров</td><td>{rating.Tournaments}</td></tr>")
-                .Append($"<tr><td>Игр</td><td>{E(rating.Games)}</td></tr>")
+                .Append($"<tr><td>Игр</td><td>{Encode(rating.Games)}</td></tr>")
                 .Append("</tbody></table></section><section class=\"player-results\">")
-                .Append($"<a href=\"tournaments/\">{E(rating.Latest)}</a></section></section>");
+                .Append($"<a href=\"tournaments/\">{Encode(rating.Latest)}</a></section></section>");
         }
 
         return html.ToString();
@@ -151,26 +151,26 @@ public static class RttfSite
     private static string TournamentHtml(TournamentData tournament)
     {
         var html = new StringBuilder($"<section class=\"tournament-info\" data-status=\"{(tournament.Finished ? "finished" : "running")}\">")
-            .Append($"<h1>{E(tournament.Name)}</h1><p>Дата: <strong>{E(tournament.Date)}</strong></p>")
+            .Append($"<h1>{Encode(tournament.Name)}</h1><p>Дата: <strong>{Encode(tournament.Date)}</strong></p>")
             .Append($"<p>Статус: <strong>{(tournament.Finished ? "завершён" : "идёт")}</strong></p></section>")
             .Append("<section class=\"tournament-players\"><table><tbody>");
         foreach (var player in tournament.Players)
         {
             html.Append($"<tr data-player=\"{player.Id}\" data-tab=\"{(player.Hand == "weak" ? "rat_h" : "rat_s")}\">")
-                .Append($"<td><a href=\"players/{player.Id}\">{E(player.Name)}</a></td><td class=\"rating\">{player.Rating}</td></tr>");
+                .Append($"<td><a href=\"players/{player.Id}\">{Encode(player.Name)}</a></td><td class=\"rating\">{player.Rating}</td></tr>");
         }
 
         html.Append("</tbody></table></section><section class=\"tournament-games\"><table><tbody>");
         foreach (var game in tournament.Games)
         {
-            html.Append($"<tr><td>{PlayerLink(tournament, game.Player1)}</td><td class=\"score\">{E(game.Score)}</td><td>{PlayerLink(tournament, game.Player2)}</td></tr>");
+            html.Append($"<tr><td>{PlayerLink(tournament, game.Player1)}</td><td class=\"score\">{Encode(game.Score)}</td><td>{PlayerLink(tournament, game.Player2)}</td></tr>");
         }
 
         return html.Append("</tbody></table></section>").ToString();
     }
 
     private static string PlayerLink(TournamentData tournament, int id) =>
-        $"<a href=\"players/{id}\">{E(tournament.Players.First(p => p.Id == id).Name)}</a>";
+        $"<a href=\"players/{id}\">{Encode(tournament.Players.First(p => p.Id == id).Name)}</a>";
 
     private static string InboxHtml(SiteData data)
     {
@@ -181,7 +181,7 @@ public static class RttfSite
             var conversation = data.Messages.Where(m => m.From == partner || m.To == partner).ToList();
             var unread = conversation.Any(m => m.From == partner && !m.Read);
             html.Append($"<div class=\"last{(unread ? " new" : "")}\" onclick=\"location='messages?userID={partner}';\">")
-                .Append($"<p>{E(conversation[^1].Text)}</p></div>");
+                .Append($"<p>{Encode(conversation[^1].Text)}</p></div>");
         }
 
         return html.Append("</div>").ToString();
@@ -193,7 +193,7 @@ public static class RttfSite
         foreach (var message in data.Messages.Where(m => m.From == partner || m.To == partner))
         {
             html.Append($"<div class=\"{(message.From == partner ? "in" : "out")}\"><div class=\"avatar\"></div>")
-                .Append($"<div class=\"body\"><div class=\"text\"><p>{E(message.Text)}</p></div></div></div>");
+                .Append($"<div class=\"body\"><div class=\"text\"><p>{Encode(message.Text)}</p></div></div></div>");
             // Opening a conversation marks its incoming messages as read.
             if (message.From == partner) message.Read = true;
         }

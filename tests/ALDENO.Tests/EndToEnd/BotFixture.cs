@@ -38,8 +38,7 @@ public sealed class BotFixture : IAsyncLifetime
 
         // Environment variables reach the settings before Program reads them.
         Environment.SetEnvironmentVariable("TelegramBotApiUrl", url);
-        Environment.SetEnvironmentVariable("ConnectionStrings__Default",
-            Environment.GetEnvironmentVariable("ALDENO_TEST_DB") ?? "Server=127.0.0.1;Database=aldeno_test;User=aldeno;Password=aldeno");
+        Environment.SetEnvironmentVariable("ConnectionStrings__Default", Data.TestDatabase.ConnectionString);
         _bot = new WebApplicationFactory<UpdateHandler>()
             .WithWebHostBuilder(builder => builder.ConfigureTestServices(services => services.RemoveAll<IHostedService>()));
         // The stand-in learns the bot's id from its first request.
