@@ -58,49 +58,49 @@ namespace ALDENO.DI
             {
                 // The connection string is read on each resolution, so every scope builds a new
                 // DbService from the current configuration value.
-                return ActivatorUtilities.CreateInstance<DbService>(serviceProvider, configuration.GetConnectionString("Default") as string);
+                return ActivatorUtilities.CreateInstance<DbService>(serviceProvider, configuration.GetConnectionString("Default"));
             });
 
             services.AddScoped<IGameRepository, GameRepository>((serviceProvider) =>
             {
-                return ActivatorUtilities.CreateInstance<GameRepository>(serviceProvider, configuration.GetConnectionString("Default") as string);
+                return ActivatorUtilities.CreateInstance<GameRepository>(serviceProvider, configuration.GetConnectionString("Default"));
             });
             services.AddScoped<IPlayerRepository, PlayerRepository>((serviceProvider) =>
             {
-                return ActivatorUtilities.CreateInstance<PlayerRepository>(serviceProvider, configuration.GetConnectionString("Default") as string);
+                return ActivatorUtilities.CreateInstance<PlayerRepository>(serviceProvider, configuration.GetConnectionString("Default"));
             });
             // AddMemoryCache is also called in AddCoreServices. The second call adds nothing new
             // because the cache is registered with TryAdd.
             services.AddMemoryCache();
             services.AddScoped<IChatService, ChatService>((serviceProvider) =>
             {
-                return ActivatorUtilities.CreateInstance<ChatService>(serviceProvider, configuration.GetConnectionString("Default") as string);
+                return ActivatorUtilities.CreateInstance<ChatService>(serviceProvider, configuration.GetConnectionString("Default"));
             });
             services.AddScoped<IMessagesRepository, MessagesRepository>((serviceProvider) =>
             {
-                return ActivatorUtilities.CreateInstance<MessagesRepository>(serviceProvider, configuration.GetConnectionString("Default") as string);
+                return ActivatorUtilities.CreateInstance<MessagesRepository>(serviceProvider, configuration.GetConnectionString("Default"));
             });
             services.AddScoped<IRttfRepository, RttfRepository>((serviceProvider) =>
             {
-                return ActivatorUtilities.CreateInstance<RttfRepository>(serviceProvider, configuration.GetConnectionString("Default") as string);
+                return ActivatorUtilities.CreateInstance<RttfRepository>(serviceProvider, configuration.GetConnectionString("Default"));
             });
 
             services.AddScoped<ITournamentRepository, TournamentRepository>((serviceProvider) =>
             {
-                return ActivatorUtilities.CreateInstance<TournamentRepository>(serviceProvider, configuration.GetConnectionString("Default") as string);
+                return ActivatorUtilities.CreateInstance<TournamentRepository>(serviceProvider, configuration.GetConnectionString("Default"));
             });
             services.AddScoped<IExternalTournamentRepository, ExternalTournamentRepository>((serviceProvider) =>
             {
-                return ActivatorUtilities.CreateInstance<ExternalTournamentRepository>(serviceProvider, configuration.GetConnectionString("Default") as string);
+                return ActivatorUtilities.CreateInstance<ExternalTournamentRepository>(serviceProvider, configuration.GetConnectionString("Default"));
             });
 
             services.AddScoped<ITopRepository, TopRepository>((serviceProvider) =>
             {
-                return ActivatorUtilities.CreateInstance<TopRepository>(serviceProvider, configuration.GetConnectionString("Default") as string);
+                return ActivatorUtilities.CreateInstance<TopRepository>(serviceProvider, configuration.GetConnectionString("Default"));
             });
             services.AddScoped<IDialogRepository, DialogRepository>((serviceProvider) =>
             {
-                return ActivatorUtilities.CreateInstance<DialogRepository>(serviceProvider, configuration.GetConnectionString("Default") as string);
+                return ActivatorUtilities.CreateInstance<DialogRepository>(serviceProvider, configuration.GetConnectionString("Default"));
             });
 
             // The calculator, export service and debouncer are singletons. They must not take any
@@ -120,7 +120,7 @@ namespace ALDENO.DI
             // as an explicit argument.
             services.AddScoped<ITournamentParticipationTokenService, TournamentParticipationTokenService>((serviceProvider)
                     => ActivatorUtilities.CreateInstance<TournamentParticipationTokenService>(
-                        serviceProvider, configuration.GetConnectionString("Default") as string));
+                        serviceProvider, configuration.GetConnectionString("Default")));
             return services;
         }
 

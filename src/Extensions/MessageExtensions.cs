@@ -19,7 +19,7 @@ public static class MessageExtensions {
     }
 
     public static int? GetTopicId(this Message message)
-        => message.IsTopicMessage ? (int?)message.MessageThreadId : null;
+        => message.IsTopicMessage ? message.MessageThreadId : null;
 
     public static int GetReplyOrCurrentMessageId(this Message message) {
         var replyMessage = message.GetReplyToMessage();

@@ -329,7 +329,7 @@ public static class Helper
                 // no named member.
                 if (Enum.TryParse(value, true, out TResult enumResult))
                 {
-                    result = (TResult)(Object)enumResult;
+                    result = enumResult;
                 }
                 else
                 {
