@@ -197,8 +197,7 @@ namespace ALDENO.Actions
                 rows.Add([.. currentRow]);
             }
 
-            var keyboard = new InlineKeyboardMarkup(rows);
-            return keyboard;
+            return new InlineKeyboardMarkup(rows);
 
             static int GetCount(string langKey, Dictionary<string, int> chatCounts)
                 => chatCounts.TryGetValue(langKey, out int count) ? count : 0;

@@ -784,8 +784,7 @@ namespace ALDENO.Actions
             // internal chat id among the chats allowed for this admin.
             if (!chatId.HasValue || admin is null)
                 return null;
-            var chat = (await _chatService.GetAllowedChatsAsync(false, adminId: admin.Id)).FirstOrDefault(s => s.Id == chatId);
-            return chat;
+            return (await _chatService.GetAllowedChatsAsync(false, adminId: admin.Id)).FirstOrDefault(s => s.Id == chatId);
         }
 
         private static InlineKeyboardMarkup GenerateChatSettingsKeyboard(ChatModel chat, TranslationBase translation)

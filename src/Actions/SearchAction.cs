@@ -90,8 +90,7 @@ namespace ALDENO.Actions
             var startParamArgs = string.IsNullOrWhiteSpace(inlineQuery.Query) ? string.Empty : inlineQuery.Query.Substring(0, inlineQuery.Query.Length >= 30 ? 30 : inlineQuery.Query.Length);
             // The base64url form keeps the "type=args" text within the characters a start
             // parameter accepts.
-            var startText = Helper.ToBase64Url($"{StartType.SearchSwitch}={startParamArgs}");
-            return startText;
+            return Helper.ToBase64Url($"{StartType.SearchSwitch}={startParamArgs}");
         }
 
         private async Task<List<InlineQueryResult>> CreateSearchResults(string query, TranslationBase translation, PageInfo pageInfo, NetTopologySuite.Geometries.Point? location, CancellationToken cancellationToken = default)

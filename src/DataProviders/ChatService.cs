@@ -155,9 +155,7 @@ internal class ChatService : SqlServicesBase, IChatService
             return [.. allChats];
         }
 
-        var chats = await query.Where(s => s.Admins.Any(p => p.Id == adminId.Value)).ToListAsync();
-
-        return chats;
+        return await query.Where(s => s.Admins.Any(p => p.Id == adminId.Value)).ToListAsync();
     }
 
     private void InvalidateAllowedChatsCache() => _cache.Remove(AllowedChatsCacheKey);

@@ -68,9 +68,8 @@ internal class PlayerRepository : SqlServicesBase, IPlayerRepository
 
         // The player graph comes back untracked, so edits to it are not saved by this context.
         // Identity resolution makes a related entity reached by two paths a single instance.
-        var foundPlayer = await player.AsNoTrackingWithIdentityResolution()
+        return await player.AsNoTrackingWithIdentityResolution()
             .FirstOrDefaultAsync(p => p.Id == playerId, cancellationToken);
-        return foundPlayer;
     }
 
     public async Task AddLoginExchangeTokenAsync(int playerId, string token, DateTime expires,

@@ -32,9 +32,7 @@ public static class Pager
 
         // Row one holds the first, previous, next and last arrows; row two holds the numbered page
         // buttons. Either row may be empty.
-        var markup = new InlineKeyboardMarkup(new List<IEnumerable<InlineKeyboardButton>> { navigationButtons, pageButtons });
-
-        return markup;
+        return new InlineKeyboardMarkup(new List<IEnumerable<InlineKeyboardButton>> { navigationButtons, pageButtons });
     }
 
     /// <summary>

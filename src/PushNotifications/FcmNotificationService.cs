@@ -79,8 +79,7 @@ public class FcmNotificationService : IFcmNotificationService
         };
 
         // Failures never throw from here; a null ID is the only sign the push was not delivered.
-        string? messageId = await SendAsync(message, targetToken, cancellationToken);
-        return messageId;
+        return await SendAsync(message, targetToken, cancellationToken);
     }
 
     /// <summary>

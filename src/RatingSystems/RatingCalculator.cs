@@ -30,10 +30,8 @@ public class RatingCalculator : IRatingCalculator
             throw new ArgumentException($"Unable to parse input score value: {score}.");
         }
 
-        var game = await _gameRepository.RegisterNewUnconfirmedGameAsync(hand1, hand2, score1, score2,
+        return await _gameRepository.RegisterNewUnconfirmedGameAsync(hand1, hand2, score1, score2,
             isConfirmed1, isConfirmed2, confirmationIds);
-
-        return game;
     }
 
     public async Task<GameModel> ConfirmGameAndUpdateRatingAsync(int gameId, int playerId)

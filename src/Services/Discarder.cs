@@ -144,8 +144,7 @@ public class Discarder
 
     private static string GenerateSelectGamesText(PlayerModel confirmer, TranslationBase translation)
     {
-        var text = string.Format(translation.Discard_Select_multiple_games, confirmer.ToUserLink(), translation.Discard_selected_games);
-        return text;
+        return string.Format(translation.Discard_Select_multiple_games, confirmer.ToUserLink(), translation.Discard_selected_games);
     }
 
     private static InlineKeyboardMarkup GenerateSelectGamesKeyboard(DiscardCommandData discardingDialog, TranslationBase translation, string selectPrefix, string confirmSelected, string confirmAll, string? revertTournamentCallback = null, string? tournamentName = null)

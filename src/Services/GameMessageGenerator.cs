@@ -499,7 +499,6 @@ public class GameMessageGenerator(ILogger<GameMessageGenerator> logger, IDbServi
         var translationBase = Translation(cultureInfo);
         var user = player.ToHistoryLink(BotName);
 
-        var answer = string.Format(translationBase.Qualification_congrats, user, player.Rating);
-        return answer;
+        return string.Format(translationBase.Qualification_congrats, user, player.Rating);
     }
 }

@@ -54,9 +54,6 @@ public class NewCommand : AbstractCommand
 	/// </summary>
 	internal override async Task<AbstractCommand> ParseMessageAsync()
 	{
-		var databaseService = _databaseSR;
-		var playerEntityParser = _playerEntityParserSR;
-
 		// Stored before the checks, so Command holds the raw text even when parsing gives up.
 		Model.Command = Message.Text;
 
@@ -80,10 +77,10 @@ public class NewCommand : AbstractCommand
 		if (!isSideRegistration && Message.From != null)
 		{
 			// The result is ignored; on failure handType keeps its default and is passed on as is.
-			playerEntityParser.TryParseHandType(Message, out var handType);
+			_playerEntityParserSR.TryParseHandType(Message, out var handType);
 			Model.Hand1 = await Message.From
 				.GetOrCreatePlayerHandAsync(
-					databaseService,
+					_databaseSR,
 					handType,
 					Model.ChatId.Value);
 			Model.IsConfirmed1 = true;
@@ -91,7 +88,7 @@ public class NewCommand : AbstractCommand
 		else if (isSideRegistration)
 		{
 			// In side registration entity 0 is the command itself, so player 1 is entity 1.
-			var player1 = await playerEntityParser.ParsePlayerAsync(Message, 1);
+			var player1 = await _playerEntityParserSR.ParsePlayerAsync(Message, 1);
 			if (player1 != null)
 			{
 				Model.Hand1 = player1;
@@ -104,7 +101,7 @@ public class NewCommand : AbstractCommand
 		// Needs the second player's entity.
 		if (Message.Entities.Length > player2EntityNumber)
 		{			
-			var player2 = await playerEntityParser.ParsePlayerAsync(Message, player2EntityNumber);
+			var player2 = await _playerEntityParserSR.ParsePlayerAsync(Message, player2EntityNumber);
 			if (player2 != null)
 			{
 				Model.Hand2 = player2;

@@ -51,8 +51,7 @@ public class PlayerEntityParser : IPlayerEntityParser
                     // A plain @mention carries only text, so the player is looked up by username;
                     // a text mention carries the user object instead.
                     string username = GetUsername(message, entityNumber, out HandType handType);
-                    HandModel player = await _database.GetOrCreatePlayerHandAsync(username, handType);
-                    return player;
+                    return await _database.GetOrCreatePlayerHandAsync(username, handType);
                 case MessageEntityType.TextMention:
                     handType = GetHandType(message, entityNumber);
                     return await message.Entities[entityNumber].User!.GetOrCreatePlayerHandAsync(_database,

@@ -27,9 +27,6 @@ public class RatingImportCommand(
     /// </summary>
     internal override async Task<AbstractCommand?> ParseMessageAsync()
     {
-        var _databaseSR = database;
-        var _playerEntityParserSR = playerEntityParser;
-        
         // Stored before the command-name check, so Model.Command is set even when null is
         // returned.
         Model.Command = Message.Text;
@@ -38,7 +35,7 @@ public class RatingImportCommand(
         if (Message.GetCommandName(COMMAND_NAME) == null) return null;
 
         // Get player info
-        Model.Owner = await Message.From.GetOrCreatePlayerAsync(_databaseSR, Message.Chat.Id);
+        Model.Owner = await Message.From.GetOrCreatePlayerAsync(database, Message.Chat.Id);
 
         // Get mentioned player
         if (Message.Entities == null || Message.Entities.Length == 1)
@@ -52,7 +49,7 @@ public class RatingImportCommand(
         {
             // Entity index 1 is taken as the mentioned player, right after the command entity at
             // index 0.
-            var parsedPlayer = await _playerEntityParserSR.ParsePlayerAsync(Message, 1);
+            var parsedPlayer = await playerEntityParser.ParsePlayerAsync(Message, 1);
             if (parsedPlayer != null)
             {
                 Model.Player = parsedPlayer;
