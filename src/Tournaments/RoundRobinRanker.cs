@@ -114,15 +114,15 @@ internal static class RoundRobinRanker
                 // The player whose id equals WalkoverWinnerId gets the 2 points and the
                 // woWinner:woLoser sets; the opponent gets the mirrored sets and no points. A
                 // walkover without that id counts for nothing.
-                if (match.WalkoverWinnerId is not { } loser) continue;
-                var winner = loser == p1 ? p2 : p1;
+                if (match.WalkoverWinnerId is not { } winner) continue;
+                var loser = winner == p1 ? p2 : p1;
 
-                var w = stats[loser];
+                var w = stats[winner];
                 w.Points += 2;
                 w.SetsWon += woWinner;
                 w.SetsLost += woLoser;
 
-                var l = stats[winner];
+                var l = stats[loser];
                 l.SetsWon += woLoser;
                 l.SetsLost += woWinner;
                 continue;

@@ -338,20 +338,20 @@ public sealed class ConsolationScheduler : ITournamentScheduler
         var lowerRounds = new List<List<TournamentMatchModel>>();
 
         // The losers of the first connected round play among themselves.
-        var (survivors, surviveToCount) = PairUpperLosersAmongThemselves(byRound[longStart - 1], tournamentId, sink);
+        var (survivors, realMatches) = PairUpperLosersAmongThemselves(byRound[longStart - 1], tournamentId, sink);
         // This first lower round holds only upper losers, so its real matches are the first ones
         // handed to the classification step.
-        lowerRounds.Add(surviveToCount);
+        lowerRounds.Add(realMatches);
 
         // The losers of every later upper round, up to the round before the final, drop in against the lower survivors.
         for (var round = longStart + 1; round <= roundCount - 1; round++)
         {
             // round - longStart alternates the drop-in order from one round to the next, reversing
             // it on odd counts.
-            var (carried, awardedCount) = DropInto(
+            var (carried, dropInMatches) = DropInto(
                 survivors, byRound[round - 1], tournamentId, sink, round - longStart);
 
-            lowerRounds.Add(awardedCount);
+            lowerRounds.Add(dropInMatches);
             survivors = carried;
 
             // Unless the next drop-in is the last one, the survivors first play each other to halve the field.
