@@ -51,14 +51,14 @@ public static class SchemaFinals
         IReadOnlyList<TournamentFinal> list = finals is { Count: > 0 } ? finals : [new TournamentFinal()];
         if (list.Count == 1)
         {
-            return list[0].Kind == FinalKind.RoundRobin ? "GroupsFinalRR" : "GroupsBracket";
+            return list[0].Kind == FinalKind.RoundRobin ? TournamentFormatCatalog.GroupsFinalRR : TournamentFormatCatalog.GroupsBracket;
         }
 
         // Two finals count as the two-final format only when both are brackets and the second
         // takes the rest.
         return list.Count == 2 && list[0].Kind == FinalKind.Bracket && list[1].Kind == FinalKind.Bracket && list[1].Rest
-            ? "GroupsTwoFinals"
-            : "GroupsMultiFinals";
+            ? TournamentFormatCatalog.GroupsTwoFinals
+            : TournamentFormatCatalog.GroupsMultiFinals;
     }
 
     public static FinalsSplitResult FinalsSplit(IReadOnlyList<int> sizes, TournamentSchema schema)

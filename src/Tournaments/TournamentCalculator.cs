@@ -32,7 +32,7 @@ public class TournamentCalculator : ITournamentCalculator
     {
         var schema = SchemaCalculator.DefaultSchemaFor(tournamentType, setsInMatch);
         // The estimate is run against a fixed 180-minute target.
-        var estimate = EstimateBySchema(participantCount, tablesCount, 180, schema);
+        var estimate = EstimateBySchema(participantCount, tablesCount, SchemaGeometry.DefaultTarget, schema);
 
         return new TournamentEstimate
         {

@@ -76,7 +76,7 @@ public static class TournamentFormatChange
     public static bool GroupSplitEquals(TournamentSchema a, TournamentSchema b)
     {
         return a.GroupBy == b.GroupBy
-               && ((byte)a.GroupBy == 0
+               && (a.GroupBy == GroupByMode.Size
                    ? a.GroupSize == b.GroupSize
                    : a.GroupCount == b.GroupCount)
                && a.Seeding == b.Seeding;

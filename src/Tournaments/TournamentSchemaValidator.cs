@@ -156,7 +156,7 @@ public static class TournamentSchemaValidator
     private static IReadOnlyList<TournamentFinal> NormalizeFinals(IReadOnlyList<TournamentFinal> finals)
     {
         // Entries past the fourth are discarded.
-        int n = Math.Min(finals.Count, 4);
+        int n = Math.Min(finals.Count, SchemaFinals.MaxFinals);
         var outList = new List<TournamentFinal>(n);
         for (int i = 0; i < n; i++)
         {

@@ -154,10 +154,10 @@ public static class TournamentCalendar
         // none is recommended.
         if (tables < 1)
         {
-            tables = SchemaCalculator.Estimate((int)tournament.MaxParticipants, 1, 180, schema).RecommendedTablesCount ?? 1;
+            tables = SchemaCalculator.Estimate((int)tournament.MaxParticipants, 1, SchemaGeometry.DefaultTarget, schema).RecommendedTablesCount ?? 1;
         }
 
-        var duration = SchemaCalculator.Estimate((int)tournament.MaxParticipants, tables, 180, schema).TotalDurationMinutes;
+        var duration = SchemaCalculator.Estimate((int)tournament.MaxParticipants, tables, SchemaGeometry.DefaultTarget, schema).TotalDurationMinutes;
         // Rounds up to the next 30 minutes, with at least 30. For example, 95 gives 120 and 0
         // gives 30.
         var rounded = Math.Max(RoundingMinutes, (duration + RoundingMinutes - 1) / RoundingMinutes * RoundingMinutes);

@@ -67,7 +67,7 @@ public static class RttfBracketBuilder
         Dictionary<int, BracketNode> byNumber = nodes.ToDictionary(n => n.Number);
         // Type 0 marks first-round nodes; entry pairs fill them in ascending number order, and any
         // pairs beyond the root count are dropped.
-        List<BracketNode> roots = nodes.Where(n => n.Type == 0).OrderBy(n => n.Number).ToList();
+        List<BracketNode> roots = nodes.Where(n => n.Type == TemplateNodeTypes.Start).OrderBy(n => n.Number).ToList();
         for (int i = 0; i < roots.Count && i < entryPairs.Count; i++)
         {
             roots[i].Participant1Id = entryPairs[i].P1;

@@ -1466,7 +1466,7 @@ public static class RttfExporter
         {
             // Only nodes of type 1 that have both a winner place and a loser place are seated.
             // Their places are compared with the relative places from BuildPlaceMap.
-            if (node.Type != 1)
+            if (node.Type != TemplateNodeTypes.Final)
             {
                 continue;
             }
@@ -1565,7 +1565,7 @@ public static class RttfExporter
 
         foreach (var node in bracket.Nodes)
         {
-            if (node.Type != 1 || node.WinnerPlace is not int winPlace)
+            if (node.Type != TemplateNodeTypes.Final || node.WinnerPlace is not int winPlace)
             {
                 continue;
             }

@@ -69,7 +69,7 @@ public static class RttfLongBracketTemplate
                 var lapNodes = new List<TemplateNode>(lapSize);
                 for (int i = 0; i < lapSize; i++)
                 {
-                    lapNodes.Add(New(2, band));
+                    lapNodes.Add(New(TemplateNodeTypes.Round, band));
                 }
 
                 band.Laps.Add(lapNodes);
@@ -81,7 +81,7 @@ public static class RttfLongBracketTemplate
                 // other match starts as type 2.
                 foreach (var node in band.Laps[0])
                 {
-                    node.Type = 0;
+                    node.Type = TemplateNodeTypes.Start;
                 }
             }
 
@@ -89,7 +89,7 @@ public static class RttfLongBracketTemplate
             // The last lap holds a single match, whose winner takes the band's top place and loser
             // the next one.
             var root = lastLap[0];
-            root.Type = 1;
+            root.Type = TemplateNodeTypes.Final;
             root.WinnerPlace = band.TopPlace;
             root.LooserPlace = band.TopPlace + 1;
         }

@@ -28,7 +28,7 @@ public static class RttfSingleElimTemplate
             TemplateNode node = new()
             {
                 Number = number++,
-                Type = 0,
+                Type = TemplateNodeTypes.Start,
                 Seeding1 = seedsBySlot[2 * i],
                 Seeding2 = seedsBySlot[(2 * i) + 1],
                 Lap = 1,
@@ -45,14 +45,14 @@ public static class RttfSingleElimTemplate
             // count is always even until one match remains.
             for (int i = 0; i < byLap[level - 1].Count / 2; i++)
             {
-                TemplateNode canceled = byLap[level - 1][2 * i];
-                TemplateNode cancels = byLap[level - 1][(2 * i) + 1];
+                TemplateNode left = byLap[level - 1][2 * i];
+                TemplateNode right = byLap[level - 1][(2 * i) + 1];
                 TemplateNode node = new()
                 {
                     Number = number++,
-                    Type = 2,
-                    SrcNode1 = canceled.Number,
-                    SrcNode2 = cancels.Number,
+                    Type = TemplateNodeTypes.Round,
+                    SrcNode1 = left.Number,
+                    SrcNode2 = right.Number,
                     Lap = level + 1,
                     BandPlace = 1,
                     BandLevel = -1,
@@ -61,14 +61,14 @@ public static class RttfSingleElimTemplate
                 byLap[level].Add(node);
                 // Both source matches send their winner to the same node, which keeps the bracket
                 // a binary tree.
-                canceled.WinnerDestNode = node.Number;
-                cancels.WinnerDestNode = node.Number;
+                left.WinnerDestNode = node.Number;
+                right.WinnerDestNode = node.Number;
             }
         }
         // The last level always holds exactly one node, the final, even for a two-slot bracket,
         // where it is also the only level-1 match.
         TemplateNode fin = byLap[logicalLaps - 1][0];
-        fin.Type = 1;
+        fin.Type = TemplateNodeTypes.Final;
         fin.WinnerPlace = 1;
         fin.LooserPlace = 2;
         return new Template(nodes);

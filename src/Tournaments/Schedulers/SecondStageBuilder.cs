@@ -24,7 +24,7 @@ public static class SecondStageBuilder
             return pairs;
         }
 
-        FormatFlags? flags = TournamentFormatCatalog.GetFlags(schema.Type ?? "GroupsBracket");
+        FormatFlags? flags = TournamentFormatCatalog.GetFlags(schema.Type ?? TournamentFormatCatalog.GroupsBracket);
         if (!flags.HasValue || !flags.Value.Groups)
         {
             return pairs;
@@ -102,7 +102,7 @@ public static class SecondStageBuilder
         List<TournamentMatchModel> groupMatches,
         string walkoverScore)
     {
-        FormatFlags? flags = TournamentFormatCatalog.GetFlags(schema.Type ?? "GroupsBracket");
+        FormatFlags? flags = TournamentFormatCatalog.GetFlags(schema.Type ?? TournamentFormatCatalog.GroupsBracket);
         if (!flags.HasValue || !flags.Value.Groups)
         {
             return [];
