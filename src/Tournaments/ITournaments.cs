@@ -29,7 +29,7 @@ public sealed record StageEstimate
 }
 
 /// <summary>
-/// Lightweight warning record returned by <see cref="ICalculateTournaments"/>.
+/// Lightweight warning record returned by <see cref="ITournamentCalculator"/>.
 /// Each warning carries a short tone keyword ("primary" or "warning") which
 /// the UI maps to a Bootstrap alert colour, plus a warning code and the
 /// arguments used to build its text.
@@ -37,7 +37,7 @@ public sealed record StageEstimate
 public readonly record struct CalcWarning(string Tone, CalcWarningCode Code, params object[] Args);
 
 /// <summary>
-/// Result of <see cref="ICalculateTournaments.EstimateSchema"/> — everything
+/// Result of <see cref="ITournamentCalculator.EstimateBySchema"/> — everything
 /// the schema-summary panel and the simulation modal need to show the user
 /// for one chosen schema + player count + tables cap combination.
 /// </summary>

@@ -5,7 +5,7 @@ using ALDENO.Types;
 namespace ALDENO.Tournaments;
 
 /// <summary>
-/// Чистый планировщик очереди столов (design ch.09.1): без EF/сервисов — fixture-friendly ядро.
+/// Чистый планировщик очереди столов: без EF/сервисов — fixture-friendly ядро.
 /// Только лайв-матчи (TableNumber != null). Все решения детерминированы: ничьи разрешает id матча.
 /// </summary>
 public static class TableQueuePlanner
@@ -67,7 +67,7 @@ public static class TableQueuePlanner
 
     /// <summary>
     /// Снимок состояния турнира для сравнения матчей по справедливости. Считается один раз за пересчёт
-    /// (design ch.09.1: «считается один раз на пересчёт; пересчёт триггерится событиями жизненного цикла»).
+    /// («считается один раз на пересчёт; пересчёт триггерится событиями жизненного цикла»).
     /// </summary>
     public sealed class FairnessContext
     {
@@ -150,7 +150,7 @@ public static class TableQueuePlanner
     }
 
     /// <summary>
-    /// design ch.09.1: 1) progress lower 2) played sum lower 3) played max lower 4) rest desc 5) bracket asc, round asc 6) id asc.
+    /// 1) progress lower 2) played sum lower 3) played max lower 4) rest desc 5) bracket asc, round asc 6) id asc.
     /// </summary>
     public static int Compare(TournamentMatchModel a, TournamentMatchModel b, FairnessContext ctx)
     {
@@ -159,7 +159,7 @@ public static class TableQueuePlanner
         var cmp = ctx.GroupProgressOf(a).CompareTo(ctx.GroupProgressOf(b));
         if (cmp != 0) return cmp;
 
-        // A1 nullable: вызывающие (Build) отфильтровали IsReady (обе стороны заполнены) — non-null предусловие.
+        // Вызывающие (Build) отфильтровали IsReady (обе стороны заполнены) — non-null предусловие.
         var aSum = ctx.PlayedOf(a.Participant1Id!.Value) + ctx.PlayedOf(a.Participant2Id!.Value);
         var bSum = ctx.PlayedOf(b.Participant1Id!.Value) + ctx.PlayedOf(b.Participant2Id!.Value);
         cmp = aSum.CompareTo(bSum);
@@ -171,7 +171,7 @@ public static class TableQueuePlanner
         cmp = aMax.CompareTo(bMax);
         if (cmp != 0) return cmp;
 
-        // ch.09.1: rest = min(rest(p1), rest(p2)); больший rest приоритетнее (поэтому b vs a).
+        // rest = min(rest(p1), rest(p2)); больший rest приоритетнее (поэтому b vs a).
         var aRest = System.Math.Min(ctx.RestOf(a.Participant1Id!.Value), ctx.RestOf(a.Participant2Id!.Value));
         var bRest = System.Math.Min(ctx.RestOf(b.Participant1Id!.Value), ctx.RestOf(b.Participant2Id!.Value));
         cmp = bRest.CompareTo(aRest);
@@ -222,12 +222,12 @@ public static class TableQueuePlanner
                 continue;
             }
 
-            // A1 nullable: лайв-матч обязан иметь обоих (IsReady), защитная проверка отсекает слоты с пустым участником.
+            // Лайв-матч обязан иметь обоих (IsReady), защитная проверка отсекает слоты с пустым участником.
             if (m.Participant1Id is { } p1) busy.Add(p1);
             if (m.Participant2Id is { } p2) busy.Add(p2);
         }
 
-        // План очереди включает пары с busy-участниками (Waiting) — HUD показывает «ждём» (DoD).
+        // План очереди включает пары с busy-участниками (Waiting) — HUD показывает «ждём».
         var queue = matches
             .Where(m => m.Status == TournamentMatchStatus.Scheduled && !HasEmptySlot(m))
             .OrderBy(m => m, Comparer<TournamentMatchModel>.Create((x, y) => Compare(x, y, ctx)))
@@ -241,8 +241,8 @@ public static class TableQueuePlanner
             })
             .ToList();
 
-        // ch.09.0 «свободность»: busy = участник играет там же. tablesCount — минимум; столы за его пределами
-        // выводятся по TableNumber, иначе их next никогда не вычислялся и матч выглядел истинно свободным (П5.4).
+        // «Свободность»: busy = участник играет там же. tablesCount — минимум; столы за его пределами
+        // выводятся по TableNumber, иначе их next никогда не вычислялся и матч выглядел истинно свободным.
         var total = System.Math.Max(tablesCount, currentByTable.Keys.DefaultIfEmpty(0).Max());
         // A copy, so offers made in this build raise progress for the next slot without changing
         // the shared context.
@@ -258,7 +258,7 @@ public static class TableQueuePlanner
             // lower tables get the better matches.
             if (current is null)
             {
-                // Slot-local next recompute (ch.09.0): лучший ready-матч без участников других столов.
+                // Slot-local next recompute: лучший ready-матч без участников других столов.
                 next = TakeNextOffer(readyEntries, localGroupLoad, ctx.GroupSize, committed);
             }
 
@@ -269,7 +269,7 @@ public static class TableQueuePlanner
     }
 
     /// <summary>
-    /// Детерминированно выдаёт следующий матч для пустого стола (ch.09.0 slot-local recompute + no
+    /// Детерминированно выдаёт следующий матч для пустого стола (slot-local recompute + no
     /// double assignment): берётся лучший ready-матч, чьи участники ещё не забронированы текущим
     /// пересчётом (и сам матч уже выдан другому столу — удаляется из пула). Локальная groupLoad
     /// накапливается между слотами: матчи, выданные на текущем пересчёте, влияют на progress следующего.
