@@ -115,8 +115,8 @@ public static partial class PodiumLock
         var topThree = ranked.Take(3).ToList();
         // Every outsider must be unable to reach every podium participant; one reachable pair
         // keeps the podium open.
-        var restManTopTied = ranked.Skip(3).All(outsider => topThree.All(podium => Separated(pts, openCount, podium, outsider)));
-        if (!restManTopTied)
+        var outsidersSeparated = ranked.Skip(3).All(outsider => topThree.All(podium => Separated(pts, openCount, podium, outsider)));
+        if (!outsidersSeparated)
         {
             return false;
         }

@@ -58,11 +58,11 @@ public static class TournamentSchemaValidator
         // The split is computed for at least two entrants, so an invalid count still yields sizes
         // for the final checks.
         int[] sizes = SchemaGeometry.GroupSplit(Math.Max(n, 2), schema.GroupBy, groupCount, groupSize);
-        int posedSplit = sizes.Length == 0 ? 2 : sizes.Min();
+        int smallestGroupSize = sizes.Length == 0 ? 2 : sizes.Min();
         // Advance stays below the smallest group, so at least one entrant per group is left out; a
         // smallest group of 4 allows 1 to 3. With no groups the split counts as 2, capping advance
         // at 1.
-        byte advance = (byte)Math.Clamp((int)schema.Advance, 1, Math.Max(1, posedSplit - 1));
+        byte advance = (byte)Math.Clamp((int)schema.Advance, 1, Math.Max(1, smallestGroupSize - 1));
 
         PlacementMode placement = GatePlacement(schema.Placement, type);
 

@@ -150,8 +150,8 @@ public partial class TournamentService : ITournamentService
       return (null, ScoreEditImpact.NoDownstreamEffect, TournamentServiceError.TournamentNotFound);
     }
 
-    var isOrganizerOrCo = tournament.OrganizerId == requesterId;
-    if (!isOrganizer && !isOrganizerOrCo)
+    var isTournamentOrganizer = tournament.OrganizerId == requesterId;
+    if (!isOrganizer && !isTournamentOrganizer)
     {
       return (null, ScoreEditImpact.NoDownstreamEffect, TournamentServiceError.Forbidden);
     }
@@ -226,9 +226,9 @@ public partial class TournamentService : ITournamentService
     var flags = TournamentFormatCatalog.GetFlags(tournament.Schema?.Type);
     if (flags is { Groups: true } && GroupRoundCoding.IsGroupRound(match.Round))
     {
-      var hasOwnerMatch = allMatches.Any(m => !GroupRoundCoding.IsGroupRound(m.Round));
+      var hasLaterStageMatch = allMatches.Any(m => !GroupRoundCoding.IsGroupRound(m.Round));
       NotifyDataChanged(tournamentId, TournamentChange.Score);
-      return (match, hasOwnerMatch ? ScoreEditImpact.Downstream : ScoreEditImpact.NoDownstreamEffect, null);
+      return (match, hasLaterStageMatch ? ScoreEditImpact.Downstream : ScoreEditImpact.NoDownstreamEffect, null);
     }
 
     var winnerChain = await _matchAdvancer.ReadvanceChainAsync(
@@ -239,8 +239,8 @@ public partial class TournamentService : ITournamentService
     // Scores/ranking/pairs can change downstream even with the winner unchanged, so always refresh score.
     NotifyDataChanged(tournamentId, TournamentChange.Score);
 
-    var impact = (winnerChain.Item2 || loserChain.Item2) ? ScoreEditImpact.Downstream :
-      (winnerChain.Item1 || loserChain.Item1) ? ScoreEditImpact.DownstreamScoreChanged :
+    var impact = (winnerChain.AlreadyAdvanced || loserChain.AlreadyAdvanced) ? ScoreEditImpact.Downstream :
+      (winnerChain.Applied || loserChain.Applied) ? ScoreEditImpact.DownstreamScoreChanged :
       ScoreEditImpact.NoDownstreamEffect;
     return (match, impact, null);
   }

@@ -78,7 +78,7 @@ public partial class TournamentService : ITournamentService
     #region Creation/registration notifications
 
     /// <inheritdoc/>
-    private void FireTournamentRegistrationNotificationsAsync(
+    private void FireTournamentRegistrationNotifications(
         int tournamentId,
         int participantId,
         int playerId,

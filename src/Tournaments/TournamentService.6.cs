@@ -95,11 +95,11 @@ public partial class TournamentService : ITournamentService
             return (null, TournamentServiceError.MatchAlreadyCompleted);
         }
 
-        var validStatuses = match.Status is TournamentMatchStatus.InProgress or TournamentMatchStatus.Active or TournamentMatchStatus.Called;
+        var isCalledOrStarted = match.Status is TournamentMatchStatus.InProgress or TournamentMatchStatus.Active or TournamentMatchStatus.Called;
         // A Scheduled match accepts scores only when the tournament allows self-scheduled scores.
         // Any other status not listed above fails as not started.
         var allowGroupScheduledSelfScore = tournament.AllowSelfScheduledScores && match.Status == TournamentMatchStatus.Scheduled;
-        if (!validStatuses && !allowGroupScheduledSelfScore)
+        if (!isCalledOrStarted && !allowGroupScheduledSelfScore)
         {
             return (null, TournamentServiceError.MatchNotStarted);
         }

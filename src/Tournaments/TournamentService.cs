@@ -792,7 +792,7 @@ public partial class TournamentService : ITournamentService
         }
 
         var participant = await _tournamentProvider.AddParticipantAsync(tournamentId, playerId, handType, confirmed: true, ct);
-        FireTournamentRegistrationNotificationsAsync(tournamentId, participant!.Id, playerId, TournamentNotificationKind.Registered);
+        FireTournamentRegistrationNotifications(tournamentId, participant!.Id, playerId, TournamentNotificationKind.Registered);
         await RefreshAnnouncementAsync(tournamentId, ct);
         NotifyDataChanged(tournamentId, TournamentChange.Participants);
 
@@ -859,7 +859,7 @@ public partial class TournamentService : ITournamentService
         }
 
         var participant = await _tournamentProvider.AddParticipantAsync(tournamentId, playerId, handType, confirmed: false, ct);
-        FireTournamentRegistrationNotificationsAsync(tournamentId, participant!.Id, playerId, TournamentNotificationKind.Invited);
+        FireTournamentRegistrationNotifications(tournamentId, participant!.Id, playerId, TournamentNotificationKind.Invited);
         await RefreshAnnouncementAsync(tournamentId, ct);
         NotifyDataChanged(tournamentId, TournamentChange.Participants);
         return (participant, null);

@@ -493,7 +493,7 @@ public static class RttfExporter
         // so there can be fewer final stages than finals. When no final got any games, every final
         // is kept with an empty bracket or group. Each kept final keeps its own index i for names
         // and GUIDs, while stage indices stay consecutive.
-        var degenerate = rrByFinal.Values.Any(v => v.Count > 0) || secondByFinal.Values.Any(v => v.Count > 0);
+        var anyFinalHasGames = rrByFinal.Values.Any(v => v.Count > 0) || secondByFinal.Values.Any(v => v.Count > 0);
         var stages = new List<FinalStageInfo>();
         var stageIndex = 2;
         for (var i = 0; i < finals.Count; i++)
@@ -503,7 +503,7 @@ public static class RttfExporter
             if (finals[i].Kind == FinalKind.RoundRobin)
             {
                 var rr = rrByFinal.GetValueOrDefault(i) ?? [];
-                if (!degenerate || rr.Count > 0)
+                if (!anyFinalHasGames || rr.Count > 0)
                 {
                     stages.Add(BuildRrFinal(tournament, finals[i], i, stageIndex++, guid, rr, split, recovered));
                 }
@@ -511,7 +511,7 @@ public static class RttfExporter
             }
 
             var real = secondByFinal.GetValueOrDefault(i) ?? new List<DataProviders.Models.TournamentMatchModel>();
-            if (degenerate && real.Count == 0)
+            if (anyFinalHasGames && real.Count == 0)
             {
                 continue;
             }
@@ -1550,17 +1550,17 @@ public static class RttfExporter
 
         // This maps each participant to its relative place and is used to find the game between
         // adjacent places.
-        var nodeNumberOf = placeToParticipant.ToDictionary(kv => kv.Value, kv => kv.Key);
+        var placeOf = placeToParticipant.ToDictionary(kv => kv.Value, kv => kv.Key);
         var gameBySide = new Dictionary<int, DataProviders.Models.TournamentMatchModel>();
         foreach (var m in tournament.Matches)
         {
             var w = MatchWinner(m);
             var l = MatchLoser(m);
-            if (w is null || l is null || !nodeNumberOf.TryGetValue(w.Value, out var wNum) || !nodeNumberOf.TryGetValue(l.Value, out var lNum) || lNum != wNum + 1)
+            if (w is null || l is null || !placeOf.TryGetValue(w.Value, out var wPlace) || !placeOf.TryGetValue(l.Value, out var lPlace) || lPlace != wPlace + 1)
             {
                 continue;
             }
-            gameBySide.TryAdd(wNum, m);
+            gameBySide.TryAdd(wPlace, m);
         }
 
         foreach (var node in bracket.Nodes)

@@ -136,11 +136,11 @@ public static class RttfShortBracketTemplate
         }
 
         // ---- The FINAL of the (sub)bracket ----
-        var lastLap = laps[steps - 1][0];
+        var finalNode = laps[steps - 1][0];
         // The last round always has exactly one game, since the size is a power of two.
-        lastLap.Type = TemplateNodeTypes.Final;
-        lastLap.WinnerPlace = bracket.TopPlace;
-        lastLap.LooserPlace = bracket.TopPlace + 1;
+        finalNode.Type = TemplateNodeTypes.Final;
+        finalNode.WinnerPlace = bracket.TopPlace;
+        finalNode.LooserPlace = bracket.TopPlace + 1;
 
         // ---- Child (sub)brackets (the loser rounds) ----
         var pending = new List<PendingBracket>();
