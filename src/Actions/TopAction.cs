@@ -148,11 +148,11 @@ public class TopAction : ActionsBase
 
         var (text, keyboard) = await GetAskChatMessageTextAsync(player, pageInfo);
 
-        var messageId = callbackQuery.Message.GetTelegramIds();
+        var ids = callbackQuery.Message.GetTelegramIds();
         await _telegramClient.SafeEditMessageText(
             _logger,
-            (ChatId)messageId.ChatId,
-            messageId.MessageId!.Value,
+            (ChatId)ids.ChatId,
+            ids.MessageId!.Value,
             text,
             ParseMode.Html,
             linkPreviewOptions: new LinkPreviewOptions
@@ -326,11 +326,11 @@ public class TopAction : ActionsBase
 
         InlineKeyboardMarkup buttons = GenerateIntervalButtons(chatId, page, translation);
 
-        var messageId = callbackQuery.Message.GetTelegramIds();
+        var ids = callbackQuery.Message.GetTelegramIds();
         await _telegramClient.SafeEditMessageText(
             _logger,
-            (ChatId)messageId.ChatId,
-            messageId.MessageId!.Value,
+            (ChatId)ids.ChatId,
+            ids.MessageId!.Value,
             text,
             ParseMode.Html,
             linkPreviewOptions: new LinkPreviewOptions

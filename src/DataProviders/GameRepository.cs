@@ -433,22 +433,22 @@ internal class GameRepository(ILoggerFactory loggerFactory, string connectionStr
         return (page, import);
     }
 
-    public async Task<List<GameModel>> GetGamesForBothAsync(int rating1Id, int rating2Id, DateTime untilDate, int limit = 100)
+    public async Task<List<GameModel>> GetGamesForBothAsync(int hand1Id, int hand2Id, DateTime untilDate, int limit = 100)
     {
         using var context = GetContext();
-        return await ForBoth(GamesWithPlayers(context).AsNoTracking(), rating1Id, rating2Id)
+        return await ForBoth(GamesWithPlayers(context).AsNoTracking(), hand1Id, hand2Id)
             .Where(g => g.IsValuable && g.SubmitDate <= untilDate)
             .OrderByDescending(g => g.SubmitDate).ThenByDescending(g => g.Id)
             .Take(limit)
             .ToListAsync();
     }
 
-    public async Task<List<GameModel>> GetGamesForBothAsync(int rating1Id, PlayerModel player2, PageInfo pageInfo,
+    public async Task<List<GameModel>> GetGamesForBothAsync(int hand1Id, PlayerModel player2, PageInfo pageInfo,
         CancellationToken cancellationToken = default)
     {
         using var context = GetContext();
-        pageInfo.TotalItems = await GetGamesCountForBothAsync(context, rating1Id, player2.Id, cancellationToken);
-        return await ForHandAndPlayer(Direct(GamesWithPlayers(context).AsNoTracking()), rating1Id, player2.Id)
+        pageInfo.TotalItems = await GetGamesCountForBothAsync(context, hand1Id, player2.Id, cancellationToken);
+        return await ForHandAndPlayer(Direct(GamesWithPlayers(context).AsNoTracking()), hand1Id, player2.Id)
             .Where(g => g.IsValuable)
             .OrderByDescending(g => g.ConfirmDate ?? g.SubmitDate).ThenByDescending(g => g.Id)
             .Skip(pageInfo.StartIndex)
@@ -456,10 +456,10 @@ internal class GameRepository(ILoggerFactory loggerFactory, string connectionStr
             .ToListAsync(cancellationToken);
     }
 
-    public async Task<int> GetGamesCountForBothAsync(int rating1Id, PlayerModel player2)
+    public async Task<int> GetGamesCountForBothAsync(int hand1Id, PlayerModel player2)
     {
         using var context = GetContext();
-        return await GetGamesCountForBothAsync(context, rating1Id, player2.Id, default);
+        return await GetGamesCountForBothAsync(context, hand1Id, player2.Id, default);
     }
 
     private static Task<int> GetGamesCountForBothAsync(TTRatingDB context, int handId, int playerId, CancellationToken cancellationToken)
@@ -629,12 +629,12 @@ internal class GameRepository(ILoggerFactory loggerFactory, string connectionStr
             .ToListAsync();
     }
 
-    public async Task<decimal> GetScoreCountAsync(int ratingId, DateTime fromDate)
+    public async Task<decimal> GetScoreCountAsync(int handId, DateTime fromDate)
     {
         using var context = GetContext();
         var games = context.Games.Where(g => g.DiscardedById == null && g.SubmitDate >= fromDate);
-        var asFirst = await games.Where(g => g.PlayerHand1Id == ratingId).SumAsync(g => (decimal?)g.Score1) ?? 0m;
-        var asSecond = await games.Where(g => g.PlayerHand2Id == ratingId).SumAsync(g => (decimal?)g.Score2) ?? 0m;
+        var asFirst = await games.Where(g => g.PlayerHand1Id == handId).SumAsync(g => (decimal?)g.Score1) ?? 0m;
+        var asSecond = await games.Where(g => g.PlayerHand2Id == handId).SumAsync(g => (decimal?)g.Score2) ?? 0m;
         return asFirst + asSecond;
     }
 

@@ -64,8 +64,8 @@ namespace ALDENO.Helpers
             // Both hands of every game feed one set, so a single differing hand is enough to fall
             // back to the default.
             var cultures = games
-                .Select(cmd => cmd.PlayerHand1.LanguageCode)
-                .Union(games.Select(cmd => cmd.PlayerHand2.LanguageCode))
+                .Select(game => game.PlayerHand1.LanguageCode)
+                .Union(games.Select(game => game.PlayerHand2.LanguageCode))
                 .Distinct();
             // With exactly one distinct code that code is used; an empty sequence yields null and
             // so the invariant culture. The default is used only when two or more codes disagree.

@@ -59,13 +59,13 @@ public class PlayerHand
 	public PlayerHand()
 	{ }
 
-	internal PlayerHand(string? name, long? telegramUserId, string? telegramUsername, int rating, int games, byte qualifyingGames, string? languageCode)
+	internal PlayerHand(string? name, long? telegramUserId, string? telegramUsername, int rating, int games, byte qualificationPoints, string? languageCode)
 	{
 		Name = name;
 		TelegramUserId = telegramUserId;
 		TelegramUsername = telegramUsername;
 		Rating = rating;
-		QualificationPoints = qualifyingGames;
+		QualificationPoints = qualificationPoints;
 		Games = games;
 		LanguageCode = languageCode;
 	}

@@ -110,13 +110,13 @@ public interface IGameRepository
     /// Returns confirmed ranked games between the two ratings (both hand-direction orders) played on or
     /// before <paramref name="untilDate"/>, newest first, no more than <paramref name="limit"/>.
     /// </summary>
-    Task<List<GameModel>> GetGamesForBothAsync(int rating1Id, int rating2Id, DateTime untilDate, int limit = 100);
+    Task<List<GameModel>> GetGamesForBothAsync(int hand1Id, int hand2Id, DateTime untilDate, int limit = 100);
 
     /// <summary>
     /// Ranked direct-pairing games between the two players' current default hands — used by the /best head-to-head
     /// summary. Tournament matches (game.GameType = Tournament) are NOT included: only UI-recorded normal games.
     /// </summary>
-    Task<List<GameModel>> GetGamesForBothAsync(int rating1Id, PlayerModel player2, PageInfo pageInfo, CancellationToken cancellationToken = default);
+    Task<List<GameModel>> GetGamesForBothAsync(int hand1Id, PlayerModel player2, PageInfo pageInfo, CancellationToken cancellationToken = default);
     /// <summary>
     /// Unpaged result, so its size grows with the whole confirmed-game history.
     /// </summary>
@@ -142,9 +142,9 @@ public interface IGameRepository
     /// </summary>
     Task<GameModel> UpdateGameRatingAsync(int gameId, int rating1, int rating2, int ratingDelta1, int ratingDelta2);
     /// <summary>
-    /// Count that pairs with the paged GetGamesForBothAsync(rating1Id, player2, ...).
+    /// Count that pairs with the paged GetGamesForBothAsync(hand1Id, player2, ...).
     /// </summary>
-    Task<int> GetGamesCountForBothAsync(int rating1Id, PlayerModel player2);
+    Task<int> GetGamesCountForBothAsync(int hand1Id, PlayerModel player2);
 
     /// <summary>
     /// Confirmed ranked direct-pairing game counts between the two players, keyed by HandId (per-hand, so a favorite
@@ -231,7 +231,7 @@ public interface IGameRepository
     /// Sums a rating's scores from fromDate onward. The result is decimal because scores are
     /// decimal values.
     /// </summary>
-    Task<decimal> GetScoreCountAsync(int ratingId, DateTime fromDate);
+    Task<decimal> GetScoreCountAsync(int handId, DateTime fromDate);
     /// <summary>
     /// Checks the games-per-window limit for the two hands, with a default window of 1 day. The
     /// returned ints are offending ids; an empty list means the limit passes.

@@ -63,8 +63,8 @@ public class StartCommand : AbstractCommand
                 // MyInfo needs a numeric hand id; an optional third part filters by player, e.g.
                 // MyInfo_12_34.
                 case StartCommandData.StartType.MyInfo when
-                    passingParams.Length > 1 && int.TryParse(passingParams[1], out int tmpPlayerTargetId):
-                    Model.TargetHandId = tmpPlayerTargetId;
+                    passingParams.Length > 1 && int.TryParse(passingParams[1], out int targetHandId):
+                    Model.TargetHandId = targetHandId;
                     Model.Type = mode;
                     if (passingParams.Length > 2 && int.TryParse(passingParams[2], out int tmpFilterPlayerId))
                         Model.FilterPlayerId = tmpFilterPlayerId;
