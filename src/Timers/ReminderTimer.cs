@@ -70,10 +70,10 @@ namespace ALDENO.Timers
 
                         // Send reminder to unconfirmed sides
                         if (!game.IsConfirmed1)
-                            SendReminder(logger, database, botClient, pushService, game, game.PlayerHand1, game.PlayerHand2, remainingHours, botName, isLastReminder, cancellationToken);
+                            await SendReminder(logger, database, botClient, pushService, game, game.PlayerHand1, game.PlayerHand2, remainingHours, botName, isLastReminder, cancellationToken);
                         // Both sides can be reminded in one run when neither has confirmed.
                         if (!game.IsConfirmed2)
-                            SendReminder(logger, database, botClient, pushService, game, game.PlayerHand2, game.PlayerHand1, remainingHours, botName, isLastReminder, cancellationToken);
+                            await SendReminder(logger, database, botClient, pushService, game, game.PlayerHand2, game.PlayerHand1, remainingHours, botName, isLastReminder, cancellationToken);
 
                         // On the last reminder also notify the confirmed player about the unconfirmed opponent
                         if (isLastReminder && game.IsConfirmed1 != game.IsConfirmed2)
@@ -86,11 +86,11 @@ namespace ALDENO.Timers
                             // SendReminder has already routed the unconfirmed player's reminder to
                             // the opponent.
                             if (unconfirmed.IsPMAllowed && unconfirmed.TelegramUserId.HasValue && opponent.IsPMAllowed && opponent.TelegramUserId.HasValue)
-                                SendReminderToOpponent(logger, database, botClient, game, opponent, remainingHours, botName, isLastReminder, cancellationToken);
+                                await SendReminderToOpponent(logger, database, botClient, game, opponent, remainingHours, botName, isLastReminder, cancellationToken);
                         }
 
-                        // The sends above are fire-and-forget, so this write does not wait for
-                        // them and runs even if they fail.
+                        // The sends above are awaited; one that fails ends the run before this
+                        // write, and the timer reports the error.
                         await database.UpdateReminderAttemptsAsync(game.Id, attemptCount);
                     }
 
@@ -112,20 +112,19 @@ namespace ALDENO.Timers
         }
 
         /// <summary>
-        /// async void: the caller cannot await this or catch its exceptions. The push is sent
-        /// whichever Telegram route was taken, including none.
+        /// The push is sent whichever Telegram route was taken, including none.
         /// </summary>
-        private static async void SendReminder(ILogger<ReminderTimer> logger, IDbService database, ITelegramBotClient botClient, IFcmNotificationService pushService, GameModel game, HandModel hand, HandModel opponent, int hours, string botName, bool isLastReminder, CancellationToken cancellationToken)
+        private static async Task SendReminder(ILogger<ReminderTimer> logger, IDbService database, ITelegramBotClient botClient, IFcmNotificationService pushService, GameModel game, HandModel hand, HandModel opponent, int hours, string botName, bool isLastReminder, CancellationToken cancellationToken)
         {
             if (hand.IsPMAllowed && hand.TelegramUserId.HasValue)
             {
-                SendReminderToPlayer(logger, database, botClient, game, hand, hours, isLastReminder, cancellationToken);
+                await SendReminderToPlayer(logger, database, botClient, game, hand, hours, isLastReminder, cancellationToken);
             }
             else if (opponent.IsPMAllowed && opponent.TelegramUserId.HasValue)
             {
                 // When the player cannot get private messages, the opponent is asked to pass the
                 // reminder on.
-                SendReminderToOpponent(logger, database, botClient, game, opponent, hours, botName, isLastReminder, cancellationToken);
+                await SendReminderToOpponent(logger, database, botClient, game, opponent, hours, botName, isLastReminder, cancellationToken);
             }
             else
             {
@@ -145,7 +144,7 @@ namespace ALDENO.Timers
         /// Tells the opponent of the hand that still has to confirm, which is the other hand of the
         /// game.
         /// </summary>
-        private static async void SendReminderToOpponent(ILogger<ReminderTimer> logger, IDbService database, ITelegramBotClient botClient, GameModel game, HandModel opponent, int hours, string botName, bool isLastReminder, CancellationToken cancellationToken)
+        private static async Task SendReminderToOpponent(ILogger<ReminderTimer> logger, IDbService database, ITelegramBotClient botClient, GameModel game, HandModel opponent, int hours, string botName, bool isLastReminder, CancellationToken cancellationToken)
         {
             var translation = Helper.GetTranslation(CultureInfoHelper.GetCultureInfo(opponent, AldenoConfiguration.LanguageCode));
             var hoursFormatted = FormatRemainingHours(hours, translation);
@@ -155,8 +154,8 @@ namespace ALDENO.Timers
             var player = opponent == game.PlayerHand1 ? game.PlayerHand2 : game.PlayerHand1;
             // A stored private-message id for the unconfirmed player is preferred over a link to
             // the chat post.
-            if (player.Id == game.PlayerHand1.PlayerId && game.Player1MessageId != null ||
-                player.Id == game.PlayerHand2.PlayerId && game.Player2MessageId != null)
+            if (player.Id == game.PlayerHand1.Id && game.Player1MessageId != null ||
+                player.Id == game.PlayerHand2.Id && game.Player2MessageId != null)
             {
                 text = string.Format(translation.Reminder_opponent_PM_based, player.ToHistoryLink(botName, null, true), hoursFormatted);
                 // Replies to the opponent's own private message; this may be null even when the
@@ -186,7 +185,7 @@ namespace ALDENO.Timers
                 text, cancellationToken, null, replyToMessageId);
         }
 
-        private static async void SendReminderToPlayer(ILogger<ReminderTimer> logger, IDbService database,
+        private static async Task SendReminderToPlayer(ILogger<ReminderTimer> logger, IDbService database,
             ITelegramBotClient botClient, GameModel game, HandModel player, int hours, bool isLastReminder, CancellationToken cancellationToken)
         {
             var translation = Helper.GetTranslation(CultureInfoHelper.GetCultureInfo(player, AldenoConfiguration.LanguageCode));
@@ -196,8 +195,8 @@ namespace ALDENO.Timers
             int? replyToMessageId;
             // Same preference as for the opponent: a private-message thread first, then the chat
             // post link.
-            if (player.Id == game.PlayerHand1.PlayerId && game.Player1MessageId != null ||
-                player.Id == game.PlayerHand2.PlayerId && game.Player2MessageId != null)
+            if (player.Id == game.PlayerHand1.Id && game.Player1MessageId != null ||
+                player.Id == game.PlayerHand2.Id && game.Player2MessageId != null)
             {
                 text = string.Format(translation.Reminder_direct_PM_based, hoursFormatted);
                 replyToMessageId = player == game.PlayerHand1 ? game.Player1MessageId : game.Player2MessageId;

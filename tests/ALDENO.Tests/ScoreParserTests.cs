@@ -21,9 +21,10 @@ public class ScoreParserTests
     [InlineData("-1:3", true)]
     [InlineData("abc", true)]
     [InlineData("2.5:1", true)]
-    public void Rejects_invalid_scores_and_resets_both(string text, bool onlyInt)
+    [InlineData(null, true)]
+    public void Rejects_invalid_scores_and_resets_both(string? text, bool onlyInt)
     {
-        Assert.False(ScoreParser.TryParseScoreValue(text, onlyInt, out var score1, out var score2));
+        Assert.False(ScoreParser.TryParseScoreValue(text!, onlyInt, out var score1, out var score2));
         Assert.Equal(0, score1);
         Assert.Equal(0, score2);
     }

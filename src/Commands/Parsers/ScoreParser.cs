@@ -18,10 +18,10 @@ public static class ScoreParser
 
     public static bool TryParseScoreValue(string score, bool onlyInt, out decimal score1, out decimal score2)
     {
-        // Weak-hand markers are removed first so "11:5*" still parses.
-        score = StripIndicators(score, Indicators.WeakHand);
         try
         {
+            // Weak-hand markers are removed first so "11:5*" still parses.
+            score = StripIndicators(score, Indicators.WeakHand);
             string[] scores = score.Split(":");
             // Without a colon the score is read as space-separated, e.g. "3 1"; extra parts beyond
             // two are ignored.

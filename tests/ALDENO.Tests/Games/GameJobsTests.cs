@@ -2,6 +2,7 @@ using System.Net.Http.Json;
 using System.Text.Json.Nodes;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging.Abstractions;
 using Telegram.Bot;
 using ALDENO.Core;
 using ALDENO.DataProviders.Abstractions;
@@ -9,6 +10,7 @@ using ALDENO.DataProviders.Models;
 using ALDENO.Extensions;
 using ALDENO.Tests.Data;
 using ALDENO.Tests.EndToEnd;
+using ALDENO.Timers;
 using ALDENO.Types;
 using Xunit;
 
@@ -125,6 +127,27 @@ public class GameJobsTests(BotFixture bot) : IClassFixture<BotFixture>
         Assert.False(expired.IsConfirmed());
         Assert.Equal((1000, 1000), (expired.PlayerHand1.Rating, expired.PlayerHand2.Rating));
         Assert.StartsWith("The game result was discarded", await LastTextAsync());
+    }
+
+    [Fact]
+    public async Task Unconfirmed_game_is_reminded_to_the_opponent_in_private()
+    {
+        await SetUpAsync();
+        var cardId = await RecordAsync();
+        var gameId = (await GameAsync(cardId))!.Id;
+        using (var context = TestDatabase.Context())
+        {
+            var game = await context.Games.SingleAsync(g => g.Id == gameId);
+            game.SubmitDate -= bot.Services.GetRequiredService<BotSettings>().Configuration.ConfirmReminderInterval + TimeSpan.FromMinutes(1);
+            await context.SaveChangesAsync();
+        }
+
+        using var scope = bot.Services.CreateScope();
+        await new ReminderTimer(bot.Services.GetRequiredService<IServiceScopeFactory>(), NullLogger<ReminderTimer>.Instance)
+            .InvokeInternalAsync(scope.ServiceProvider, CancellationToken.None);
+
+        Assert.StartsWith("⏰ Please confirm or discard the game result.", (string)(await LastBotMessageAsync(_bob.id))["text"]!);
+        Assert.Equal(2, (await GameAsync(cardId))!.ReminderAttempts);
     }
 
     [Fact]
