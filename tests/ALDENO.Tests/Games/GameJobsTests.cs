@@ -75,6 +75,18 @@ public class GameJobsTests(BotFixture bot) : IClassFixture<BotFixture>
         return (long)(await LastBotMessageAsync(_chatId))["message_id"]!;
     }
 
+    /// <summary>
+    /// Moves the game's submit date back by the given time.
+    /// </summary>
+    private async Task MoveBackAsync(long cardId, TimeSpan time)
+    {
+        var gameId = (await GameAsync(cardId))!.Id;
+        using var context = TestDatabase.Context();
+        var game = await context.Games.SingleAsync(g => g.Id == gameId);
+        game.SubmitDate -= time;
+        await context.SaveChangesAsync();
+    }
+
     [Fact]
     public async Task New_game_is_posted_for_confirmation_in_chat_and_to_the_opponent()
     {
@@ -113,13 +125,7 @@ public class GameJobsTests(BotFixture bot) : IClassFixture<BotFixture>
     {
         await SetUpAsync();
         var cardId = await RecordAsync();
-        var gameId = (await GameAsync(cardId))!.Id;
-        using (var context = TestDatabase.Context())
-        {
-            var game = await context.Games.SingleAsync(g => g.Id == gameId);
-            game.SubmitDate -= bot.Services.GetRequiredService<BotSettings>().Configuration.ConfirmTimeout + TimeSpan.FromMinutes(1);
-            await context.SaveChangesAsync();
-        }
+        await MoveBackAsync(cardId, bot.Services.GetRequiredService<BotSettings>().Configuration.ConfirmTimeout + TimeSpan.FromMinutes(1));
 
         Assert.Equal("The time to confirm this game has run out.", await PressAsync(_bob, cardId, "MatchConfirmed"));
 
@@ -134,13 +140,7 @@ public class GameJobsTests(BotFixture bot) : IClassFixture<BotFixture>
     {
         await SetUpAsync();
         var cardId = await RecordAsync();
-        var gameId = (await GameAsync(cardId))!.Id;
-        using (var context = TestDatabase.Context())
-        {
-            var game = await context.Games.SingleAsync(g => g.Id == gameId);
-            game.SubmitDate -= bot.Services.GetRequiredService<BotSettings>().Configuration.ConfirmReminderInterval + TimeSpan.FromMinutes(1);
-            await context.SaveChangesAsync();
-        }
+        await MoveBackAsync(cardId, bot.Services.GetRequiredService<BotSettings>().Configuration.ConfirmReminderInterval + TimeSpan.FromMinutes(1));
 
         using var scope = bot.Services.CreateScope();
         await new ReminderTimer(bot.Services.GetRequiredService<IServiceScopeFactory>(), NullLogger<ReminderTimer>.Instance)
